@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Kitty.Shindigs.Common.UI
+{
+	public abstract class MiniGameEnergyRenderer : MonoBehaviour
+	{
+		public abstract void UpdateRenderer(int energyAmount);
+	}
+}

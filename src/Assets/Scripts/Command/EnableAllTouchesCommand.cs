@@ -1,0 +1,17 @@
+namespace Kitty.Command
+{
+  public class EnableAllTouchesCommand : BaseCommand
+  {
+
+    public EnableAllTouchesCommand() : base()
+    {
+
+    }
+
+    public override void Start()
+    {
+      action.ReturnCollidersToPreviousState();
+      Complete();
+    }
+  }
+}

@@ -1,0 +1,22 @@
+using Kitty.GameStates.World;
+using gs.core;
+
+namespace Kitty.Command
+{
+  public class ReenableQuestLogCommand : BaseCommand
+  {
+    private const string SHOW_LOG_KEY = "show-log";
+
+    public ReenableQuestLogCommand() : base()
+    {
+
+    }
+
+    public override void Start()
+    {
+      WorldUI.Instance.QuestLogView.Reenable(gs.data.Data.Opt(data, SHOW_LOG_KEY, true));
+
+      Complete();
+    }
+  }
+}

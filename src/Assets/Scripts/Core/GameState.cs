@@ -1,0 +1,10 @@
+namespace Core
+{
+	public class GameState<T> : BaseGameState where T : BaseGameStateContainer
+	{
+		public T Container
+		{
+			get { return container as T; }
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Kitty.ScrollGame
+{
+	public abstract class SGEnergyFillbar : MonoBehaviour
+	{
+		public abstract void SetFillbar(float energy);
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using Kitty.Managers;
+using Kitty.Shindigs.Common.WorldAsset;
+using Kitty.Effects;
+
+namespace Kitty.Shindigs.Custom.Christmas2017.WorldAsset
+{
+    public class MiniGameTouchPoint : ShindigTouchPoint
+    {
+    }
+}

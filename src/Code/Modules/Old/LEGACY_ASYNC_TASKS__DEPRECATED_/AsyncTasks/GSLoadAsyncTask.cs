@@ -1,0 +1,36 @@
+using Core;
+using Core.Managers;
+using Core.AsyncTasks;
+using Config;
+using gs;
+using UnityEngine;
+using MiniJSON;
+using GameSparks.Api.Requests;
+using Kitty.Managers;
+
+namespace Kitty.AsyncTasks
+{
+    public class GSLoadAsyncTask : AsyncTask
+    {
+        public GSLoadAsyncTask() : base(null) { }
+
+        public override void StartTask()
+        {
+            KittyDataManager.Load(LoadComplete, LoadFailed);
+        }
+
+        void LoadComplete()
+        {
+            TimerUtils.Record("6");
+            Complete();
+        }
+
+        void LoadFailed(string error)
+        {
+            AsyncTaskError = new AsyncTaskError(error, 5);
+            Error();
+        }
+
+        public override void StopTask() { }
+    }
+}

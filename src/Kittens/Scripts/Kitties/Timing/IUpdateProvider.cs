@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+
+namespace Kitty.Timing
+{
+	public class UpdateEventArgs : EventArgs
+	{
+		public UpdateEventArgs()
+		{}
+		public DateTime Now { get; set; }
+		public float DeltaTime { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class BuildingDestination : MonoBehaviour {
+
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}

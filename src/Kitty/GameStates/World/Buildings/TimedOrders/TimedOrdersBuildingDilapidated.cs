@@ -1,0 +1,7 @@
+namespace Kitty.GameStates.World.Buildings
+{
+    public class TimedOrdersBuildingDilapidated : BaseBuilding
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using gs;
+using gs.log;
+
+namespace Kitty.Utils
+{
+    public class DefaultLogger
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using Core.StateMachine;
+using Core.StateMachine.Components;
+using Kitty.Cutscenes.Components;
+using gs.util;
+
+namespace Kitty.DataModel
+{
+    public class BuildingMaterialDef : ItemDef
+    {
+        public const string CONFIG_PATH = "buildingmaterials";
+
+        public BuildingMaterialDef(string id) : base(id)
+        {
+            fullConfigPath = CONFIG_PATH + "." + id;
+            CacheGSData();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Kitty.Ads
+{
+    using Core.AsyncTasks;
+
+    public class InvalidRewardedVideoAdTask : InvalidAdTask, IRewardedVideoAdTask
+    {
+        public InvalidRewardedVideoAdTask(AsyncTaskError error) : base(error)
+        {
+        }
+
+        /// <inheritdoc />
+        public AdReward Reward => null;
+
+        /// <inheritdoc />
+        public bool FastForwarded => false;
+    }
+}

@@ -1,0 +1,14 @@
+namespace Kitty.Ads
+{
+    using System;
+
+    public class NewOfferRewardReceivedEventArgs : EventArgs
+    {
+        public NewOfferRewardReceivedEventArgs(AdReward reward)
+        {
+            Reward = reward;
+        }
+
+        public AdReward Reward { get; private set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Kitty.DataModel
+{
+    public enum CharacterType
+    {
+        Cat,
+        Animal,
+        Kitten,
+        Prop,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace Kitty.DataModel
+{
+    public enum KittenType
+    {
+        None,
+        Bonus,
+        Harvestable
+    }
+}

@@ -1,0 +1,9 @@
+namespace Kitty.Connection
+{
+    public enum ConnectionStatus
+    {
+        None,
+        Internet,
+        GameServer
+    }
+}

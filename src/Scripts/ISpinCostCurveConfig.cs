@@ -1,0 +1,7 @@
+namespace Kitty.DataModel.Definitions.Spinners
+{
+    public interface ISpinCostCurveConfig
+    {
+        System.Int32 GetCost(System.Int32 spinIdx);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Kitty.GameStates.World.UI.Sales
+{
+    public class CRMStarterPackBadge : CRMSaleBadge
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+namespace  Kitty.Fishing.DevEditor
+{
+    using UnityEngine;
+
+    public class DevToolPreview : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+public class DoubleList : List<double>
+{
+	public DoubleList()
+		: base()
+	{}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+public class FloatList : List<float> 
+{
+	public FloatList()
+		: base() 
+	{}
+}

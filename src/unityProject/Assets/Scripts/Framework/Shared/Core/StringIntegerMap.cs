@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+public class StringIntegerMap : Dictionary<string, int>
+{
+	public StringIntegerMap()
+		: base()
+	{}
+}
