@@ -18,6 +18,13 @@ namespace Kitty.State
 
         private readonly ImmediateFlushResponder immediateFlushResponder;
 
+        public OfflineDeviceStateManager(SystemServices sys, gs.environment.Environment env, DeviceOnlyPersistence pers)
+            : base(sys, env, pers)
+        {
+            this.frameUpdateBuffer = new FrameUpdateBuffer(base.Update);
+            this.immediateFlushResponder = new ImmediateFlushResponder(this.FlushImmediate);
+        }
+
         public virtual void Dispose()
         {
             this.immediateFlushResponder.Dispose();

@@ -1,0 +1,21 @@
+namespace Core
+{
+	/// <summary>
+	/// The input events that the InputManager dispatches.
+	/// </summary>
+	public enum InputEvents
+	{
+		TouchBegin,
+		TouchEnd,
+		Clicked,
+		RightClicked,
+		Hold,
+		DragBegin,
+		DragUpdate,
+		DragEnd,
+		MouseScroll,
+
+		// Older name of Clicked.
+		TOUCH = Clicked,
+	}
+}
