@@ -21,7 +21,7 @@ namespace Kitty.DataModel.Models.Loot
         /// Gets a loot with a given id.
         /// </para>
         /// </summary>
-        Kitty.DataModel.Models.Loot.LootContainerModel GetLoot(System.String lootTableId);
+        Kitty.DataModel.LootContainerModel GetLoot(System.String lootTableId);
 
         /// <summary>
         /// <para>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Kitty.Models;
 using gs;
 using log = gs.log;
 

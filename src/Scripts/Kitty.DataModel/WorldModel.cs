@@ -4,13 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Kitty.Social;
-using Kitty.Lives;
 using System.Linq;
-using Kitty.Debuggers;
 using Kitty.Orders;
 using Core.Profiling;
-using Kitty.Lives.LiveTypes;
-using Kitty.Members;
 
 namespace Kitty.DataModel
 {

@@ -1,4 +1,3 @@
-using FullInspector;
 using gs.data;
 using gs.log;
 using Kitty.DataModel;

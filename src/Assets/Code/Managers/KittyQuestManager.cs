@@ -11,7 +11,6 @@ using Kitty.GameStates;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Actions;
 using Kitty.GameStates.World.Buildings;
-using Kitty.GameStates.World.GameItems;
 using Kitty.Tracking;
 using Kitty.UI.Toaster;
 using Kitty.Utils;

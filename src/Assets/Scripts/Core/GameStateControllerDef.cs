@@ -217,14 +217,14 @@ namespace Core
 
 			if (string.IsNullOrEmpty(DefaultState))
 			{
-				Logger.LogError("GameStateControllerDef - there is no default state set.");
+				Logster.LogError("GameStateControllerDef - there is no default state set.");
 				isValid = false;
 				return;
 			}
 
 			if (GameStateDefs == null || GameStateDefs.Length == 0)
 			{
-				Logger.LogError("GameStateControllerDef - there are no game states.");
+				Logster.LogError("GameStateControllerDef - there are no game states.");
 				isValid = false;
 				return;
 			}
@@ -236,7 +236,7 @@ namespace Core
 				System.Type stateType = System.Type.GetType(gameStateDef.StateClassName);
 				if (stateType == null)
 				{
-					Logger.LogError("GameStateControllerDef - state class: " + gameStateDef.StateClassName + " is invalid.");
+					Logster.LogError("GameStateControllerDef - state class: " + gameStateDef.StateClassName + " is invalid.");
 					isValid = false;
 					return;
 				}
@@ -244,7 +244,7 @@ namespace Core
 				BaseGameState instantiatedState = (BaseGameState) Activator.CreateInstance(stateType);
 				if (instantiatedState == null)
 				{
-					Logger.LogError("GameStateControllerDef - state class: " + gameStateDef.StateClassName + " is invalid.");
+					Logster.LogError("GameStateControllerDef - state class: " + gameStateDef.StateClassName + " is invalid.");
 					isValid = false;
 					return;
 				}
@@ -263,7 +263,7 @@ namespace Core
 				System.Type transitionType = System.Type.GetType(transitionClassName);
 				if (transitionType == null)
 				{
-					Logger.LogError("GameStateControllerDef - transition type: " + transitionClassName + " is invalid.");
+					Logster.LogError("GameStateControllerDef - transition type: " + transitionClassName + " is invalid.");
 					isValid = false;
 					return;
 				}
@@ -271,7 +271,7 @@ namespace Core
 				BaseGameStateTransition transitionInstance = (BaseGameStateTransition)Activator.CreateInstance(transitionType);
 				if (transitionInstance == null)
 				{
-					Logger.LogError("GameStateControllerDef - transition type: " + transitionClassName + " is invalid.");
+					Logster.LogError("GameStateControllerDef - transition type: " + transitionClassName + " is invalid.");
 					isValid = false;
 					return;
 				}

@@ -4,7 +4,6 @@ using Kitty.Utils;
 using Kitty.Characters;
 using gs;
 using gs.log;
-using Kitty.Constants;
 
 namespace Kitty.DataModel
 {

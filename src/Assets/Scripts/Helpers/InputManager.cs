@@ -134,7 +134,7 @@ namespace Core
                 data.Add ("Delta", this.Delta.ToString ());
                 data.Add ("KeyCode", this.KeyCode.ToString ());
 
-                return JSON.Stringify (data, Newtonsoft.Json.Formatting.None);
+                return gs.data.JSON.Stringify (data, Newtonsoft.Json.Formatting.None);
             }
         }
         

@@ -1,5 +1,5 @@
 using Kitty.DataModel;
-using Kitty.GameStates.World.Cell;
+using static Kitty.GameStates.World.Cell;
 using System.Collections.Generic;
 
 namespace Kitty.Managers

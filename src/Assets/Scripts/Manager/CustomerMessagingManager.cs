@@ -2,7 +2,6 @@ using Kitty.CustomerMessaging;
 using Kitty.DataModel;
 using System;
 using System.Collections.Generic;
-using Kitty.Purchasing;
 using System.Linq;
 using gs.data;
 using gs.log;

@@ -1,5 +1,5 @@
 using gs.data;
-using Kitty.GameStates.World.Cell;
+using static Kitty.GameStates.World.Cell;
 using System;
 using System.Collections.Generic;
 using Kitty.Managers;

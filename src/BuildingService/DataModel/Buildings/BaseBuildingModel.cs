@@ -5,8 +5,6 @@ using Core;
 using gs;
 using gs.data;
 using gs.log;
-using gs.mod;
-using Kitty.GSMod.SharedData;
 using Kitty.Managers;
 
 namespace Kitty.DataModel.Buildings

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Core.AssetManager;
-using Core.DeviceManager;
-using Core.Logging;
 using Core.Profiling;
 using Kitty.Audio;
 using Kitty.DataModel;
-using Kitty.DataModel.Shared;
 using Kitty.Services;
 using Newtonsoft.Json;
 using UnityEngine;

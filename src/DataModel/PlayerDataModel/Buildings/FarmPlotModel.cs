@@ -1,4 +1,3 @@
-using fastJSON;
 using gs.log;
 using Kitty.Analytics;
 using Kitty.Managers;

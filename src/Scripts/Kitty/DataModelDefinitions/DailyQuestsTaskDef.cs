@@ -5,8 +5,6 @@ using gs.data;
 
 
 using Kitty.Managers;
-using Kitty.Cache;
-using Kitty.Modals;
 
 namespace Kitty.DataModel.DailyQuests
 {

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 
 using Kitty.Managers;
-using Kitty.Modals;
 
 namespace Kitty.DataModel
 {

@@ -6,7 +6,6 @@ using gs.data;
 using UnityEngine;
 
 using Kitty.Managers;
-using Kitty.Modals;
 
 namespace Kitty.DataModel
 {

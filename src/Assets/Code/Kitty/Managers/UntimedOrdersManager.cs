@@ -8,15 +8,12 @@ using gs.log;
 using UnityEngine;
 
 using Core.Types;
-using Core.Types.Containers;
 using Core.Types.Graphs;
 using Core.Utils;
 
 using Kitty.Orders;
-using Kitty.Orders.RequestTags;
 using Kitty.Orders.Types;
 using Kitty.Services;
-using Kitty.Aspects;
 
 using Random = UnityEngine.Random;
 using Kitty.DataModel;

@@ -5,7 +5,6 @@ using Kitty.Utils;
 using System.Collections.Generic;
 using System;
 using Core;
-using UnityEngine.Assertions;
 using gs.data;
 using UnityEngine;
 

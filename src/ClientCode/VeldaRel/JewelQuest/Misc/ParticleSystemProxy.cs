@@ -3,7 +3,6 @@
 using Core;
 using Core.AssetManager;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 #endregion
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 using gs;
 
-using Kitty.Core;
+using Core;
 using Kitty.DataModel;
 using Kitty.DataModel.Fishing;
 using Kitty.GameStates.World.Buildings;

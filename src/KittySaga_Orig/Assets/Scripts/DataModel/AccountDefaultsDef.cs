@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Core.StateMachine;
-using Core.StateMachine.Components;
-using Kitty.Cutscenes.Components;
 using gs.util;
 
 namespace Kitty.DataModel

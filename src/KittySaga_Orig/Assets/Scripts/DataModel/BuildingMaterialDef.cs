@@ -1,6 +1,3 @@
-using Core.StateMachine;
-using Core.StateMachine.Components;
-using Kitty.Cutscenes.Components;
 using gs.util;
 
 namespace Kitty.DataModel

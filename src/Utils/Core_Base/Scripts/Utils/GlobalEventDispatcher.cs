@@ -80,7 +80,7 @@ namespace Core
 		/// <summary>	Dispatches an event. </summary>
 		/// <param name="eventType">	Type of the event. </param>
 		/// <param name="eventData">	Information describing the event. </param>
-		public static void DispatchEvent(string eventType, object eventData)
+		public static void DispatchEvent(string eventType, object eventData = null)
 		{
 			if (eventHandlers.ContainsKey(eventType))
 			{

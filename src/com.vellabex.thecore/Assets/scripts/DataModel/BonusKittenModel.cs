@@ -5,7 +5,6 @@ using gs.log;
 using gs.data;
 using System;
 using Kitty.Managers;
-using Kitty.Constants;
 using Kitty.Utils;
 using Kitty.Characters;
 

@@ -60,7 +60,7 @@ namespace Core
 			int length = keyValuePairs.Length;
 			if (length % 2 != 0)
 			{
-				Logger.LogError(LOG_CATEGORY, "Parameter length is invalid.");
+				Logster.LogError(LOG_CATEGORY, "Parameter length is invalid.");
 				length--;
 			}
 
@@ -74,7 +74,7 @@ namespace Core
 		{
 			if (isKey == true && !(src is string))
 			{
-				Logger.LogError(LOG_CATEGORY, "Please specify a string for key in initializer list");
+				Logster.LogError(LOG_CATEGORY, "Please specify a string for key in initializer list");
 				return;
 			}
 
@@ -190,10 +190,10 @@ namespace Core
 		/// </summary>
 		public void LogProperties()
 		{
-			Logger.Log(LOG_CATEGORY, "List properties");
+			Logster.Log(LOG_CATEGORY, "List properties");
 			foreach (Property property in propertyCache.Values)
 			{
-				Logger.Log(LOG_CATEGORY, property.ToString());
+				Logster.Log(LOG_CATEGORY, property.ToString());
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace Core
 		/// <returns>The string representation.</returns>
 		public override string ToString()
 		{
-			return JSON.Stringify(propertyMap, Formatting.None);
+			return gs.data.JSON.Stringify(propertyMap, Formatting.None);
 		}
 
 		/// <summary>
@@ -245,7 +245,7 @@ namespace Core
 		{
 			if(srcContainer == null)
 			{
-				Logger.LogError(LOG_CATEGORY, "The source PropertyContainer is null! The destination container will be returned untouched.");
+				Logster.LogError(LOG_CATEGORY, "The source PropertyContainer is null! The destination container will be returned untouched.");
 				return this;
 			}
 

@@ -7,7 +7,7 @@ namespace Core.AsyncTasks
 	/// </summary>
 	public class AsyncTaskError : Exception
 	{
-		public AsyncTaskError(string message, int errorCode, string userFacingMessageLocId = null) : base(message)
+		public AsyncTaskError(string message, int errorCode = eAsyncTaskErrorType.ASYNC_TASK_ERROR_UNKNOWN, string userFacingMessageLocId = null) : base(message)
 		{
 			ErrorCode = errorCode;
 			UserFacingErrorMessageId = userFacingMessageLocId;

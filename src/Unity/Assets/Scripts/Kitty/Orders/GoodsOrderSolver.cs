@@ -4,14 +4,10 @@ using System.Linq;
 using Core;
 using Core.Types;
 using Core.Types.Graphs;
-using Core.Types.Parameters;
-using Gamestolen;
-using Kitty.Convertor;
 using Kitty.DataModel;
 using Kitty.Orders.Prediction;
 using Kitty.Orders.Types;
 using Kitty.Managers;
-using Kitty.Onboarding;
 
 namespace Kitty.Orders
 {

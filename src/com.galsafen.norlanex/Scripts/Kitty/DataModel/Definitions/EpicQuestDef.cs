@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using gs;
 using gs.data;
-using Kitty.Core;
+using Core;
 
 namespace Kitty.DataModel
 {

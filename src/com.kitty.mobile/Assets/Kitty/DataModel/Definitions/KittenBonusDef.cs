@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Core;
 using gs;
 using gs.data;
-using Kitty.Buildings;
 
 #pragma warning disable 1591
 namespace Kitty.DataModel

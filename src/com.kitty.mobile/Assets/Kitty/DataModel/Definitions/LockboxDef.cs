@@ -1,8 +1,7 @@
 using gs;
 using gs.data;
-using Kitty.Core;
+using Core;
 using Kitty.Managers;
-using Kitty.Util;
 
 #pragma warning disable 1591
 namespace Kitty.DataModel

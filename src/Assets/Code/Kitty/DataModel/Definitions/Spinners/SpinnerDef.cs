@@ -1,7 +1,5 @@
 using Core;
 using gs.data;
-using Kitty.DataModel.Definitions.SpinCostCurve;
-using Kitty.DataModel.Definitions.SpinnerSlice;
 using System;
 using System.Collections.Generic;
 

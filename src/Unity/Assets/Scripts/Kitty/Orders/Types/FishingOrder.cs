@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using Core.Types.Parameters;
 
 namespace Kitty.Orders.Types
 {

@@ -5,7 +5,7 @@ using gs;
 using gs.log;
 using Kitty.Analytics;
 using Kitty.Characters;
-using Kitty.Core.Profiling;
+using Core.Profiling;
 using Kitty.DataModel;
 using Kitty.DataModel.Buildings;
 using Kitty.DataModel.Inventory;

@@ -1,5 +1,5 @@
 using System;
-using System.Diagnostics;
+using StackTrace = System.Diagnostics.StackTrace;
 using UnityEngine;
 
 namespace Core

@@ -16,7 +16,7 @@ namespace Core
     public static OneOffEventSubscriber Create(string eventType, Action<string, object> callback, Func<object,bool> eventDataMatcher=null)
     {
       var handler = new OneOffEventSubscriber(callback, eventDataMatcher);
-      GlobalEventDispatcher.Subscribe(eventType, handler, singleInvoke: true);
+      GlobalEventDispatcher.Subscribe(eventType, handler);
       return handler;
     }
 

@@ -1,0 +1,11 @@
+namespace Kitty.Analytics
+{
+    /// <summary>A fish caught.</summary>
+    public class FishingItemAddTracking : GameBonusHook
+    {
+        public FishingItemAddTracking(string itemId, int itemQuantity)
+            : base(itemId, itemQuantity, AnalyticsConsts.Categories.FISHING, AnalyticsConsts.Actions.COLLECT)
+        {
+        }
+    }
+}
