@@ -1,6 +1,5 @@
 using System;
 using Core.AsyncTasks;
-using Kitty.Util;
 using UnityEngine;
 
 namespace Kitty.GameStates.World.Buildings.Spinner

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Core
 {
 	/// <summary>
-	/// Helpers for sequences: a single item as a sequence, and random order.
+	/// Helpers for sequences: a single item as a sequence, random order, a weighted random draw.
 	/// </summary>
 	public static class IEnumerableUtils
 	{
@@ -40,6 +40,46 @@ namespace Core
 				throw new ArgumentNullException("list");
 			}
 			Shuffle(list, rng ?? sharedRng);
+		}
+
+		/// <summary>
+		/// An item drawn at random, each with a chance in proportion to its weight (items of weight 0 or less are never
+		/// drawn); the default when no item has a weight above 0.
+		/// </summary>
+		public static T WeightedRandom<T>(this IEnumerable<T> source, Func<T, double> weight, Random rng = null)
+		{
+			List<T> items = new List<T>(source);
+			double total = 0;
+			foreach (T item in items)
+			{
+				total += Math.Max(0, weight(item));
+			}
+			double roll = (rng ?? sharedRng).NextDouble() * total;
+			foreach (T item in items)
+			{
+				double w = Math.Max(0, weight(item));
+				if (w > 0 && roll < w)
+				{
+					return item;
+				}
+				roll -= w;
+			}
+			return default(T);
+		}
+
+		/// <summary>Whether the collection is there and holds at least one item.</summary>
+		public static bool IsNotEmpty<T>(this ICollection<T> collection)
+		{
+			return collection != null && collection.Count > 0;
+		}
+
+		/// <summary>ForEach over a dictionary's values, as List&lt;T&gt; has it.</summary>
+		public static void ForEach<TKey, TValue>(this Dictionary<TKey, TValue>.ValueCollection values, Action<TValue> action)
+		{
+			foreach (TValue value in values)
+			{
+				action(value);
+			}
 		}
 
 		private static IEnumerable<T> RandomizeIterator<T>(IEnumerable<T> source, Random rng)

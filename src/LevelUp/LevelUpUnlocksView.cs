@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using Core;
 using gs;
-using Kitty.UI.Spine;
 using Kitty.Utils;
-using Spine;
 using TMPro;
 using UnityEngine;
-using AnimationState = Spine.AnimationState;
 
 namespace Kitty.UI.Popup
 {

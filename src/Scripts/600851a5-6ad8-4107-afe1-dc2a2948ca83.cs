@@ -32,7 +32,7 @@ namespace Kitty.Ads
         /// There is no current inventory to provide a successful bid for an ad.
         /// </para>
         /// </summary>
-        NoInventory,
+        NoAdInventory,
         /// <summary>
         /// <para>
         /// The placement used to make the request was not configured.

@@ -3,6 +3,7 @@ namespace Kitty.DataModel.Terrain
     // The different states that a terrain unit can be in.
     public enum TerrainState
     {
+        None,
         // A terrain unit that is unlocked and interactive.
         Unlocked,
         /// <summary>

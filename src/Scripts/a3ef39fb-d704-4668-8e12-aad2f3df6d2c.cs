@@ -8,7 +8,7 @@ namespace Kitty.Analytics
     public enum ErrorCode
     {
         NoGameServerConnection,
-        StateBranchingException,
+        StateBranching,
         UnknownError,
         GenericError,
         NoInternetConnection,
@@ -16,7 +16,7 @@ namespace Kitty.Analytics
         UnderMaintenance,
         FileLoadFailure,
         RequestTimeout,
-        FullUpdateRequested,
+        ServerOOS,
         MissingData,
     }
 }

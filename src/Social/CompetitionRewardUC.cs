@@ -121,7 +121,7 @@ namespace Kitty.Social
 
         public bool HandlesTabClick(int tabIndex, ref int targetTab)
         {
-            targetTab = (int) CompetitionVH.TabIndex.REWARDS;
+            targetTab = CompetitionVH.REWARD_TAB;
 
             int currentTab = competitionVH.TabContainer.CurrentTab;
             if (targetTab == currentTab)

@@ -150,7 +150,7 @@ namespace Kitty.Social
 
             if (cdm.ReadyToCollectLeagueRewards)
             {
-                targetTab = (int) CompetitionVH.TabIndex.CLAN_LEADERBOARD;
+                targetTab = CompetitionVH.STANDINGS_TAB;
                 return true;
             }
 

@@ -287,7 +287,7 @@ namespace Kitty.GameStates.World.Actions {
 			return Managers.EconomyManager.GetRushCost("building-construction", building.Timer);
 		}
 
-		public void OnSpendToRushProductionForStorage(UI.Popup.BasePopup popup) {
+		public void OnSpendToRushProductionForStorage(Kitty.UI.Popup.BasePopup popup) {
 			if (UIUtil.PremiumCurrencyAvailable(GetRushProductionCost(placeable.Building))) {
 				if ((placeable.Building as ProductionBuilding).TryRushAllGoodsProduction()) {
 					//We will sell as well as store, since we can
@@ -297,7 +297,7 @@ namespace Kitty.GameStates.World.Actions {
 			}
 		}
 
-		public void OnSpendToRushConstructionForStorage(UI.Popup.BasePopup popup) {
+		public void OnSpendToRushConstructionForStorage(Kitty.UI.Popup.BasePopup popup) {
 			if (UIUtil.PremiumCurrencyAvailable(GetRushConstructingCost(placeable.Building))) {
 				if (Managers.BuildingManager.TryCompleteBuildingConstruction(placeable.Building)) {
 					Placeable completedConstructionPlaceable = placeable.Building.FinishConstruction(Complete); //necessary to check if exists
@@ -314,7 +314,7 @@ namespace Kitty.GameStates.World.Actions {
 			if (shopItemDef != null) { GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_CANCELED", shopItemDef.BuildingId); }
 
 			if (placeable.IsNewlyCreated()) {
-				Owner.QueueAction(new AddPlaceableAction(), new PropertyContainer("centerOnShopItemDefId", shopItemDef.Id), dismissCurrent: false, clearQueue: false);
+				Owner.QueueAction(new AddPlaceableAction(), new PropertyContainer("centerOnShopItemDefId", shopItemDef.Id), false, false);
 			}
 		}
 
@@ -397,7 +397,7 @@ namespace Kitty.GameStates.World.Actions {
 					}
 					else {
 						if (shopItemDef != null) {
-							Owner.QueueAction(new AddPlaceableAction(), new PropertyContainer("centerOnShopItemDefId", shopItemDef.Id), dismissCurrent: false, clearQueue: false);
+							Owner.QueueAction(new AddPlaceableAction(), new PropertyContainer("centerOnShopItemDefId", shopItemDef.Id), false, false);
 						}
 					}
 
@@ -414,7 +414,7 @@ namespace Kitty.GameStates.World.Actions {
 			Owner.Container.DispatchEvent("cancel_placeable_edit_event");
 		}
 
-		private void CancelPlaceableEditAndExitStateFromPopup(UI.Popup.BasePopup popup = null) {
+		private void CancelPlaceableEditAndExitStateFromPopup(Kitty.UI.Popup.BasePopup popup = null) {
 			if (shopItemDef != null) { GlobalEventDispatcher.DispatchEvent("PLACEABLE_SHOP_ITEM_CANCELED", shopItemDef.BuildingId); }
 
 			Owner.Container.DispatchEvent("cancel_placeable_edit_event");

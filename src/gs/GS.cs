@@ -17,7 +17,11 @@ namespace gs
     /// - "config0" / "state0": the game's configuration and the first state of a new player;
     /// - "sm.update": milliseconds between the state manager's saves (60000 by default); "http.url": the
     ///   server, empty offline; the rest is read by the services that need it (StartupInfo).
-    /// Offline everything is on the device, so Init completes, and calls callback, before it returns. When it fails
+    /// Online, "gs.bootstrap.Bootstrap" (gs.bootstrap.ServerBootstrap) logs the device's user in to the server at
+    /// "http.url" while the services start (Init waits for the server's answer, at most the descriptor's "timeout"
+    /// ms); async ops then go over HTTP (gs.asyncop.HttpAsyncOpTransport) and the state manager sends the state's
+    /// changes to the server (gs.state.BootstrappableDeviceStateManager).
+    /// Init completes, and calls callback, before it returns. When it fails
     /// the error is logged, GetAPI() is null and callback is still called. GS.Reset() disposes the client and its
     /// services; the next Init starts again from the store on disk.
     /// </summary>
@@ -31,6 +35,11 @@ namespace gs
             { "gs.persist.DeviceOnlyPersistence", "gs.persist.StorePersistence" },
             { "gs.state.StateManager", "gs.state.DeviceStateManager" },
             { "gs.util.GSGameObjectFactory", "gs.util.UnityGameObjectFactory" },
+            { "gs.clan.ClanManager", "gs.clan.AsyncOpClanManager" },
+            { "gs.chat.ChatManager", "gs.chat.DefaultChatManager" },
+            { "gs.quest.QuestManager", "gs.quest.DefaultQuestManager" },
+            { "gs.security.Authentication", "gs.security.HMACAuthentication" },
+            { "gs.asyncop.AsyncOpTransport", "gs.asyncop.HttpAsyncOpTransport" },
         };
 
         private static ConcreteAPI api;

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): FB initialises, but the player is never logged in; a login comes back
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): FB initialises, but the player is never logged in; a login or an app invite comes back
 // cancelled and a Graph API call comes back with the Graph API's "access token required" error. Callbacks arrive on the next frame.
 using System;
 using System.Collections.Generic;
@@ -82,6 +82,26 @@ namespace Facebook.Unity
             NextFrame.Call(() => callback(result));
         }
 
+        /// <summary>The mobile-only calls.</summary>
+        public static class Mobile
+        {
+            /// <summary>The invite dialog is dismissed (nobody is logged in): the result is cancelled.</summary>
+            public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
+            {
+                if (callback == null)
+                {
+                    return;
+                }
+                var result = new AppInviteResult
+                {
+                    Cancelled = true,
+                    ResultDictionary = new Dictionary<string, object> { { "cancelled", true } },
+                    RawResult = "{\"cancelled\":true}"
+                };
+                NextFrame.Call(() => callback(result));
+            }
+        }
+
         /// <summary>The login dialog is dismissed: the result is cancelled and carries no access token.</summary>
         private static void LogIn(FacebookDelegate<ILoginResult> callback)
         {
@@ -114,6 +134,10 @@ namespace Facebook.Unity
     public interface IGraphResult : IResult
     {
         IList<object> ResultList { get; }
+    }
+
+    public interface IAppInviteResult : IResult
+    {
     }
 
     public interface ILoginResult : IResult
@@ -150,6 +174,10 @@ namespace Facebook.Unity
         public IList<object> ResultList { get; set; }
     }
 
+    internal class AppInviteResult : ResultBase, IAppInviteResult
+    {
+    }
+
     internal class LoginResult : ResultBase, ILoginResult
     {
         public AccessToken AccessToken { get; set; }
@@ -161,6 +189,19 @@ namespace Facebook.Unity
         public static string ToStringNullOk(this object obj)
         {
             return obj == null ? "null" : obj.ToString();
+        }
+
+        /// <summary>The value under key if the dictionary holds one of type T.</summary>
+        public static bool TryGetValue<T>(this IDictionary<string, object> dictionary, string key, out T value)
+        {
+            object found;
+            if (dictionary != null && dictionary.TryGetValue(key, out found) && found is T)
+            {
+                value = (T)found;
+                return true;
+            }
+            value = default(T);
+            return false;
         }
     }
 

@@ -19,6 +19,8 @@ Options:
   --data DIR          Application.persistentDataPath: player prefs and saved state (default: save/ in the
                       repository, else a per-user folder); kept between runs, delete it to start afresh
   --boot-time SECONDS game time allowed for reaching the world (default 120)
+  --server URL        play online against the game server at URL (stubs/GameServer, e.g. http://127.0.0.1:8642/):
+                      sets server-url to URL/gs/ and dlc-cdn-root to URL over Data/Environment
   --quiet-log         print only the game's warnings and errors, not its other log lines
   --help              this text
 Exit code: 0 after quit or the end of the input, 1 if the world was not reached, 2 for bad arguments.
@@ -44,6 +46,11 @@ Exit code: 0 after quit or the end of the input, 1 if the world was not reached,
                 if (arg == "--quiet-log")
                 {
                     quietLog = true;
+                }
+                else if (arg == "--server" && i + 1 < args.Length)
+                {
+                    string url = args[++i];
+                    BootScene.ServerUrl = url.EndsWith("/", StringComparison.Ordinal) ? url : url + "/";
                 }
                 else if ((arg == "--resources" || arg == "--data" || arg == "--boot-time") && i + 1 < args.Length)
                 {

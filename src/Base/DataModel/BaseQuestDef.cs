@@ -224,7 +224,7 @@ namespace Kitty.DataModel
         {
             public const string EVAL_KEY = "eval";
 
-            public static Regex QuestRequirementSearchPattern = new Regex(@"\quests.(.*?).state");
+            public static Regex QuestRequirementSearchPattern = new Regex(@"quests.(.*?).state");
             public static string LevelRequirementSearchPattern = "account.level >= ";
 
             private string cachedEval;

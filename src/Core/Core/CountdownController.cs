@@ -108,7 +108,7 @@ namespace Core
 			}
 		}
 
-		public static void CreateCountdown(object key, DateTime end, CountdownController.UpdateTimeDelegate updateCallback, CountdownController.CompleteDelegate completeCallback)
+		public static void CreateCountdown(object key, DateTime end, CountdownController.UpdateTimeDelegate updateCallback, CountdownController.CompleteDelegate completeCallback = null)
 		{
 			CountdownController.Instance.CreateCountdownInternal(key, end, updateCallback, completeCallback);
 		}

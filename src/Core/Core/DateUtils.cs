@@ -63,7 +63,7 @@ namespace Core
 			return FromTimestamp(time);
 		}
 
-		public static DateTime FromTimestampMS(long timestamp)
+		public static DateTime FromTimestampMS(this long timestamp)
 		{
 			return UnixEpoch.AddMilliseconds(timestamp);
 		}
@@ -82,7 +82,7 @@ namespace Core
 			return (long)span.TotalSeconds;
 		}
 
-		public static long ToTimestampMS(DateTime dt)
+		public static long ToTimestampMS(this DateTime dt)
 		{
 			var span = dt - UnixEpoch;
 			return (long)span.TotalMilliseconds;

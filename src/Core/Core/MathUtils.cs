@@ -108,5 +108,26 @@ namespace Core
 			sb.Append("z");
 			return sb.ToString();
 		}
+
+		/// <summary>
+		/// Reads a vector written by SerializeVector(Vector3): "1.000x2.000y3.000z".
+		/// </summary>
+		public static bool TryParseVector(string stringVector, out Vector3 vector)
+		{
+			vector = Vector3.zero;
+			System.Text.RegularExpressions.Match match = string.IsNullOrEmpty(stringVector) ? null
+				: System.Text.RegularExpressions.Regex.Match(stringVector.Trim(), @"^([^xyz]+)x([^xyz]+)y([^xyz]+)z$");
+			float x, y, z;
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
+			if (match == null || !match.Success
+				|| !float.TryParse(match.Groups[1].Value, System.Globalization.NumberStyles.Float, culture, out x)
+				|| !float.TryParse(match.Groups[2].Value, System.Globalization.NumberStyles.Float, culture, out y)
+				|| !float.TryParse(match.Groups[3].Value, System.Globalization.NumberStyles.Float, culture, out z))
+			{
+				return false;
+			}
+			vector = new Vector3(x, y, z);
+			return true;
+		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Core.Profiling
 			Enabled = false;
 		}
 
-		public static void RecordSample(string message)
+		public static void RecordSample(string message = "")
 		{
 			if (!Enabled)
 			{

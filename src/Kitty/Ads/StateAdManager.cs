@@ -5,7 +5,7 @@ using System.Linq;
 using Core;
 using Core.AsyncTasks;
 using Kitty.Analytics;
-using Kitty.Data.DataModel;
+using Core.AdManager.Rewards;
 using Kitty.DataModel;
 using Kitty.Managers;
 using Kitty.Services;

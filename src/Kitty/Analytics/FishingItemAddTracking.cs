@@ -1,10 +1,10 @@
 namespace Kitty.Analytics
 {
     /// <summary>A fish caught.</summary>
-    public class FishingItemAddTracking : GameBonusHook
+    public class FishingItemAddTracking : InventoryItemAddTracking
     {
         public FishingItemAddTracking(string itemId, int itemQuantity)
-            : base(itemId, itemQuantity, AnalyticsConsts.Categories.FISHING, AnalyticsConsts.Actions.COLLECT)
+            : base(itemId, itemQuantity, AnalyticsConsts.Categories.FISHING, AnalyticsConsts.Actions.COLLECT, null)
         {
         }
     }

@@ -38,7 +38,7 @@ namespace Kitty.DataModel
         {
             base.CacheGSData();
             cachedTriggerDelay = Config.Deserialize(TRIGGER_DELAY_KEY, NO_DELAY);
-            cachedTTL = Config.Deserialize<long>(TTL_KEY, null);
+            cachedTTL = Config.Deserialize(TTL_KEY, (Range<long>)null);
             cachedRejectCooldownDelay = Config.Deserialize(REJECT_COOLDOWN_DELAY_KEY, cachedTriggerDelay);
             cachedExpireCooldownDelay = Config.Deserialize(EXPIRE_COOLDOWN_DELAY_KEY, cachedTriggerDelay);
             TryGetConfigProperty(LOOT_TABLE_ID_KEY, out cachedLootTableId, true);

@@ -1,7 +1,6 @@
 using gs.data;
 using Kitty.DataModel.Social;
 using Kitty.Managers;
-using Kitty.Notifications;
 using Kitty.UI;
 using System;
 
@@ -208,7 +207,7 @@ namespace Kitty.Social
 
 		public void ShowError(string message)
 		{
-			global::Kitty.Managers.PopupManager.Queue.Push("generic", null, null, new global::Core.PropertyContainer(new object[6]
+			global::Kitty.Managers.PopupManager.Queue.Push("generic", null, null, new global::Core.PropertyContainer(new object[8]
 			{
 				"numButtons",
 				1,

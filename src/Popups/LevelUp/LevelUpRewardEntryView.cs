@@ -2,12 +2,10 @@ using gs;
 using UnityEngine;
 using Core;
 using TMPro;
-using TMPro.Examples;
 using Kitty;
 using Kitty.DataModel;
 using Kitty.Managers;
 using Kitty.Utils;
-using Kitty.UI.Spine;
 using Kitty.UI.Tooltips;
 
 namespace Kitty.UI.Popup

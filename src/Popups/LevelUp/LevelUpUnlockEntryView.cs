@@ -5,7 +5,6 @@ using Core;
 using Kitty.DataModel;
 using Kitty.Managers;
 using Kitty.Utils;
-using Kitty.UI.Spine;
 using Kitty.UI.Tooltips;
 
 namespace Kitty.UI.Popup

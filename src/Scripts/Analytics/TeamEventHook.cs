@@ -1,6 +1,5 @@
 using System;
 using Kitty.Analytics;
-using Kitty.Models;
 using Kitty.Social.Clans;
 using gs.data;
 using gs.clan;

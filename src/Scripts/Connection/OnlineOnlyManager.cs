@@ -2,18 +2,14 @@ using gs;
 using gs.state;
 
 using Core;
-using Core.AnalyticsServices;
 using Core.AsyncTasks;
 
-using Kitty.ABTest;
 using Kitty.AsyncTasks;
 using Kitty.Analytics;
 using Kitty.CustomerCare;
 using Kitty.GameStates;
 using Kitty.Managers;
-using Kitty.Schedulers;
 using Kitty.State;
-using Kitty.Unity;
 using Kitty.UI.Errors;
 
 using UnityEngine;

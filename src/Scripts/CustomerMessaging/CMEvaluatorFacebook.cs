@@ -1,4 +1,3 @@
-using Core.Logging;
 using gs.data;
 using Kitty.DataModel;
 using Kitty.Tracking;

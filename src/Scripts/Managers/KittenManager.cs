@@ -36,7 +36,7 @@ namespace Kitty.Managers
             { KittenType.Harvestable, typeof(HarvestableKittenModel) },
         };
 
-        static Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
+        static Logger logger = gs.LoggerFactory.GetLogger<DefaultLogger>();
 
         #region IDisposableView
 

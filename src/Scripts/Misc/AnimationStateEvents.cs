@@ -1,5 +1,5 @@
 using Core;
-using Core.Eventing;
+using gs;
 using gs.log;
 using UnityEngine;
 

@@ -42,7 +42,7 @@ namespace Kitty.Managers
 
         public static void Init()
         {
-            Kitty.Core.Profiling.SessionProfiler.RecordSample(BootController.BootProfileString);
+            Core.Profiling.SessionProfiler.RecordSample(BootController.BootProfileString);
 
             // find and register cameras by type in our world map
             foreach (string key in CameraTypeMap.Keys)
@@ -64,7 +64,7 @@ namespace Kitty.Managers
             // default to world camera
             SwitchActiveCamera(CAMERA_ID_WORLD);
 
-            Kitty.Core.Profiling.SessionProfiler.RecordSample(BootController.BootProfileString);
+            Core.Profiling.SessionProfiler.RecordSample(BootController.BootProfileString);
         }
 
         public static void Dispose()

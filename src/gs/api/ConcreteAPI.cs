@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using gs.asyncop;
+using gs.chat;
+using gs.clan;
 using gs.configuration;
 using gs.connection;
 using gs.data;
 using gs.di;
+using gs.inbox;
+using gs.quest;
 using gs.state;
 using gs.store;
 
@@ -11,7 +16,8 @@ namespace gs.api
 {
     /// <summary>
     /// The Client that GS.Init builds. Its parts come from the injector: the Store (ids), the Configuration
-    /// (Config), the StateManager (State, Update and the state events) and the Connection (connection events).
+    /// (Config), the StateManager (State, Update and the state events) and the Connection (connection events); the
+    /// ClanManager, ChatManager, QuestManager, IdentityManager, Inbox and CRM services are handed out as they are.
     /// The ids are kept in the store under "gs.api.ConcreteAPI" as {"clientId": ..., "socialId": ...}.
     /// </summary>
     public class ConcreteAPI : Client, IDisposable
@@ -25,6 +31,7 @@ namespace gs.api
         private readonly Configuration configuration;
         private readonly StateManager stateManager;
         private readonly Connection connection;
+        private readonly AsyncOpManager asyncOps;
         private readonly IDictionary<string, object> ids;
 
         public ConcreteAPI(DefaultInjector injector)
@@ -34,6 +41,13 @@ namespace gs.api
             configuration = Require(injector.GetService<Configuration>(), "gs.configuration.Configuration");
             stateManager = Require(injector.GetService<StateManager>(), "gs.state.StateManager");
             connection = Require(injector.GetService<Connection>(), "gs.connection.Connection");
+            asyncOps = Require(injector.GetService<AsyncOpManager>(), "gs.asyncop.AsyncOpManager");
+            ClanManager = Require(injector.GetService<ClanManager>(), "gs.clan.ClanManager");
+            ChatManager = Require(injector.GetService<ChatManager>(), "gs.chat.ChatManager");
+            QuestManager = Require(injector.GetService<QuestManager>(), "gs.quest.QuestManager");
+            inbox = Require(injector.GetService<Inbox>(), "gs.inbox.Inbox");
+            CRM = injector.GetService<gs.crm.CRMClient>();
+            IdentityManager = Require(injector.GetService<gs.identity.IdentityManager>(), "gs.identity.IdentityManager");
 
             ids = store.Get(STORE_KEY) as IDictionary<string, object> ?? new Dictionary<string, object>();
             if (string.IsNullOrEmpty(Data.Opt<string>(ids, CLIENT_ID_KEY, null)))
@@ -46,6 +60,18 @@ namespace gs.api
         public IDictionary<string, object> Config { get { return configuration.data; } }
 
         public IDictionary<string, object> State { get { return stateManager.State; } }
+
+        public gs.crm.CRMClient CRM { get; private set; }
+
+        public ClanManager ClanManager { get; private set; }
+
+        public ChatManager ChatManager { get; private set; }
+
+        public QuestManager QuestManager { get; private set; }
+
+        public gs.identity.IdentityManager IdentityManager { get; private set; }
+
+        public Inbox inbox { get; private set; }
 
         public string ClientId { get { return Data.Opt<string>(ids, CLIENT_ID_KEY, null); } }
 
@@ -74,6 +100,11 @@ namespace gs.api
         public void Update()
         {
             stateManager.Update();
+        }
+
+        public void SendAsyncOp(string name, IDictionary<string, object> request, Action<IDictionary<string, object>> onResponse, Action<APIError> onError)
+        {
+            asyncOps.Send(name, request, onResponse, onError);
         }
 
         public event EventHandler OnStateChange

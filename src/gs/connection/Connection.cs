@@ -6,8 +6,8 @@ namespace gs.connection
 {
     /// <summary>
     /// The link to the game server at the descriptor's "http.url". With no url the client is offline and the
-    /// connection is never available. The transport that talks to the server comes with the online issue; it
-    /// reports what it finds through SetAvailable.
+    /// connection is never available. ServerLink talks to the server and reports whether it
+    /// answered through Report.
     /// </summary>
     public class Connection
     {
@@ -22,6 +22,12 @@ namespace gs.connection
         public string Url { get; private set; }
 
         public bool Available { get; private set; }
+
+        /// <summary>Whether the server answered the last request (ServerLink reports it on the frame-update thread).</summary>
+        public void Report(bool available)
+        {
+            SetAvailable(available);
+        }
 
         protected void SetAvailable(bool available)
         {

@@ -8,13 +8,24 @@ using gs.system;
 namespace gs.state
 {
     /// <summary>
-    /// A device state manager whose state comes from the server when the client connects: Bootstrap gets the
-    /// user's state. Sending the state back to the server (a delta, or the whole state when sendFullUpdate is set)
-    /// belongs to the server transport of the online issue; until then a request only commits the state on the
-    /// device, as DeviceStateManager does.
+    /// A device state manager whose state is kept by the game server too. The Bootstrap (gs.bootstrap.ServerBootstrap)
+    /// attaches the server (AttachServer, with the version of the user's state there) and hands over the user's
+    /// state (Bootstrap). From then on every request (each sync point that found a change, see DeviceStateManager)
+    /// also sends the server what changed since the state it last took, as a delta (see gs.data.Data.ApplyDelta),
+    /// or the whole state (the delta [["", state]]) when sendFullUpdate is set:
+    ///   sync {"v": the version the delta applies to, "delta": [...]} -> {"r": {"v": the new version}}
+    /// One sync is on its way at a time; changes made meanwhile go with the next one. The server refuses a delta
+    /// made against another version than its own ({"error": {"error": 409}}: the state was changed from another
+    /// device): OnStateException is raised with StateExceptionCodes.STATE_BRANCHING. When it cannot apply a delta
+    /// ({"error": {"error": 422}}) it wants the whole state: OnStateFullUpdateRequested is raised and the whole
+    /// state is sent. When the server cannot be reached the changes are sent with the next request.
+    /// Without a server (not bootstrapped) a request only commits the state on the device.
     /// </summary>
     public class BootstrappableDeviceStateManager : DeviceStateManager
     {
+        public const int STATE_BRANCHING = 409;
+        public const int FULL_UPDATE_REQUIRED = 422;
+
         private static readonly Logger logger = LoggerFactory.GetLogger<BootstrappableDeviceStateManager>();
 
         protected readonly Connection connection;
@@ -22,28 +33,181 @@ namespace gs.state
         /// <summary>Set when the next request must carry the whole state rather than a delta.</summary>
         protected bool sendFullUpdate;
 
+        private ServerLink server;
+        private IDictionary<string, object> syncedState;
+        private long syncedVersion;
+        private bool syncing;
+        private bool syncAgain;
+
         public BootstrappableDeviceStateManager(Connection conn, SystemServices sys, gs.environment.Environment env, DeviceOnlyPersistence pers)
             : base(sys, env, pers)
         {
             this.connection = conn;
         }
 
+        /// <summary>The version of the state the server holds, as far as this client knows.</summary>
+        public long SyncedVersion
+        {
+            get { return syncedVersion; }
+        }
+
+        /// <summary>True while a sync is on its way or changes wait to be sent.</summary>
+        public bool SyncPending
+        {
+            get { return syncing || (server != null && (sendFullUpdate || Delta().Count > 0)); }
+        }
+
+        /// <summary>Links the state to the server, whose copy has version (called by the bootstrap before Bootstrap).</summary>
+        public void AttachServer(ServerLink link, long version)
+        {
+            server = link;
+            syncedVersion = version;
+            syncedState = new Dictionary<string, object>();
+        }
+
         /// <summary>
         /// Takes the user's state from bsParams "u" (a map): it replaces the state, is saved, and OnStateChange is
-        /// raised. Without a map under "u" the device's state is kept.
+        /// raised. Without a map under "u" (a new user) the device's state is kept and all of it is sent to the server.
         /// </summary>
         public virtual void Bootstrap(IDictionary<string, object> bsParams)
         {
             IDictionary<string, object> userState = Data.Opt<IDictionary<string, object>>(bsParams, "u", null);
             if (userState == null)
             {
-                logger.Warn("Bootstrap without a user state; keeping the device's state");
+                logger.Info("Bootstrap without a user state; the device's state goes to the server");
+                sendFullUpdate = true;
+                ScheduleRequest(0);
                 return;
             }
             State = userState;
+            if (!sendFullUpdate)
+            {
+                syncedState = Data.Clone(userState);
+            }
             PersistenceFlush(true);
             ScheduleRequest(0);
             RaiseStateChange();
+        }
+
+        /// <summary>Commits the state on the device and, when attached to a server, sends it what changed.</summary>
+        protected override void SendRequest()
+        {
+            base.SendRequest();
+            if (server == null || State == null)
+            {
+                return;
+            }
+            if (syncing)
+            {
+                syncAgain = true;
+                return;
+            }
+            IList<object> delta = sendFullUpdate ? Data.Arr(Data.Arr("", Data.Clone(State))) : Delta();
+            if (delta.Count == 0)
+            {
+                return;
+            }
+            IDictionary<string, object> sent = Data.Clone(State);
+            bool full = sendFullUpdate;
+            syncing = true;
+            server.PostAsync("sync", Data.Obj("v", syncedVersion, "delta", delta), true, 0,
+                reply => OnSynced(reply, sent, full),
+                error =>
+                {
+                    logger.Warn("State sync failed: {0}; the changes go with the next request", error.Message);
+                    syncing = false;
+                    syncAgain = false;
+                },
+                true);
+        }
+
+        private void OnSynced(IDictionary<string, object> reply, IDictionary<string, object> sent, bool full)
+        {
+            syncing = false;
+            int code = Data.Opt<int>(reply, "error.error", 0);
+            if (code == 0 && Data.Has(reply, "r.v"))
+            {
+                syncedVersion = Data.Get<long>(reply, "r.v");
+                syncedState = sent;
+                if (full)
+                {
+                    sendFullUpdate = false;
+                }
+            }
+            else if (code == FULL_UPDATE_REQUIRED)
+            {
+                logger.Warn("The server wants the whole state: {0}", Data.Opt<string>(reply, "error.msg", ""));
+                sendFullUpdate = true;
+                syncAgain = true;
+                RaiseFullUpdateRequested();
+            }
+            else
+            {
+                logger.Error("The server refused the state: {0}", JSON.Stringify(Data.Opt<object>(reply, "error", null)));
+                syncAgain = false;
+                RaiseStateException(new StateExceptionArgs(code == STATE_BRANCHING ? StateExceptionCodes.STATE_BRANCHING : code,
+                    Data.Opt<string>(reply, "error.msg", "state sync refused")));
+                return;
+            }
+            if (syncAgain)
+            {
+                syncAgain = false;
+                ScheduleRequest(0);
+            }
+        }
+
+        /// <summary>What changed since the state the server last took.</summary>
+        private IList<object> Delta()
+        {
+            List<object> delta = new List<object>();
+            Diff(syncedState, State, string.Empty, delta);
+            return delta;
+        }
+
+        /// <summary>Adds to delta the changes that turn map from into map to; path is their place in the state.</summary>
+        private static void Diff(IDictionary<string, object> from, IDictionary<string, object> to, string path, List<object> delta)
+        {
+            foreach (KeyValuePair<string, object> kvp in from)
+            {
+                if (!to.ContainsKey(kvp.Key) || to[kvp.Key] == null)
+                {
+                    if (kvp.Value != null)
+                    {
+                        delta.Add(Data.Arr(path + kvp.Key));
+                    }
+                }
+            }
+            foreach (KeyValuePair<string, object> kvp in to)
+            {
+                if (kvp.Value == null)
+                {
+                    continue;
+                }
+                object old;
+                from.TryGetValue(kvp.Key, out old);
+                IDictionary<string, object> oldMap = old as IDictionary<string, object>;
+                IDictionary<string, object> newMap = kvp.Value as IDictionary<string, object>;
+                if (oldMap != null && newMap != null && kvp.Key.IndexOf('.') < 0 && kvp.Key.Length > 0)
+                {
+                    Diff(oldMap, newMap, path + kvp.Key + ".", delta);
+                }
+                else if (kvp.Key.IndexOf('.') >= 0 || kvp.Key.Length == 0)
+                {
+                    // a key that a dotted path cannot name: send its whole parent instead
+                    if (path.Length == 0)
+                    {
+                        delta.Clear();
+                        delta.Add(Data.Arr("", Data.Clone(to)));
+                        return;
+                    }
+                    delta.Add(Data.Arr(path.Substring(0, path.Length - 1), Data.Clone(to)));
+                    return;
+                }
+                else if (JSON.Stringify(old) != JSON.Stringify(kvp.Value))
+                {
+                    delta.Add(Data.Arr(path + kvp.Key, Data.Clone(kvp.Value)));
+                }
+            }
         }
     }
 }

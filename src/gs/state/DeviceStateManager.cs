@@ -149,6 +149,25 @@ namespace gs.state
             }
         }
 
+        /// <summary>Raises OnStateException with args (a StateExceptionArgs).</summary>
+        protected void RaiseStateException(StateExceptionArgs args)
+        {
+            EventHandler handler = OnStateException;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
+        }
+
+        protected void RaiseFullUpdateRequested()
+        {
+            EventHandler handler = OnStateFullUpdateRequested;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+
         private void Tick(long elapsed)
         {
             if (stateChangePending)

@@ -146,6 +146,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Whether this transform is parent or lies below it (a transform counts as its own child).</summary>
+        public bool IsChildOf(Transform parent)
+        {
+            for (Transform t = this; t != null; t = t.m_Parent)
+            {
+                if (t == parent)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public int childCount
         {
             get { return m_Children.Count; }

@@ -3,12 +3,10 @@ using System.Linq;
 using gs.log;
 using gs;
 using Kitty.Tracking;
-using Kitty.Core;
-using Kitty.Core.Unity;
+using Core;
 using Kitty.DataModel;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Buildings;
-using Kitty.ScriptableObjects;
 using Kitty.Managers;
 using UnityEngine;
 
@@ -20,7 +18,7 @@ namespace Kitty.Characters
         public const string DESTROYED_CHARACTERS_KEY = "destroyedCharacters";
         public const string CHARACTER_ROOT_TRANSFORM = "Characters";
 
-        private static gs.log.Logger logger = LoggerFactory.GetLogger<DefaultLogger>();
+        private static gs.log.Logger logger = LoggerFactory.GetLogger<Kitty.Utils.DefaultLogger>();
         private static IDictionary<string, object> stateData;
         private static IList<object> destroyedCharacters;
 

@@ -1,4 +1,3 @@
-using gs.core;
 using Kitty.Managers;
 
 namespace Kitty.Command

@@ -1,5 +1,4 @@
 using System;
-using gs.core;
 using gs.quest;
 using Kitty.Managers;
 using Kitty.GameStates.World;

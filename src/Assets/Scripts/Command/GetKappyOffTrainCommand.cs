@@ -1,6 +1,4 @@
-using gs.core;
 using Kitty.Characters;
-using Kitty.GameStates.TimeTravel.Actors;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;

@@ -1,5 +1,4 @@
 using Core;
-using Kitty.GameStates.Launch;
 
 namespace Kitty.Command
 {

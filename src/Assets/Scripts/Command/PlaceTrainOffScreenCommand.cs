@@ -1,5 +1,3 @@
-using gs.core;
-using Kitty.GameStates.TimeTravel.Actors;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;

@@ -1,8 +1,7 @@
 using Core;
-using gs.core;
+using Core.Utils;
 using Kitty.Characters;
-using Kitty.GameStates.Launch;
-using Kitty.GameStates.TimeTravel.Actors;
+using Kitty.DataModel;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;

@@ -1,5 +1,4 @@
 using Kitty.GameStates.World;
-using gs.core;
 
 namespace Kitty.Command
 {

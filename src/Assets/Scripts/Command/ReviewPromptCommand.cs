@@ -1,4 +1,3 @@
-using Kitty.Poll;
 
 namespace Kitty.Command
 {

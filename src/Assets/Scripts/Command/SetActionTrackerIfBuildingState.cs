@@ -1,4 +1,3 @@
-using gs.core;
 using gs.data;
 using Kitty.Managers;
 using Kitty.Tracking;
@@ -27,21 +26,21 @@ namespace Kitty.Command
       base.AutoRunStatePatrol();
 
       // Read in the passed in params
-      string buildingModelPath = Data.Opt<string>(data, BUILDING_MODEL_PATH_KEY);
+      string buildingModelPath = gs.data.Data.Opt<string>(data, BUILDING_MODEL_PATH_KEY);
       if (string.IsNullOrEmpty(buildingModelPath))
       {
         logger.Error("Data missing building model path");
         return;
       }
 
-      string buildingState = Data.Opt<string>(data, BUILDING_STATE_KEY);
+      string buildingState = gs.data.Data.Opt<string>(data, BUILDING_STATE_KEY);
       if (string.IsNullOrEmpty(buildingState))
       {
         logger.Error("Data missing target building state");
         return;
       }
 
-      string trackingPath = Data.Opt<string>(data, BUILDING_TRACKING_PATH_KEY);
+      string trackingPath = gs.data.Data.Opt<string>(data, BUILDING_TRACKING_PATH_KEY);
       if (string.IsNullOrEmpty(trackingPath))
       {
         logger.Error("Data missing tracking path");
@@ -49,14 +48,14 @@ namespace Kitty.Command
       }
 
       // Get the building to check the live state
-      Dictionary<string, object> buildingData = Data.Opt(KittyDataManager.State, buildingModelPath, (Dictionary<string, object>)null);
+      Dictionary<string, object> buildingData = gs.data.Data.Opt(KittyDataManager.State, buildingModelPath, (Dictionary<string, object>)null);
       if (buildingData == null)
       {
         logger.Warn("Missing building model");
         return;
       }
 
-      string liveBuildingState = Data.Opt<string>(buildingData, "building.buildingstate");
+      string liveBuildingState = gs.data.Data.Opt<string>(buildingData, "building.buildingstate");
       if (string.IsNullOrEmpty(liveBuildingState))
       {
         logger.Warn("Missing building state");

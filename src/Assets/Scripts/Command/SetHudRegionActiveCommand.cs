@@ -1,4 +1,3 @@
-using gs.core;
 using Kitty.GameStates.World;
 
 namespace Kitty.Command

@@ -1,5 +1,4 @@
 using Core;
-using gs.core;
 using gs.data;
 using Kitty.Characters;
 using Kitty.GameStates.World;

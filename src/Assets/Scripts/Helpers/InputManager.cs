@@ -25,6 +25,8 @@ namespace Core
             UICamera.fallThrough = this.gameObject;
         }
 
+        public enum TouchType { Touch1, Touch2Scale, Touch3MoveComanders }
+
         public class InputEventInfo
         {
             public InputEvents EventType;

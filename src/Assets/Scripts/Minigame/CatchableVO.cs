@@ -1,6 +1,5 @@
 using UnityEngine;
 using Kitty.DataModel;
-using Kitty.Item;
 
 namespace Kitty.ScrollGame
 {

@@ -7,7 +7,6 @@ using Core.Util;
 using System.Linq;
 using Kitty.DataModel;
 using Kitty.Managers;
-using Kitty.Item;
 
 namespace Kitty.ScrollGame
 {

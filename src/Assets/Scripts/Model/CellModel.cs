@@ -150,7 +150,7 @@ namespace Kitty.DataModel
             int flags;
             this.Flags = (CellFlags)(TryGetConfigProperty<int>(FLAGS_KEY, out flags, true)
                 ? flags
-                : (int)CellFlags.DefaultFlags);
+                : (int)DefaultFlags);
             this.TryGetConfigProperty(REGION_KEY, out cachedRegionId, true);
             TryGetStateProperty<string>(CELL_TYPE_KEY, out cachedCellTypeId, true);
             if (cachedCellTypeId == null)

@@ -84,7 +84,7 @@ namespace Kitty.Utils
                 Grid grid = raycastHit.transform.GetComponent<Grid>();
                 if (grid != null)
                 {
-                    return grid.GetCellAtWorldPosition(raycastHit.point);
+                    return grid.GetCellAtWorldPosition(raycastHit.point) as Cell;
                 }
             }
 

@@ -5,6 +5,7 @@ using Kitty.Managers;
 using Kitty.DebugConsole;
 
 using gs;
+using gs.tween;
 
 namespace Kitty.GameStates.World
 {

@@ -10,7 +10,6 @@ using Kitty.GameStates.World.Buildings;
 using Kitty.GameStates.World.UI;
 using Kitty.GameStates.World.Actions;
 using Kitty.GameStates.World.UI.Sales;
-using Kitty.GameStates.World.Maps;
 using Kitty.GameStates.WorldViewer.UI;
 using Kitty.GameStates.WorldViewer.Events;
 using Kitty.DataModel;
@@ -1131,7 +1130,7 @@ namespace Kitty
                         {
                             this.socialVH = AssetManager.Instance.Instantiate<UnityEngine.GameObject>("SocialHubContainerSmall").GetComponent<SocialVH>();
                             this.socialVH.transform.SetParent(transform, false);
-                            this.socialVH.Init();
+                            this.socialVH.Init(null);
                         }
                         else
                         {
@@ -1452,7 +1451,7 @@ namespace Kitty
                                         unloadAndDestroy();
                                         if (onComplete != null) onComplete();
                                     },
-                                    availableContexts.First(context => context.Type == AdType.RewardedVideo));
+                                    availableContexts.First(context => context.Type == AdType.RewardedVideo).PlacementId);
                             },
                             success =>
                             {

@@ -2,8 +2,11 @@ using UnityEngine;
 
 namespace Core.Utils
 {
-	public class Marker : MonoBehaviour
+	public class Marker : MonoBehaviour, Kitty.GameStates.World.IMarker
 	{
+		public string Id { get { return name; } }
+		public Transform Transform { get { return transform; } }
+
 		public enum Types
 		{
 			Cube,

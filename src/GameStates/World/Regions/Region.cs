@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Kitty.DataModel;
 using Kitty.DataModel.Terrain;
-using Kitty.GameStates.World.Teasers;
 using UnityEngine;
 
 namespace Kitty.GameStates.World.Regions {

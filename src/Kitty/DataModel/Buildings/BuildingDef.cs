@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Core;
 using gs.data;
 
 namespace Kitty.DataModel.Buildings
@@ -63,7 +64,10 @@ namespace Kitty.DataModel.Buildings
             TryGetConfigProperty(GROUP_ID_KEY, out cachedGroupId, true);
             TryGetConfigProperty(BUILDING_TYPE_KEY, out cachedBuildingType, true);
             TryGetConfigProperty(DEBRIS_CLEARER_ID_KEY, out cachedDebrisClearerId, true);
-            TryGetConfigProperty(BUILD_TIME_REQUIREMENT_KEY, out cachedBuildTimeRequirement, true);
+            object buildTime = Data.Opt(config, BUILD_TIME_REQUIREMENT_KEY);
+            cachedBuildTimeRequirement = buildTime is string
+                ? TimeUtils.FormattedTimeToSeconds((string)buildTime)
+                : Data.Opt<long>(config, BUILD_TIME_REQUIREMENT_KEY, 0L);
             TryGetConfigProperty(REPLACEMENT_BUILDING_ID_KEY, out cachedReplacementBuildingId, true);
             TryGetConfigProperty(CONSTRUCTION_XP_GRANTED_KEY, out cachedConstructionXpGranted, true);
             TryGetConfigProperty(REQUIRED_LEVEL_KEY, out cachedRequiredLevel, true);
@@ -97,7 +101,7 @@ namespace Kitty.DataModel.Buildings
             get { return cachedDebrisClearerId; }
         }
 
-        /// <summary>Construction (and repair) time in seconds; 0 builds at once.</summary>
+        /// <summary>Construction (and repair) time in seconds (config: seconds or a time such as "1h30m"); 0 builds at once.</summary>
         public long BuildTimeRequirement
         {
             get { return cachedBuildTimeRequirement; }

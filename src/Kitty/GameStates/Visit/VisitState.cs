@@ -184,7 +184,7 @@ namespace Kitty.GameStates.Visit
 			switch (e)
 			{
 				case "EnterWorldStateTransition.TRANSITION_FINISHED_EVENT":
-					actionStateMachine.ChangeState(new VisitIdleAction(), overrideSameState: true);
+					actionStateMachine.ChangeState(new VisitIdleAction(), clearStack: true);
 					actionStateMachine.PushState(new VisitIntroAction());
 					break;
 				case "exit_visit_event":
@@ -330,7 +330,7 @@ namespace Kitty.GameStates.Visit
 							continue;
 						}
 						train.Dispose();
-						train.Init(trainModel, isNewPurchase: false);
+						train.Init(trainModel, newTrain: false);
 					}
 					// On the other hand, if it's still arriving, simply change the cargo for that train car,
 					// if it hasn't been filled yet
@@ -498,7 +498,7 @@ namespace Kitty.GameStates.Visit
 
 		private void OnSocialHelpRequestCompleted()
 		{
-			ActionTracker.Track("totalneighborshelped", trackTotal: true);
+			ActionTracker.Track("totalneighborshelped");
 		}
 
 		public bool IsSocialHelpUnlocked(string helpType)
@@ -618,7 +618,7 @@ namespace Kitty.GameStates.Visit
 				return VisitUI.Friendability.None;
 			}
 			return allFriends.Any(friend => friend.UserId == player.UserId)
-				? VisitUI.Friendability.CantAddFriend
+				? VisitUI.Friendability.Unfriendable
 				: VisitUI.Friendability.Friendable;
 		}
 

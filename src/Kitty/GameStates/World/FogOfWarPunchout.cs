@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Kitty.DataModel;
-using Kitty.DataModel.Placeable;
 using Kitty.Utils;
 using UnityEngine;
 

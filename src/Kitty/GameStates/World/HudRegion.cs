@@ -1,6 +1,5 @@
 using UnityEngine;
 using Kitty.UI;
-using Kitty.Managers.Audio;
 
 namespace Kitty.GameStates.World
 {

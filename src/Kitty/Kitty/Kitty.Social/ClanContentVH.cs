@@ -256,7 +256,7 @@ namespace Kitty.Social
                 alreadyJoinRequested = ClanDataManager.HasCooldownToJoin(clan.id);
             }
 
-            this.joinClanButton.gameObject.SetActive(clan.joinPermission != gs.clan.JoinPermission.approved);
+            this.joinClanButton.gameObject.SetActive(clan.joinPermission != gs.clan.JoinPermission.RESTRICTED);
             this.joinClanButton.enabled = !alreadyJoinRequested;
 
             if (alreadyJoinRequested)

@@ -39,7 +39,7 @@ namespace Kitty.Command
 				return;
 			}
 
-			var activeQuests = KittyQuestManager.GetQuestsInStates((int)BaseQuestDef.QuestState.Active);
+			var activeQuests = KittyQuestManager.GetQuestsInState((int)QuestState.QuestStarted);
 
 			foreach (var questId in activeQuests)
 			{

@@ -10,7 +10,7 @@ namespace Kitty.Command
 		
 		public override void Start() 
 		{
-			WorldState worldState = gs.data.Data.Get<WorldModel>(Data, "world-model").State;
+			var worldState = gs.data.Data.Get<WorldModel>(Data, "world-model").State;
 			CharacterManager.MigrateDestroyedCharacters(worldState);
 			Complete();
 		}

@@ -12,7 +12,7 @@ namespace Kitty.Command
 		{
 			// Give the RegionManager the appropriate worldState
 			// in order to query it for initialized regions 
-			WorldState worldState = gs.data.Data.Get<WorldModel>(Data, "world-model").State;
+			var worldState = gs.data.Data.Get<WorldModel>(Data, "world-model").State;
 			RegionManager.MigrateInvalidUnlockedRegions(worldState);
 
 			Complete();

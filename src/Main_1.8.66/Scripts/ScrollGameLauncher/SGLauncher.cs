@@ -8,7 +8,6 @@ using Core.AssetManager;
 using UnityEngine;
 using Kitty.Managers;
 using gs.data;
-using gs.exceptions;
 using Kitty.GameStates.World.UI.Buildings;
 using UnityEngine.SceneManagement;
 

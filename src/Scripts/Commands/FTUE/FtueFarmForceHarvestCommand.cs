@@ -3,7 +3,6 @@ using UnityEngine;
 using gs;
 using System;
 using gs.util;
-using Kitty.SplineAnimation;
 using System.Collections.Generic;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;

@@ -3,7 +3,6 @@ using UnityEngine;
 using gs;
 using System;
 using gs.util;
-using Kitty.SplineAnimation;
 using System.Collections.Generic;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;
@@ -221,7 +220,7 @@ namespace Kitty.Command
             //If target is a plot
             var plot = farmBuilding.GetPlotById(splinePoint.Id);
 
-            if (plot != null && plot.PlotVisualState == FarmPlot.PlotVisualStates.Default)
+            if (plot != null && plot.PlotVisualState == FarmPlot.PlotVisualStates.Empty)
             {   
                 //Show the planting preview of the target crop on the plot
                 plot.Visual.ChangeState(goodDefToPlant.Id, FarmPlot.StateToStringMap[FarmPlot.PlotVisualStates.PlantingTutorial]);

@@ -5,10 +5,8 @@ using gs;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;
 using Kitty.Tracking;
-using Kitty.SplineAnimation;
 using Kitty.GameStates.World.Actions;
 using Kitty.DataModel;
-using Kitty.Narrative.DialogActions;
 using System.Collections.Generic;
 
 namespace Kitty.Command

@@ -2,12 +2,10 @@ using System;
 using gs;
 using Kitty.GameStates.World.Buildings;
 using Core;
-using Kitty.UI.SpeechBubble;
 using Kitty.UI;
 using Kitty.Managers;
 using UnityEngine;
 using gs.data;
-using Kitty.Narrative.DialogActions;
 using System.Collections.Generic;
 using Kitty.DataModel.Buildings;
 

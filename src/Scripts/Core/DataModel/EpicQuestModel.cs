@@ -13,6 +13,13 @@ namespace Kitty.DataModel
 	/// </summary>
 	public class EpicQuestModel : BaseQuestModel
 	{
+		// The epic quest's State before it is started (the quest phases locked and available)
+		public static class EpicQuestState
+		{
+			public const int Locked = (int)QuestState.Locked;
+			public const int Unlocked = (int)QuestState.Unlockable;
+		}
+
 		// Models of the sub quest chains
 		private SubQuestChainModel[] subQuestChains;
 

@@ -2,7 +2,6 @@ using Core;
 using Core.AssetManager;
 using Kitty.AI;
 using Kitty.Characters;
-using Kitty.Collections;
 using Kitty.DataModel;
 using Kitty.GameStates.World.Actions;
 using Kitty.Managers;

@@ -72,7 +72,7 @@ namespace Kitty.Managers
 
             foreach (var tooltipAssetMapping in TooltipTypeToAssetIdMap)
             {
-                BaseTooltip tooltip = AssetManager.AssetManager.Instance.Instantiate<GameObject>(tooltipAssetMapping.Value).GetComponent<BaseTooltip>();
+                BaseTooltip tooltip = Core.AssetManager.AssetManager.Instance.Instantiate<GameObject>(tooltipAssetMapping.Value).GetComponent<BaseTooltip>();
                 tooltip.transform.SetParent(KittyGameStateController.Instance.OverlayContainer, false);
                 tooltip.gameObject.SetActive(false);
                 tooltipTypeToAssetMap[tooltipAssetMapping.Key] = tooltip;

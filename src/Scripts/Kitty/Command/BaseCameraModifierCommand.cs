@@ -1,6 +1,5 @@
 using gs;
-using gs.core;
-using Kitty.Core;
+using Core;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;

@@ -149,7 +149,7 @@ namespace Kitty.Command {
 			return sprite;
 		}
 
-		protected Vector3 GetRelativeUIPoint (Transform relativeToTransform, Vector3 point, bool pointInWorldSpace) {
+		protected Vector3 GetRelativeUIPoint (Transform relativeToTransform, Vector3 point, bool pointInWorldSpace = false) {
 			Vector3 relPoint = NGUIMath.WorldToLocalPoint (point, (pointInWorldSpace) ? CameraManager.ActiveCamera.Camera : KittyUICamera.ActiveInstance, KittyUICamera.ActiveInstance, relativeToTransform);
 			relPoint.z = 0.0f;
 			return relPoint;

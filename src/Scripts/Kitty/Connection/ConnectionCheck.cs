@@ -129,7 +129,7 @@ namespace Kitty.Connection
 
         public override void StartTask()
         {
-            currentOpTask = new NamedAsyncOpTask("Ping", (Dictionary<string, object>)data.Data.Obj(MESSAGE_PATH, VERIFIED_MSG));
+            currentOpTask = new NamedAsyncOpTask("Ping", (Dictionary<string, object>)gs.data.Data.Obj(MESSAGE_PATH, VERIFIED_MSG));
             currentOpTask.OperationSucceeded += OnOpSuccess;
             currentOpTask.OperationFailed += OnOpFailure;
 
@@ -150,7 +150,7 @@ namespace Kitty.Connection
         private void OnOpSuccess(IDictionary<string, object> res)
         {
             if ((res != null)
-                 && (data.Data.Opt<string>(res, MESSAGE_PATH, null) == VERIFIED_MSG))
+                 && (gs.data.Data.Opt<string>(res, MESSAGE_PATH, null) == VERIFIED_MSG))
             {
                 Complete();
             }
@@ -215,7 +215,7 @@ namespace Kitty.Connection
 
             try
             {
-                status = contents != null && IsUp(data.JSON.Parse(contents));
+                status = contents != null && IsUp(gs.data.JSON.Parse(contents));
             }
             catch (Exception ex)
             {
@@ -236,8 +236,8 @@ namespace Kitty.Connection
 
         private bool IsUp(object descriptor)
         {
-            long startTime = data.Data.Opt<long>(descriptor, "android." + DOWN_WINDOW_START_PATH, 0L);
-            long endTime = data.Data.Opt<long>(descriptor, "android." + DOWN_WINDOW_END_PATH, 0L);
+            long startTime = gs.data.Data.Opt<long>(descriptor, "android." + DOWN_WINDOW_START_PATH, 0L);
+            long endTime = gs.data.Data.Opt<long>(descriptor, "android." + DOWN_WINDOW_END_PATH, 0L);
             long currTimestamp = Managers.ServerTimestampManager.NowTimestamp;
 
             bool timeRestricted = startTime != 0L || endTime != 0L;
@@ -245,9 +245,9 @@ namespace Kitty.Connection
                                          (endTime == 0L || currTimestamp <= endTime);
 
             Versioning.BundleVersion minVersion = Versioning.BundleVersion.Parse(
-                data.Data.Opt<string>(descriptor, "android." + DOWN_WINDOW_MIN_VERSION_PATH, null), false);
+                gs.data.Data.Opt<string>(descriptor, "android." + DOWN_WINDOW_MIN_VERSION_PATH, null), false);
             Versioning.BundleVersion maxVersion = Versioning.BundleVersion.Parse(
-                data.Data.Opt<string>(descriptor, "android." + DOWN_WINDOW_MAX_VERSION_PATH, null), false);
+                gs.data.Data.Opt<string>(descriptor, "android." + DOWN_WINDOW_MAX_VERSION_PATH, null), false);
             Versioning.BundleVersion currentVersion = CurrentVersion;
 
             bool versionRestricted = currentVersion != null && (minVersion != null || maxVersion != null);
@@ -261,7 +261,7 @@ namespace Kitty.Connection
                 return false; 
             }
 
-            return data.Data.Opt<bool>(descriptor, "android." + STATUS_PATH, false);
+            return gs.data.Data.Opt<bool>(descriptor, "android." + STATUS_PATH, false);
         }
     }
 }

@@ -36,8 +36,8 @@ namespace Kitty.Connection
             var api = GS.GetAPI();
             if (api != null){
                 //Get timeout value from the config
-                timeout = data.Data.Opt<float>(api.Config, DEFAULT_TIMEOUT_KEY, DEFAULT_TIMEOUT);
-                progressTimeout = data.Data.Opt<float>(api.Config, DEFAULT_PROGRESS_TIMEOUT_KEY, DEFAULT_PROGRESS_TIMEOUT);
+                timeout = gs.data.Data.Opt<float>(api.Config, DEFAULT_TIMEOUT_KEY, DEFAULT_TIMEOUT);
+                progressTimeout = gs.data.Data.Opt<float>(api.Config, DEFAULT_PROGRESS_TIMEOUT_KEY, DEFAULT_PROGRESS_TIMEOUT);
             }else{
                 timeout = DEFAULT_TIMEOUT;
                 progressTimeout = DEFAULT_PROGRESS_TIMEOUT;

@@ -273,7 +273,7 @@ namespace Kitty.Social.Chat
                 return;
             }
 
-            GameObject entryTooltipObj = AssetManager.Instance.Instantiate("ClanChatEntryTooltip");
+            GameObject entryTooltipObj = AssetManager.Instance.Instantiate<GameObject>("ClanChatEntryTooltip");
             if (entryTooltipObj == null)
             {
                 return;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Kitty.Core;
-using Kitty.Core.JSON;
+using Core;
+using Core.JSON;
 using Kitty.Managers;
 
 namespace Kitty.Social.Competitions {

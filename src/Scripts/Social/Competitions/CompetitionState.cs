@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Kitty.Core;
-using Kitty.Core.JSON;
+using Core;
+using Core.JSON;
 using Kitty.DataModel;
 using Kitty.Managers;
 using gs.data;
@@ -80,7 +80,7 @@ namespace Kitty.Social.Competitions {
                 throw new ArgumentException("data is not a map", "data");
 
             this.data = data;
-            this.fetchTs = GSUtils.Opt<long, DateTime>(data, FETCH_TS_PATH, Kitty.Core.DateUtils.FromTimestampMS);
+            this.fetchTs = GSUtils.Opt<long, DateTime>(data, FETCH_TS_PATH, Core.DateUtils.FromTimestampMS);
 
             this.taskProgressAnchor = Data.Opt<int>(data, TASK_PROGRESS_ANCHOR_PATH, 0);
             this.taskHelpAcknowledged = Data.Opt<bool>(data, TASK_HELP_ACKNOWLEDGED_PATH, false);
@@ -131,7 +131,7 @@ namespace Kitty.Social.Competitions {
             get { return cachedData; }
             set {
                 cachedData = value;
-                GSUtils.Set(data, CACHED_DATA_PATH, cachedData.ToMapOrNull(), Kitty.Core.DictionaryUtils.IsNullOrEmpty);
+                GSUtils.Set(data, CACHED_DATA_PATH, cachedData.ToMapOrNull(), Core.DictionaryUtils.IsNullOrEmpty);
             }
         }
 
@@ -179,7 +179,7 @@ namespace Kitty.Social.Competitions {
             get { return lastViewedPoints; }
             set {
                 lastViewedPoints = value;
-                GSUtils.Set(data, LAST_VIEWED_POINTS_PATH, value.ToMapOrNull(), Kitty.Core.DictionaryUtils.IsNullOrEmpty);
+                GSUtils.Set(data, LAST_VIEWED_POINTS_PATH, value.ToMapOrNull(), Core.DictionaryUtils.IsNullOrEmpty);
             }
         }
 
@@ -219,7 +219,7 @@ namespace Kitty.Social.Competitions {
             get { return checkpointRewards; }
             set {
                 checkpointRewards = value;
-                GSUtils.Set(data, CHECKPOINT_REWARDS_PATH, checkpointRewards.Select(ArrayUtils.ToMappedArray).ToArray(), Kitty.Core.Utils.ArrayUtils.IsNullOrEmpty);
+                GSUtils.Set(data, CHECKPOINT_REWARDS_PATH, checkpointRewards.Select(ArrayUtils.ToMappedArray).ToArray(), ArrayUtils.IsNullOrEmpty);
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Kitty.Core;
-using Kitty.Core.JSON;
+using Core;
+using Core.JSON;
 
 namespace Kitty.Social.Competitions {
     /// <summary>
@@ -20,8 +20,8 @@ namespace Kitty.Social.Competitions {
                 throw new ArgumentException("data is not a map", "data");
 
             this.Id = gs.data.Data.Get<string>(data, ID_PATH);
-            this.StartTime = GSUtils.Get<long, DateTime>(data, START_TIME_PATH, Kitty.Core.DateUtils.FromTimestampMS);
-            this.EndTime = GSUtils.Get<long, DateTime>(data, END_TIME_PATH, Kitty.Core.DateUtils.FromTimestampMS);
+            this.StartTime = GSUtils.Get<long, DateTime>(data, START_TIME_PATH, Core.DateUtils.FromTimestampMS);
+            this.EndTime = GSUtils.Get<long, DateTime>(data, END_TIME_PATH, Core.DateUtils.FromTimestampMS);
         }
 
         public string Id { get; private set; }

@@ -98,7 +98,7 @@ namespace Kitty.GameStates.World.Buildings
 			BaseBuilding racetrack = BuildingManager.GetBuilding(ClanBuilding.RACETRACK_DILAPIDATED_ID);
 			if(racetrack != null)
 			{
-				racetrack.OnBuildingRepaired();
+				racetrack.OnBuildingRepaired(null);
 			}
 		}
 

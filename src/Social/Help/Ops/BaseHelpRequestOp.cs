@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using gs;
 using gs.log;
 using gs.data;
 

@@ -7,7 +7,6 @@ using gs.data;
 using gs.log;
 using Logger = gs.log.Logger;
 using gs;
-using Core.DataEncryption;
  
 namespace Kitty.Tracking
 {
@@ -102,7 +101,7 @@ namespace Kitty.Tracking
 			return actionTrackerAdapter;
 		}
 
-		public static void Track(string actionId, long count, bool countIsIncrement = true)
+		public static void Track(string actionId, long count = 1, bool countIsIncrement = true)
 		{
 			Dictionary<string, object> trackingState = Data.Opt<Dictionary<string, object>>(KittyDataManager.State, STATE_PATH, null);
 			if (trackingState == null)

@@ -9,6 +9,7 @@ namespace Kitty.GameServices
     using Kitty.Managers;
     using System.Collections.Generic;
     using gs.data;
+    using Social = UnityEngine.Social;
 
     public class DefaultGameServicesManager : IGameServicesManager, IInitializable
     {

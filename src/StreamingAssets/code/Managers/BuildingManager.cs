@@ -576,7 +576,7 @@ namespace Kitty.Managers
                 if (PlayerModel.Instance.CurrencyBalance("premium") >= priceToComplete)
                 {
                     PlayerModel.Instance.CurrencyConsume("premium", priceToComplete).Apply();
-                    building.ConstructBuilding();
+                    building.ConstructBuilding(false);
                     return true;
                 }
                 else

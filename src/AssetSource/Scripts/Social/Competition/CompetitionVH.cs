@@ -1,7 +1,5 @@
 using Core;
 using Core.AssetManager;
-using Core.TweenManager.Tween;
-using Core.TweenManager.Tweeners;
 using gs;
 using Kitty.DataModel;
 using Kitty.GameStates.World;
@@ -17,7 +15,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UI;
 using UnityEngine;
 
 namespace Kitty.Social
@@ -232,7 +229,7 @@ namespace Kitty.Social
 
         void LoadAsset(string assetId)
         {
-            IAsset loadedAsset = AssetManager.Instance.LoadAssetSync(assetId);
+            SyncAssetLoadResult loadedAsset = AssetManager.Instance.LoadAssetSync(assetId);
             int loadId = loadedAsset.AssetLoadProxy.LoadId;
             assetLoadIds.Add(loadId);
         }

@@ -81,7 +81,7 @@ namespace Kitty.Managers
                     {
                         var trainModel = new TrainModel(trainDefMapKvp.Key, stateModel);
                         trainModelMap.Add(trainDefMapKvp.Key, trainModel);
-                        if(trainModel.TrainState == TrainModel.TrainStateType.PENDING)
+                        if(trainModel.TrainState == TrainModel.TrainStates.REQUEST)
                         {
                             var trainDefId = trainModel.TrainDef.Id;
 

@@ -22,6 +22,7 @@ namespace Kitty.DataModel
 		public enum RunLocations
 		{
 			AfterWorldInit,
+			AfterWorldLoad,
 			BeforeWorldInit,
 			BeforeLoadDefs,
 			BeforeRunChecks,

@@ -20,12 +20,9 @@ using gs.platform;
 using gs.util;
 
 using Core.Profiling;
-using Kitty.Shower;
-using Kitty.Utils.Helpers;
 using Core;
 using Kitty.State;
 using Kitty.Config;
-using Kitty.Utils.Json;
 
 namespace Kitty.AsyncTasks
 {

@@ -84,8 +84,8 @@ namespace Kitty.GameStates.World.UI.Ads.AdOptions
         private IAdTask GetAd(AdContext context)
         {
             // No ad available for this context
-            AdAvailabilityResult availability = Ads.IsAdAvailable(context);
-            if (availability != AdAvailabilityResult.Available)
+            AdAvailableResult availability = Ads.IsAdAvailable(context);
+            if (availability != AdAvailableResult.Available)
             {
                 return null;
             }

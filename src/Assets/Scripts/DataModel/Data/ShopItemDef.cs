@@ -49,7 +49,7 @@ namespace Kitty.DataModel
 					return null;
 				}
 
-				int minimumQuestState = Data.Opt(config, (QUEST_STATE_TO_UNLOCK_BASE_KEY + index.ToString()), (int)QuestModel.QuestStates.Completed);
+				int minimumQuestState = Data.Opt(config, (QUEST_STATE_TO_UNLOCK_BASE_KEY + index.ToString()), (int)QuestState.Completed);
 
 				QuestUnlockData retVal =  new QuestUnlockData();
 				retVal.QuestId = questId;

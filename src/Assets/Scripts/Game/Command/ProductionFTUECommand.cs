@@ -42,27 +42,27 @@ namespace Kitty.Command
         {
             action.HandlesInput = false;
 
-            if (!Data.Has<string>(this.data, BUILDING_ID_KEY))
+            if (!gs.data.Data.Has<string>(this.data, BUILDING_ID_KEY))
             {
                 logger.Error("Missing building id");
                 Complete();
                 return;
             }
 
-            if (!Data.Has<string>(this.data, DRAG_ASSET_ID_KEY))
+            if (!gs.data.Data.Has<string>(this.data, DRAG_ASSET_ID_KEY))
             {
                 logger.Error("{Missing Drag Asset ID Key");
                 Complete();
                 return;
             }
 
-            buildingId = Data.Get<string>(data, BUILDING_ID_KEY);
-            dragAssetId = Data.Get<string>(data, DRAG_ASSET_ID_KEY);
-            goodId = Data.Opt<string>(data, GOOD_ID_KEY);
-            dialogId = Data.Opt<string>(data, DIALOG_ID_KEY);
-            dialogAnchoring = Data.Opt<string>(Data, DIALOG_ANCHORING_KEY);
+            buildingId = gs.data.Data.Get<string>(data, BUILDING_ID_KEY);
+            dragAssetId = gs.data.Data.Get<string>(data, DRAG_ASSET_ID_KEY);
+            goodId = gs.data.Data.Opt<string>(data, GOOD_ID_KEY);
+            dialogId = gs.data.Data.Opt<string>(data, DIALOG_ID_KEY);
+            dialogAnchoring = gs.data.Data.Opt<string>(Data, DIALOG_ANCHORING_KEY);
 
-            continueDelay = Data.Opt<float>(data, CONTINUE_DELAY_KEY);
+            continueDelay = gs.data.Data.Opt<float>(data, CONTINUE_DELAY_KEY);
 
             building = BuildingManager.GetBuilding(buildingId);
             if (building == null)
@@ -84,7 +84,7 @@ namespace Kitty.Command
                 buildingMenu = WorldUI.Instance.AnimalProductionBuildingMenu;
                 HandleBuildingMenu();
             }
-            else if (Data.Opt<bool>(data, OPEN_MENU_KEY))
+            else if (gs.data.Data.Opt<bool>(data, OPEN_MENU_KEY))
             {
                 buildingAction = action.GetManageBuildingAction(building);
                 buildingAction.HandlesInput = false;

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Core;
-using Core.GameStates;
 
 using gs.tween;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using Core;
 using Kitty.Managers;
-using UnityEngine.Assertions;
 using Kitty.Utils;
 using gs.data;
 using UnityEngine;

@@ -87,7 +87,7 @@ namespace Kitty.Managers
 			PanelManager.veil.gameObject.SetActive(false);
 		}
 
-		public static void AddPanel(UIPanel panel, bool showVeil, bool showForeground, string panelName = "", bool forceToTop = false)
+		public static void AddPanel(UIPanel panel, bool showVeil = false, bool showForeground = false, string panelName = "", bool forceToTop = false)
 		{
 			if(!initialized) 
 			{

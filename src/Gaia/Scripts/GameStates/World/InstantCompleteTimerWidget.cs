@@ -151,7 +151,7 @@ namespace Kitty.GameStates.World
 					int rushCost = EconomyManager.GetRushCost(rushCategory, (long)time);
 					if (rushCost == 0)
 					{
-						rushCostLabel.text = LocalizationUtils.Get("free", null);
+						rushCostLabel.text = LocalizationUtils.Get("free");
 					}
 					else
 					{

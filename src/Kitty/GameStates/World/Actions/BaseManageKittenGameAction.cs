@@ -1,8 +1,5 @@
-using Core.StateMachine;
 using UnityEngine;
-using Kitty.Cards;
 using Kitty.DataModel;
-using Kitty.GameStates.World.Chests;
 
 namespace Kitty.GameStates.World.Actions
 {

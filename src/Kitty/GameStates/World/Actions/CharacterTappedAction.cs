@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Kitty.ScriptableObjects;
 using Kitty.DataModel;
 using Kitty.Services;
 using Core;
 using Core.AssetManager;
-using Core.AssetManagerBackwardsCompatable;
 using Kitty.Characters;
 using Kitty.Managers;
 using Kitty.Utils;
@@ -47,7 +45,7 @@ namespace Kitty.GameStates.World.Actions
 				Character associatedCharacter = CharacterManager.GetCharacter(characterDef.Id);
 				if(associatedCharacter != null)
 				{
-					associatedCharacter.Interact();
+					associatedCharacter.Interact(null);
 				}
 			}
 		}

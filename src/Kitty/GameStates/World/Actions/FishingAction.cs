@@ -1,18 +1,8 @@
 using Kitty.Managers;
-using Kitty.MenuSystem;
 using Kitty.ScrollGame;
-using Kitty.SingletonHandling;
-using Kitty.StoreSystem;
-using Kitty.Time;
 using Kitty.UI;
-using Kitty.UI.ModalWindow;
-using Kitty.World.Definitions.Buildings.App;
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
 using Core;
-using Kitty.Persistence;
-using Kitty.Clans.UI.ClanRaid;
-using Kitty.HierarchyServices;
 
 namespace Kitty.GameStates.World.Actions
 {

@@ -45,7 +45,7 @@ namespace Kitty.GameStates.World.Buildings
             {
                 if (AchievementsManager.GetNumberOfCollectableAchievements() > 0)
                 {
-                    ShowBuildingAlert(gameObject, alertOffset);
+                    ShowBuildingAlert(gameObject, alertOffset, true);
                 }
                 else
                 {

@@ -1,6 +1,5 @@
 using Core;
 using Core.AssetManager;
-using Core.AssetManagerBackwardsCompatable;
 using UnityEngine;
 
 namespace Kitty.GameStates.World.Buildings

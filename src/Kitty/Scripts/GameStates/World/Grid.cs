@@ -1575,7 +1575,7 @@ namespace Kitty.GameStates.World
 			}
 
 			// Empty is allowed on either spectrum.
-			if (cellTypeId == Cell.EMPTY_ID || cellTypeId == Cell.EMPTY_STR)
+			if (cellTypeId == ICell.EMPTY_ID || cellTypeId == ICell.EMPTY_STR)
 			{
 				return true;
 			}

@@ -1,6 +1,7 @@
 namespace Kitty.Ads
 {
     using System;
+    using Core.AdManager.Rewards;
     using Core.AsyncTasks;
 
     public class FastForwardedRewardedVideoTask : AutoCompleteTask, IRewardedVideoAdTask

@@ -1,5 +1,6 @@
 namespace Kitty.Ads
 {
+    using Core.AdManager.Rewards;
     using Core.AsyncTasks;
 
     public class InvalidRewardedVideoAdTask : InvalidAdTask, IRewardedVideoAdTask

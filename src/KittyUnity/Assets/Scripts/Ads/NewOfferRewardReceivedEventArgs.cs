@@ -1,6 +1,7 @@
 namespace Kitty.Ads
 {
     using System;
+    using Core.AdManager.Rewards;
 
     public class NewOfferRewardReceivedEventArgs : EventArgs
     {

@@ -2,6 +2,7 @@ namespace Kitty.Ads
 {
     using System;
     using Core;
+    using Core.AdManager.Rewards;
     using Core.AsyncTasks;
     using Kitty.Managers;
 

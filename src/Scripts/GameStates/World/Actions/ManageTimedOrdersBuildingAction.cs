@@ -7,13 +7,9 @@ using Core.AsyncTasks;
 using Kitty.Audio;
 using Kitty.DataModel;
 using Kitty.Config;
-using Kitty.Social.Leaderboards;
 using Kitty.Managers;
-using Kitty.Managers.Wallets;
-using Kitty.Analytics.AdAnalytics;
 using Kitty.Social;
 using Kitty.Tracking;
-using Kitty.Matching;
 using Kitty.Utils;
 using Kitty.GameStates.Visit;
 using Kitty.Social.Contacts;
@@ -110,7 +106,7 @@ namespace Kitty.GameStates.World.Actions
 		{
 			base.OnExit();
 
-			Owner.Container.HideTimedOrdersWorldMenu();
+			Owner.Container.HideTimedOrdersWorldMenu(false);
 			Owner.Container.ShowHud();
 			
 			DelayedCallController.CancelCall(DelayedSelectCrate); 
@@ -390,7 +386,7 @@ namespace Kitty.GameStates.World.Actions
 				SocialHelpManager.SocialHelpRequestEntry entry = SocialHelpManager.GetUsersPendingRequestEntry("untimed-order", orderId, cargoId);
 				if(entry != null)
 				{
-					SocialHelpManager.DeleteRequest(entry.RequestId);
+					SocialHelpManager.DeleteRequest(entry.RequestId, false);
 				}
 
 				// If the overall Order is filled, too, then the overall Order has been filled.
@@ -502,7 +498,7 @@ namespace Kitty.GameStates.World.Actions
 		private void OnTimedOrderModified()
 		{
 			var model = TimedOrdersManager.Instance.TimedOrdersModel;
-			if(model.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN || model.TimedOrderState == TimedOrdersModel.TimedOrderStates.TIMEDOUT)
+			if(model.TimedOrderState == TimedOrdersModel.TimedOrderStates.COOLDOWN)
 			{
 				DestroyLoadingPanel();
 				return;

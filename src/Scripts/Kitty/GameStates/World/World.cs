@@ -9,7 +9,6 @@ using Core.Extensions;
 using Core.AssetManager;
 using Kitty.DataModel;
 using Kitty.Cutscenes;
-using Kitty.VisualFX;
 using Kitty.Managers;
 using Kitty.AspectedMonoBehaviours;
 

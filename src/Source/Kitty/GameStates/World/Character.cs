@@ -1,24 +1,15 @@
 using Core;
-using Core.AnimationUtils;
 using Core.AssetManager;
 using Kitty.Characters;
 using Kitty.DataModel;
 using Kitty.GameStates.World.Buildings;
-using Kitty.GameStates.World.CameraControllers;
-using Kitty.GameStates.World.DecisionMaking;
-using Kitty.GameStates.World.DecisionMaking.DataProviders;
-using Kitty.GameStates.World.Placeables;
 using Kitty.GameStates.World.WorldInteractable;
 using Kitty.Managers;
-using Kitty.Objectives;
-using Kitty.Objectives.ObjectiveMonitors;
 using Kitty.Services;
-using Kitty.Startups;
 using gs.data;
 using gs;
 using gs.log;
 using Logger = gs.log.Logger;
-using Kitty.GameStates.World.Minigames;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -109,7 +100,7 @@ namespace Kitty.GameStates.World
 			}
 		}
 
-		protected override void OnCharacterLoaded(AssetManager.AssetLoadProxy assetLoadProxy)
+		protected override void OnCharacterLoaded(AssetLoadProxy assetLoadProxy)
 		{
 			base.OnCharacterLoaded(assetLoadProxy);
 
@@ -147,7 +138,7 @@ namespace Kitty.GameStates.World
 			TriggerAnimatorInit();
 		}
 
-		private void OnCharacterLoadFailed(AssetManager.AssetLoadError error)
+		private void OnCharacterLoadFailed(AssetLoadError error)
 		{
 			logger.Error(string.Format("Failed to load character '{0}' with error '{1}'.", CharacterDef.Id, error.Message));
 		}

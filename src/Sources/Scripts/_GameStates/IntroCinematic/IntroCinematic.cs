@@ -9,7 +9,7 @@ namespace Kitty.GameStates.IntroCinematic
 
     public class IntroCinematic : BaseGameStateContainer
     {
-        private static readonly Logger logger = LoggerFactory.GetLogger<IntroCinematic>();
+        private static readonly Logger logger = gs.LoggerFactory.GetLogger<IntroCinematic>();
 
         public const string ASSET_ID = "IntroCinematic";
 

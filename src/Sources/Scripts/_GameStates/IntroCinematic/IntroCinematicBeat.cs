@@ -10,7 +10,7 @@ namespace Kitty.GameStates.IntroCinematic
 
     public class IntroCinematicBeat : MonoBehaviour
     {
-        private static readonly Logger logger = LoggerFactory.GetLogger<IntroCinematicBeat>();
+        private static readonly Logger logger = gs.LoggerFactory.GetLogger<IntroCinematicBeat>();
 
         [SerializeField]
         private Animation animator;

@@ -7,13 +7,10 @@ using Core.AssetManager;
 using gs;
 using gs.log;
 using gs.data;
-using gs.storage;
-using gs.platform.data;
 
 using Kitty.Utils;
 using Kitty.DataModel;
 using Kitty.GameStates.World;
-using Kitty.Messaging;
 
 
 namespace Kitty.Managers

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Kitty.DataModel;
-using Kitty.GameStates.Widgets;
 using Kitty.Managers;
 using Kitty.Tracking;
-using Kitty.Util;
 using Kitty.Utils;
 using System.Collections;
 using Core;
-using Kitty.DataModel.LogicJson;
+using Core.Utils;
+using Kitty.GameStates.World.Buildings;
 
 namespace Kitty.GameStates.World {
 	public class WorldTrain : MonoBehaviour {
@@ -233,7 +232,7 @@ namespace Kitty.GameStates.World {
 		public void SendOffRewardTrain() {
 			ActionTracker.Track("untimed-order-rewards-collected");
 
-			UntimedOrdersManager.CreateTrainModel(this.trainModel.Id);
+			UntimedOrdersManager.CreateTrainModel(this.trainModel.Id, false);
 			AudioManager.PlayAudio("sfx_train_departs");
 			PlaySmokeEffect();
 			
@@ -268,7 +267,7 @@ namespace Kitty.GameStates.World {
 		private void SetTrainOrientation() {
 			this.currentAnimationTValue = GetAnimationStopTValue();
 
-			if (this.trainModel.TrainState == TrainModel.States.REQUEST_CARS) {
+			if (this.trainModel.TrainState == TrainModel.TrainStates.REQUEST) {
 				this.PlayTweenedAnimation(ANIM_REQUEST_TO_REWARD, this.currentAnimationTValue, null);
 			}
 			else {
@@ -322,7 +321,7 @@ namespace Kitty.GameStates.World {
 		}
 
 		public float GetAnimationStopTValue() {
-			if (this.trainModel.TrainState == TrainModel.States.REQUEST_CARS) {
+			if (this.trainModel.TrainState == TrainModel.TrainStates.REQUEST) {
 				return this.requestTrainStopAnimationTValues[this.trainModel.TrainCarModels.Count - 1];
 			}
 			else {
@@ -358,7 +357,7 @@ namespace Kitty.GameStates.World {
 		}
 
 		public Marker GetMarker(string markerId) {
-			return this.markers.FirstOrDefault(marker => marker.Id == markerId);
+			return this.markers.FirstOrDefault(marker => marker.name == markerId);
 		}
 	}
 }

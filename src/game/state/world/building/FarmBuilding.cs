@@ -1,7 +1,6 @@
 using gs;
 using gs.log;
 using Kitty.DataModel;
-using Kitty.GameStates.World.UI.Popup;
 using Kitty.Managers;
 using UnityEngine;
 using BuildingModel = Kitty.DataModel.Buildings;

@@ -3,7 +3,6 @@ using UnityEngine;
 using Core;
 using Kitty.UI;
 using Kitty.UI.State;
-using Kitty.OAM;
 
 
 namespace Kitty.Shindigs.Common.UI

@@ -36,7 +36,7 @@ namespace Kitty.GameStates.World.Actions
 		{
 			base.OnEnter();
 			this.Owner.Container.HideHud(false, true, true);
-			WorldUI.Instance.ShowInstantCompleteTimerWidget((int)this.building.Model.BuildingDef.BuildTimeRequirement, this.building.Timer, LocalizationUtils.Get("building-repairing", null), "hard-currency-icon", "building-repairing", new Action(this.OnCompleteRepairingImmediately), new Action(this.Complete));
+			WorldUI.Instance.ShowInstantCompleteTimerWidget((int)this.building.Model.BuildingDef.BuildTimeRequirement, this.building.Timer, LocalizationUtils.Get("building-repairing"), "hard-currency-icon", "building-repairing", new Action(this.OnCompleteRepairingImmediately), new Action(this.Complete));
 			this.building.BuildingRepairTimeCompleteEvent += new Action<BaseBuilding>(this.OnBuildingRepairedNaturally);
 			AudioManager.PlayRandomAudio("group_building_construction", 0f, false);
 		}

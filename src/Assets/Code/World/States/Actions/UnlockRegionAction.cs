@@ -38,7 +38,7 @@ namespace Kitty.GameStates.World.Actions
 			else if (!RegionManager.IsRegionUnlockDependencyMet(regionId))
 			{
 				string bonusGatedLocId = string.Format(BARK_TECH_REGION_DEPENDENCY_LOCKED_LOC_ID, regionId);
-				this.ShowRegionInvalidAction(regionId, LocalizationUtils.Get(bonusGatedLocId, null));
+				this.ShowRegionInvalidAction(regionId, LocalizationUtils.Get(bonusGatedLocId));
 			}
 			else if (RegionManager.UnlocksAllowed)
 			{

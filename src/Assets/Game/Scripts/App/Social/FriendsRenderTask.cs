@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.AsyncTasks;
 using gs;
-using gs.api.managers;
 using Kitty.GameStates.World.UI.Social.Friends;
 using Kitty.Social.Contacts;
 using UnityEngine;

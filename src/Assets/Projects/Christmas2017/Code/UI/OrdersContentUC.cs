@@ -6,7 +6,6 @@ namespace Kitty.Shindigs.Custom.Christmas2017.UI {
     using System.Linq;
 
     using Core;
-    using Core.Render;
 
     using UnityEngine;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Kitty.DataModel;
 using Kitty.GameStates.World.Buildings;
-using Core.StateControl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +9,6 @@ using Kitty.Managers;
 using Kitty.UI.State;
 using Kitty.Events;
 using Kitty.GameStates.WorldViewer.UI;
-using Core.DebugTools;
-using Kitty.Serialization;
 
 namespace Kitty.GameStates.World
 {

@@ -1,5 +1,4 @@
 using Core;
-using Core.Logging;
 using Kitty.GameStates.World;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Core;
 using Core.AssetManager;
-using Core.StateMachine;
 using Kitty.Analytics;
-using Kitty.Debug;
 using Kitty.Managers;
 using Kitty.Social.Competitions;
 using Kitty.Social.Competitions.Ops;

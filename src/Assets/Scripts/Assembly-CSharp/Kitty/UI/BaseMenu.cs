@@ -1,6 +1,4 @@
 using Core;
-using Kitty.Decorator.Actions;
-using Kitty.Firing;
 using Kitty.Managers;
 using Kitty.Misc;
 using System;

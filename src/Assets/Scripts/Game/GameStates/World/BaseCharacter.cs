@@ -5,6 +5,7 @@ using UnityEngine;
 using Core.AssetManager;
 using Kitty.DataModel;
 using Kitty.Misc;
+using Kitty.Utils;
 using Core;
 
 namespace Kitty.GameStates.World
@@ -152,7 +153,7 @@ namespace Kitty.GameStates.World
             }
 
             AnimatorProxy animatorProxy = characterPrefabGO.AddComponent<AnimatorProxy>();
-            animatorProxy.AnimationCompleteCallback += OnAnimationComplete;
+            animatorProxy.AnimationComplete += OnAnimationComplete;
             isLoading = false;
         }
 
@@ -180,7 +181,7 @@ namespace Kitty.GameStates.World
                 AnimatorProxy animatorProxy = characterPrefabGO.GetComponent<AnimatorProxy>();
                 if (animatorProxy != null)
                 {
-                    animatorProxy.AnimationCompleteCallback -= OnAnimationComplete;
+                    animatorProxy.AnimationComplete -= OnAnimationComplete;
                 }
             }
 

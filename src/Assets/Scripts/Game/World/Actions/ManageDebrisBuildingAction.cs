@@ -96,7 +96,7 @@ namespace Kitty.GameStates.World.Actions
                         this.handlesBuildingSelection = true;
 
                         Ray ray = WorldCamera.ActiveInstance.Camera.ScreenPointToRay(inputEventInfo.Position);
-                        bool result = this.TryHandleBuildingSelection(inputEventInfo, ray, false);
+                        bool result = this.TryHandleBuildingSelection(inputEventInfo, ray);
 
                         if (!result)
                         {
@@ -121,7 +121,7 @@ namespace Kitty.GameStates.World.Actions
         {
             if (this.focusCameraOnBuilding && this.HasDebrisClearer)
             {
-                WorldCamera.ActiveInstance.FocusOnTarget(this.building.GetBounds().center);
+                WorldCamera.ActiveInstance.FocusOnTarget(this.building.GetBounds(false).center);
             }
         }
 

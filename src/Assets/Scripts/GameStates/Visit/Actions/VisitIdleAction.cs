@@ -1,5 +1,4 @@
 using Core;
-using Core.GameStates;
 
 using gs.tween;
 

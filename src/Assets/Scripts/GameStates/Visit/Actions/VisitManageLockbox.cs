@@ -4,9 +4,7 @@ using UnityEngine;
 using gs;
 using gs.log;
 using Core;
-using Core.GameStates;
 
-using gs.task;
 using gs.tween;
 
 using Kitty.DataModel;
@@ -16,7 +14,6 @@ using Kitty.GameStates.World.Doobers;
 using Kitty.GameStates.WorldViewer.Lockboxes;
 using Kitty.Managers;
 
-using levelconfiguration;
 
 namespace Kitty.GameStates.Visit.Actions
 {

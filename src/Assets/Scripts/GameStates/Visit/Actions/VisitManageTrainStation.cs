@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using Core;
 using Core.AssetManager;
-using Core.GameStates;
 
-using gs.task;
 
 using Kitty.DataModel;
 using Kitty.GameStates.World;

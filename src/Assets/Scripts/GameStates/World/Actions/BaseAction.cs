@@ -573,7 +573,7 @@ namespace Kitty.GameStates.World.Actions
 
                 if (engine != null)
                 {
-                    if (engine.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.ADD)
+                    if (engine.ParentTrain.TrainModel.TrainState == TrainModel.TrainStates.REQUEST)
                     {
                         foreach (WorldTrainCar car in engine.ParentTrain.TrainCars)
                         {

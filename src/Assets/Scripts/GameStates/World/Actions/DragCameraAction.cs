@@ -1,5 +1,4 @@
 using Core;
-using Core.Actions;
 using Core.Extensions;
 using Kitty.Managers;
 using UnityEngine;

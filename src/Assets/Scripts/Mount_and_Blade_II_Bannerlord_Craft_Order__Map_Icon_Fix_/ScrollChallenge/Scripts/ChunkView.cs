@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core.AssetManager;
-using Core.DisposableManager;
-using Kitty.Logging;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

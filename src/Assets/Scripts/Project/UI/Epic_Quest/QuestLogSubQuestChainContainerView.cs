@@ -182,12 +182,12 @@ namespace Kitty.GameStates.World
             subQuestChainViews.Clear();
         }
 
-        public void SizeBackgroundToUILayoutHeight(bool animate, Action completeCallback = null)
+        public void SizeBackgroundToUILayoutHeight(bool animate = false, Action completeCallback = null)
         {
             ResizeBackground(scrollContainerWidget.height + backgroundResizePadding, animate, completeCallback);
         }
 
-        public void ResizeBackground(int newHeight, bool animate, Action completeCallback = null)
+        public void ResizeBackground(int newHeight, bool animate = false, Action completeCallback = null)
         {
             newHeight = Math.Max(Math.Min(newHeight, backgroundWidgetMaxHeight), 0);
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Kitty.Helpers;
 using Kitty.Social.Contacts;
 using Kitty.DataModel;
 using Kitty.UI;

@@ -8,7 +8,6 @@ using UnityEngine;
 using Kitty.DataModel;
 using System.Linq;
 using Kitty.Managers;
-using Kitty.Assets;
 using Kitty.Audio;
 using Kitty.Social.UI;
 using Kitty.Social.Clans.Ops;

@@ -3,8 +3,6 @@ using gs;
 using gs.data;
 using Kitty.AsyncTasks;
 using Kitty.DataModel;
-using Kitty.PersistentDataAPI;
-using OnlineGamesTeam.GameServices;
 using Kitty.Social.Contacts;
 
 namespace Kitty.Social.Help.Ops {

@@ -4,14 +4,10 @@ using gs;
 using gs.data;
 using Kitty.AsyncTasks;
 using Kitty.Managers;
-using Kitty.Matchmaking;
-using Kitty.Networking;
-using Kitty.Season;
 using Kitty.Services;
 using Kitty.Social.Contacts;
 using Kitty.Social.Help;
 using Kitty.Social.World.Exceptions;
-using Kitty.Tutorial;
 using Kitty.Utils;
 using UnityEngine;
 

@@ -58,7 +58,7 @@ namespace Kitty.GameStates.World
 
         public void Init(string mainText, string subText = "")
         {
-            base.Init();
+            base.Init(null);
 
             if (string.IsNullOrEmpty(mainText))
             {

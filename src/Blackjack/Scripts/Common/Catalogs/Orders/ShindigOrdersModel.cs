@@ -179,7 +179,7 @@ namespace Kitty.Shindigs.Common.Orders
             ActionCountOrder actionCountOrder = order2 as ActionCountOrder;
             if (actionCountOrder != null)
             {
-                actionCountOrder.Anchor = (double)ActionTracker.GetTrackCount(actionCountOrder.ActionPath);
+                actionCountOrder.Anchor = ActionTracker.GetTrackCount(actionCountOrder.ActionPath);
             }
             ShindigOrderDifficultyPointsDef shindigOrderDifficultyPointsDef;
             if (this.Def.OrderDifficultyPointsMap.TryGetValue(shindigOrderEntryDef.Difficulty, out shindigOrderDifficultyPointsDef))

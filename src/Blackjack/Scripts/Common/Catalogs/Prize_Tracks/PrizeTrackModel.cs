@@ -151,7 +151,7 @@ namespace Kitty.Shindigs.Common.PrizeTrack
 
         public void ClaimAllEarnedRewards()
         {
-            for (int i = 0; i < this.Def.PrizeCheckpoints.Length; i++)
+            for (int i = this.CurrentCheckpointIndex; i < this.Def.PrizeCheckpoints.Length; i++)
             {
                 IDeltaContext[] array;
                 if (!this.TryClaimCheckpointRewards(i, out array))

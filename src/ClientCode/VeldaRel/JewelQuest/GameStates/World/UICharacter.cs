@@ -6,7 +6,6 @@ using System;
 using Core;
 using Core.AssetManager;
 using Kitty.DataModel;
-using Kitty.Shell;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
@@ -148,7 +147,7 @@ namespace Kitty.GameStates.World
                 AnimatorProxy animatorProxy = characterPrefabGO.GetComponent<AnimatorProxy>();
                 if (animatorProxy != null)
                 {
-                    animatorProxy.AnimationCompleteCallback -= OnAnimationComplete;
+                    animatorProxy.AnimationComplete -= OnAnimationComplete;
                 }
 
                 Destroy(characterPrefabGO);
@@ -212,7 +211,7 @@ namespace Kitty.GameStates.World
             // lets just listen to all animation complete events from character animator
             AnimatorProxy animatorProxy = characterPrefabGO.AddComponent<AnimatorProxy>();
 
-            animatorProxy.AnimationCompleteCallback += OnAnimationComplete;
+            animatorProxy.AnimationComplete += OnAnimationComplete;
 
             SetCharacterState(CHARACTER_STATE_NAME);
 
@@ -380,7 +379,7 @@ namespace Kitty.GameStates.World
             characterCamera.targetTexture = characterRenderTexture;
 
             characterCameraContainer.transform.SetParent(trackingNode.parent, false);
-            characterPrefabGO.SetLayerRecursive(characterLayer);
+            GameObjectUtils.SetLayerRecursive(characterPrefabGO, characterLayer);
 
             characterCamera.Render();
         }

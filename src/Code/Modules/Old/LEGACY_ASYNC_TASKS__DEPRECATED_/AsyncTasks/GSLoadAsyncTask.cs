@@ -1,11 +1,7 @@
 using Core;
-using Core.Managers;
 using Core.AsyncTasks;
-using Config;
 using gs;
 using UnityEngine;
-using MiniJSON;
-using GameSparks.Api.Requests;
 using Kitty.Managers;
 
 namespace Kitty.AsyncTasks

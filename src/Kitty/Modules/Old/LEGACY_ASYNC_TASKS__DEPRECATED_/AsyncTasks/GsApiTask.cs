@@ -3,9 +3,7 @@ using gs;
 
 using System.Collections.Generic;
 using System;
-using GameSparks.Api.Errors;
 using Core.AsyncTasks;
-using Loading.Tasks;
 
 namespace Kitty.AsyncTasks
 {

@@ -126,7 +126,7 @@ namespace Kitty.GameStates.World.Buildings
 			placeableMeshRenderer = (MeshRenderer)placeableRender;
 
 			// If this is a new building there are certain things we don't want to do.
-			if (!isNewBuilding && model.BuildingState == BaseBuildingModel.BuildingStates.Uninitialized)
+			if (!isNewBuilding && model.BuildingState == BaseBuildingModel.BuildingStates.None)
 			{
 				if (PlayerModel.SkipQuests)
 				{
@@ -142,7 +142,7 @@ namespace Kitty.GameStates.World.Buildings
 
 					BaseBuildingModel.BuildingStates state = (BaseBuildingModel.BuildingStates)(idx < 0 ? 0 : idx);
 
-					model.BuildingState = (state == BaseBuildingModel.BuildingStates.Uninitialized) ? BaseBuildingModel.BuildingStates.Idling : state;
+					model.BuildingState = (state == BaseBuildingModel.BuildingStates.None) ? BaseBuildingModel.BuildingStates.Idling : state;
 				}
 			}
 
@@ -516,7 +516,7 @@ namespace Kitty.GameStates.World.Buildings
 
 		public virtual void Placed()
 		{
-			if (model.BuildingState == BaseBuildingModel.BuildingStates.Uninitialized)
+			if (model.BuildingState == BaseBuildingModel.BuildingStates.None)
 			{
 				ConstructBuilding(true);
 			}

@@ -1,6 +1,5 @@
 using Kitty.Config;
 using Kitty.Managers;
-using Kitty.ServiceLocator;
 using Kitty.UI.Popup;
 using Kitty.UI.State;
 using Kitty.Utils;

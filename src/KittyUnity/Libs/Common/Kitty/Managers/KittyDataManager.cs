@@ -195,7 +195,7 @@ namespace Kitty.Managers
                 PlayerModel.Instance.Init();
             }
 
-            GameStates.KittyGameState currentState = GameStates.KittyGameStateController.Instance.CurrentState;
+            var currentState = GameStates.KittyGameStateController.Instance.CurrentState;
 
             if (currentState is GameStates.World.WorldState)
             {

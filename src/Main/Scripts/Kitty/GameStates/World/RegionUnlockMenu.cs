@@ -3,7 +3,6 @@ using Kitty.Managers;
 using Kitty.UI;
 using Kitty.UI.Popup;
 using Kitty.Utils;
-using DataObject = Kitty.Analytics.DataObject;
 
 using System;
 using System.Collections.Generic;
@@ -109,7 +108,7 @@ namespace Kitty.GameStates.World
                     1,
                     CurrencyType.AnalyticsConsts["soft"],
                     regionDef.SoftCurrencyCost,
-                    "Land expand"
+                    "Land expand", null
                 ));
             }
 

@@ -1,6 +1,5 @@
 using Kitty.GameStates.World.UI.Sales;
 using UnityEngine;
-using UnityEngine.Networking.Types;
 
 namespace Kitty.GameStates.World
 {

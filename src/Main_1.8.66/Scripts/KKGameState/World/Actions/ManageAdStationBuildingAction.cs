@@ -2,8 +2,6 @@ using System.Linq;
 using Core;
 using Kitty.Ads;
 using Kitty.GameStates.World.Buildings.AdStation;
-using Kitty.GameStates.World.UI.Invalid.InvalidAction;
-using ts.common.console;
 using UnityEngine;
 using Kitty.Services;
 using gs;

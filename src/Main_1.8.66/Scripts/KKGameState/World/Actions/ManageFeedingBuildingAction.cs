@@ -9,8 +9,6 @@ using gs.data;
 using UnityEngine.SceneManagement;
 using Core;
 using Kitty.DataModel;
-using Core.Templates;
-using Core.Dialog;
 using Kitty.GameStates.World.UI.Feeding.Main;
 using Kitty.Managers;
 
@@ -58,7 +56,7 @@ namespace Kitty.GameStates.World.Actions
 		{
 			base.OnEnter();
 
-			Owner.Container.HideHud(hideMissions: true, hideSlots: true, hideRegionProgress: true);
+			Owner.Container.HideHud(true, true, true);
 
 			//Check to see if we're opening from a building
 			if (stateData.ContainsKey("centerOnBuildingId"))
@@ -85,7 +83,7 @@ namespace Kitty.GameStates.World.Actions
 		public override void OnExit()
 		{
 			Dispose();
-			Owner.Container.ShowHud(shosSlots: true, showRegionProgress: false);
+			Owner.Container.ShowHud(true, false);
 
 			base.OnExit();
 		}

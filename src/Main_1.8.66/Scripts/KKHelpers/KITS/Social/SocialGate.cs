@@ -1,5 +1,4 @@
 using UnityEngine;
-using Core.EM;
 using Kitty.Managers;
 using Kitty.DataModel;
 

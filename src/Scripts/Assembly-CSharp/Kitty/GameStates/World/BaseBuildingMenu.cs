@@ -67,7 +67,7 @@ namespace Kitty.GameStates.World
 			{
 				this.buildingNameAndTierLabel.gameObject.SetActive(true);
 				BuildingDef buildingDef = BuildingManager.GetBuildingDef(building.Model.BuildingDefId);
-				this.buildingNameAndTierLabel.text = LocalizationUtils.Get(buildingDef.DisplayNameId, null);
+				this.buildingNameAndTierLabel.text = LocalizationUtils.Get(buildingDef.DisplayNameId);
 			}
 			if (this.selectedBuildingCircle != null)
 			{

@@ -9,7 +9,6 @@ using Kitty.Events;
 using Kitty.GameStates.World.Actions;
 using Kitty.GameStates.World.UI;
 using Kitty.GameStates.WorldViewer;
-using Kitty.Loading;
 using Kitty.Managers;
 using Kitty.Services;
 using Kitty.Social;
@@ -377,13 +376,13 @@ namespace Kitty.GameStates.World
 					"numButtons",
 					2,
 					"titleText",
-					LocalizationUtils.Get("quit-confirm-title", null),
+					LocalizationUtils.Get("quit-confirm-title"),
 					"bodyText",
-					LocalizationUtils.Get("quit-confirm-body", null),
+					LocalizationUtils.Get("quit-confirm-body"),
 					"button1Text",
-					LocalizationUtils.Get("cta-yes", null),
+					LocalizationUtils.Get("cta-yes"),
 					"button2Text",
-					LocalizationUtils.Get("cta-no", null)
+					LocalizationUtils.Get("cta-no")
 				}), string.Empty);
 			}
 			return true;

@@ -1,3 +1,4 @@
+using Core;
 using Kitty.DataModel;
 using Kitty.Managers;
 using Kitty.UI;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Core;
 using gs.data;
-using Kitty.GameStates.Battle;
 using Kitty.DataModel;
 using Kitty.Managers;
-using Kitty.MiniGame.Catcher;
 using Kitty.Orders.Types;
 using Kitty.Shindigs.Common.Commands;
 using Kitty.Shindigs.Common.UI;
@@ -225,7 +223,7 @@ namespace Kitty.Shindigs.Custom.Christmas2017.UI
 
         private bool CheckIfOrderShouldBeBadged(Kitty.Orders.Order order)
         {
-            if (order.Type == Kitty.Orders.Type.Goods)
+            if (order.Type == Kitty.Orders.OrderType.Goods)
             {
                 Kitty.Orders.Types.GoodsOrder goodsOrder = (Kitty.Orders.Types.GoodsOrder)order;
                 for (int j = 0; j < goodsOrder.Buckets.Count; j++)

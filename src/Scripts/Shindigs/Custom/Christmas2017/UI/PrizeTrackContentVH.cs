@@ -5,7 +5,6 @@ using Core;
 using Kitty.DataModel;
 using Kitty.Shindigs.Common.PrizeTrack;
 using Kitty.Shindigs.Common.UI;
-using Kitty.UI.Popups;
 using Kitty.Utils;
 
 using UnityEngine;

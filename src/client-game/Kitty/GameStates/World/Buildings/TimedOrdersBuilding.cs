@@ -9,7 +9,6 @@ using Kitty.Timing;
 using TMPro;
 using Core;
 using Core.AssetManager;
-using Kitty.DataModel.LogicJson;
 
 namespace Kitty.GameStates.World.Buildings
 {
@@ -126,7 +125,7 @@ namespace Kitty.GameStates.World.Buildings
 			orderContainers = GetComponentsInChildren<TimedOrdersBuildingOrderContainer>(true);
 			for (int i = 0; i < timedOrdersModel.OrderSetModels.Count; i++)
 			{
-				orderContainers[i].Init(timedOrdersModel.OrderSetModels[i]);
+				orderContainers[i].Init(timedOrdersModel.OrderSetModels[i], false);
 			}
 
 			if (timedOrdersModel.TimedOrderState == TimedOrdersModel.TimedOrderStates.ACTIVE)
@@ -219,7 +218,7 @@ namespace Kitty.GameStates.World.Buildings
 					return;
 				}
 
-				CountdownController.CreateCountdown(TIMED_ORDERS_BUILDING_COUNTDOWN_TIMER, ServerTimestampManager.GetNow().AddMilliseconds(timer.TimeRemaining), OnStatusTimerUpdate);
+				CountdownController.CreateCountdown(TIMED_ORDERS_BUILDING_COUNTDOWN_TIMER, ServerTimestampManager.GetNow().AddMilliseconds(timer.TimeRemaining), OnStatusTimerUpdate, null);
 				OnStatusTimerUpdate(null, TimeSpan.FromMilliseconds(timer.TimeRemaining));
 			}
 		}

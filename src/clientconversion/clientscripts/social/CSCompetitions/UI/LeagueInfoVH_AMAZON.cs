@@ -3,7 +3,6 @@ namespace Kitty.Social {
     using Kitty.Social.Competitions;
     using Kitty.UI;
     using Kitty.UI.State;
-    using Kitty.UX;
     using Kitty.Utils;
     using System.Collections.Generic;
     using UnityEngine;
@@ -29,7 +28,7 @@ namespace Kitty.Social {
         private VelvoVikUIButton leagueInfoButton;
 
         public void OnMoreInfoPressed() {
-            GlobalEventDispatcher.DispatchEvent("CLAN_COMP_LEAGUE_INFO_PRESSED", this);
+            Core.GlobalEventDispatcher.DispatchEvent("CLAN_COMP_LEAGUE_INFO_PRESSED", this);
         }
 
         public void UpdateView(LeagueDef leagueDef, bool currentLeague, bool isActive) {

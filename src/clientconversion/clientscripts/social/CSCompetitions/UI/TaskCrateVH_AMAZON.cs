@@ -10,7 +10,6 @@ namespace Kitty.Social {
     using Kitty.Social.UI;
     using Kitty.UI;
     using Kitty.UI.State;
-    using Kitty.UX;
     using Kitty.Utils;
     using System;
     using System.Collections.Generic;

@@ -125,7 +125,7 @@ namespace Kitty.Social {
 
         public void OnTooltipPressed(GameObject go) {
             if (!string.IsNullOrEmpty(this.taskDefId)) {
-                TooltipManager.TooltipShowSide showSide = (this.index >= 2) ? TooltipManager.TooltipShowSide.BUTTON_LEFT : TooltipManager.TooltipShowSide.BUTTON_RIGHT;
+                TooltipManager.TooltipShowSide showSide = (this.index >= 2) ? TooltipManager.TooltipShowSide.LEFT : TooltipManager.TooltipShowSide.RIGHT;
                 GlobalEventDispatcher.DispatchEvent("CLAN_COMP_SHOW_ITEM_TOOL_TIP", new TaskTooltipVO(this.taskDefId, this.tooltipReceiver, showSide));
             }
         }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Kitty.GameStates.World.UI;
 using gs.data;
-using gs.meta;
 using TMPro;
 using Kitty.UI.State;
 using Kitty.Characters;
@@ -117,7 +116,7 @@ namespace Kitty.GameStates.World.UI.Dialog
 
             this.characterTexture.gameObject.SetActive(false);
             
-            PanelManager.AddPanels(transform, this.dialogType == DialogTypes.UI, animated:false);
+            PanelManager.AddPanels(transform, this.dialogType == DialogTypes.UI, false);
 
             if(this.dialogType == DialogTypes.UI)
             {
@@ -144,7 +143,7 @@ namespace Kitty.GameStates.World.UI.Dialog
                 }
             }
             
-            PanelManager.RemovePanels(this.transform, false);
+            PanelManager.RemovePanels(this.transform);
         }
 
         virtual public void Show()
@@ -208,7 +207,7 @@ namespace Kitty.GameStates.World.UI.Dialog
 
         virtual protected void OnHidden()
         {
-            PanelManager.RemovePanels(this.transform, false);
+            PanelManager.RemovePanels(this.transform);
             if(this.onComplete != null)
             {
                 onComplete();

@@ -1,3 +1,4 @@
+using Kitty.DataModel;
 using Kitty.DataModel.Buildings;
 using Kitty.DataModel.Fishing;
 using Kitty.Managers;

@@ -2,7 +2,6 @@ using Core;
 using Core.AssetManager;
 using Kitty.DataModel.Buildings;
 using Kitty.Tracking;
-using States;
 using UnityEngine;
 using System.Collections.Generic;
 using Kitty.Utils;

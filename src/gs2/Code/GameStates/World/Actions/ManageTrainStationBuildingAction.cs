@@ -4,7 +4,6 @@ using Kitty.Managers;
 using Kitty.Tracking;
 using Kitty.Utils;
 using Kitty.Social.Contacts;
-using States;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

@@ -4,7 +4,6 @@ using Core.AsyncTasks;
 using gs;
 using gs.clan;
 using gs.data;
-using gs.response;
 using Kitty.Analytics;
 using Kitty.GameStates.World;
 using Kitty.Managers;
@@ -169,11 +168,11 @@ namespace Kitty.Social
             InvalidActionParams invalidAction;
             if(ClanDataManager.CanJoinClan(targetClanProxy.Clan, out invalidAction))
             {
-                if (targetClanProxy.Clan.joinPermission == JoinPermission.ApprovalNotRequired)
+                if (targetClanProxy.Clan.joinPermission == JoinPermission.AUTO)
                 {
                     SendJoinRequest(string.Empty);
                 }
-                else if (targetClanProxy.Clan.joinPermission == JoinPermission.ApprovalRequired)
+                else if (targetClanProxy.Clan.joinPermission == JoinPermission.PENDING)
                 {
                     if (joinRequest == null)
                     {

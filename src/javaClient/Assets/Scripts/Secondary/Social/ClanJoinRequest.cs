@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using gs.response;
 using TMPro;
 using UnityEngine;
 using Kitty.Utils;
@@ -37,7 +36,7 @@ namespace Kitty.Social
             if(!gameObject.activeSelf)
             {
                 gameObject.SetActive(true);               
-                PanelManager.AddPanel(GetComponent<UIPanel>(), blockTapsAndScrolls: true);
+                PanelManager.AddPanel(GetComponent<UIPanel>(), true);
             }
 
         }

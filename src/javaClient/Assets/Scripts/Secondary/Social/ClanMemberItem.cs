@@ -70,7 +70,7 @@ namespace Kitty.Social
         private void UpdateView()
         {
             achievementFooter.SetActive(false);
-            contactRenderer.SetShowClanRank(true);
+            contactRenderer.SetShowClanRank(true, false);
 
             contactRenderer.Contact = contact;
             MemberRole = ClanDataManager.GetClanRoleDef(clan, contact.UserId);

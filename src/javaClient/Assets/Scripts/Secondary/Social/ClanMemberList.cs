@@ -119,7 +119,7 @@ namespace Kitty.Social
                 else
                 {
                     item = AssetManager.Instance.Instantiate<GameObject>(ClanMemberItem.ASSET_ID).GetComponent<ClanMemberItem>();
-                    clanVH.AddToList(item.transform, uiLayout, resort: false);
+                    clanVH.AddToList(item.transform, uiLayout, repositionLayout: false);
                     memberItems.Add(item);
                 }
 

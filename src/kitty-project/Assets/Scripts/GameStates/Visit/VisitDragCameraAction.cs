@@ -1,7 +1,5 @@
 using Core;
-using Core.GameStates;
 
-using Kitty.Utils.Math;
 
 using UnityEngine;
 

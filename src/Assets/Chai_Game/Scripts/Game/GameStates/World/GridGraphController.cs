@@ -2,7 +2,6 @@ using Core;
 using Kitty.Managers;
 using Kitty.Utils;
 using Pathfinding;
-using Pathfinding.RVO;
 using System.Collections.Generic;
 using UnityEngine;
 using Pathfinding.Util;

@@ -3,8 +3,6 @@ namespace Kitty.Social.Contacts {
 	using System.Collections.Generic;
 
 	using gs.data;
-	using gs.signal;
-	using gs.social;
 
 	/// <summary>
 	/// Structure representing display information for a contact

@@ -10,15 +10,10 @@ using Kitty.Shindigs.Common.Orders;
 using Kitty.Shindigs.Common.PrizeTrack;
 using Core;
 using Kitty.Managers;
-using Kitty.Store;
-using Kitty.GameStates.World.WorldObject;
-using Kitty.OAM;
 using Kitty.GameStates;
 using Kitty.GameStates.World.Actions;
-using Kitty.GameStates.World.Services;
 using Kitty.Characters;
 
-using Kitty.Analytics.Segmentation.SegmentType;
 using Kitty.Utils;
 using Kitty.UI;
 using Kitty.UI.State;
@@ -26,10 +21,6 @@ using Kitty.Orders;
 using Kitty.Tracking;
 using Kitty.Orders.Types;
 using Kitty.DataModel;
-using Kitty.Audio.Player;
-using Core.AudioManager;
-using Kitty.Platform.ConnectionMonitor;
-using Spine.Unity;
 
 namespace Kitty.Shindigs.Custom.Christmas2017.WorldAsset
 {

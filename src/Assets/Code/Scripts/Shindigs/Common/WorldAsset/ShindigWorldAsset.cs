@@ -6,7 +6,6 @@ using Core.AssetManager;
 using Kitty.GameStates.World;
 using Kitty.Shindigs.Common.WorldAsset;
 using Kitty.Shindigs.Common.Orders;
-using Core.StateMachine;
 
 namespace Kitty.Shindigs.Common.WorldAsset
 {

@@ -8,7 +8,7 @@ namespace Kitty.Social.Competitions.Exceptions
 
 		public AlreadyFinalizedException(object errorData) : base(errorData)
 		{
-			Id = Data.Opt<string>(errorData, ID_PATH);
+			Id = gs.data.Data.Opt<string>(errorData, ID_PATH);
 		}
 		
 		public string Id { get; private set; }

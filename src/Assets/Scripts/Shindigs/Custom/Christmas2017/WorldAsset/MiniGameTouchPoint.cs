@@ -1,7 +1,6 @@
 using UnityEngine;
 using Kitty.Managers;
 using Kitty.Shindigs.Common.WorldAsset;
-using Kitty.Effects;
 
 namespace Kitty.Shindigs.Custom.Christmas2017.WorldAsset
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.AsyncTasks;
+using Core.AdManager.Rewards;
 using gs;
 using Kitty.Ads;
 using Kitty.Analytics;
@@ -103,7 +104,7 @@ namespace Kitty.GameStates.World.UI.Ads
 			{
 				GrantReward(pendingReward, fastForwarded);
 			}
-			else if(Ads.IsAdAvailable(this.adContext) == AdAvailability.Available)
+			else if(Ads.IsAdAvailable(this.adContext) == AdAvailableResult.Available)
 			{
 				GetNextAd();
 
@@ -227,7 +228,7 @@ namespace Kitty.GameStates.World.UI.Ads
 			foreach(ClaimedLootModel claimed in loot)
 				this.claimedLoot.Add(claimed);
 
-			if (this.Ads.IsAdAvailable(this.adContext) == AdAvailability.Available)
+			if (this.Ads.IsAdAvailable(this.adContext) == AdAvailableResult.Available)
 				GetNextAd();
 
 			if (this.nextAdTask != null)

@@ -41,7 +41,7 @@ namespace Kitty.DataModel.Clans
 			string rankStr;
 			if (TryGetConfigProperty(GS_RANK_KEY, out rankStr))
 			{
-				cachedGSRank = EnumUtils.StringToEnum<gs.clan.Rank>(rankStr, gs.clan.Rank.member);
+				cachedGSRank = EnumUtils.StringToEnum<gs.clan.Rank>(rankStr, gs.clan.Rank.Member);
 			} 
 			else
 			{

@@ -20,7 +20,7 @@ namespace Kitty.GameStates.World.Actions
             base.OnEnter();
 
             Owner.Container.HideButtons();
-            Owner.Container.HideHud(hideCoins: true, hideGallons: true, hideXp: true);
+            Owner.Container.HideHud(true, true, true);
 
             WorldCamera.ActiveInstance.gameObject.SetActive(false);
             DebugCamera.ActiveInstance.SetActive(true);

@@ -6,7 +6,6 @@ using I2.Loc;
 using Kitty.DataModel;
 using Kitty.GameStates.World;
 using Kitty.Managers;
-using DiningCurryInputs = Kitty.Managers.ConditionalValueManager.DiningCurryInputs;
 
 namespace Kitty.GameStates.WorldViewer {
     public class LockboxSpawner : IDisposable {

@@ -11,7 +11,7 @@ using Kitty.Managers;
 
 namespace Kitty.Social.Clans.Ops
 {
-	public class SearchClanOp : GsApiTask<IList<object>, IList<object>, int, int>
+	public partial class SearchClanOp : GsApiTask<IList<object>, IList<object>, int, int>
 	{
 		/// <summary>
 		/// Ctor.

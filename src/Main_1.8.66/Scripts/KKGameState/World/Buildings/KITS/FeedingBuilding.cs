@@ -1,8 +1,6 @@
 using gs;
 using gs.data;
 using Kitty.DataModel.Buildings;
-using Kitty.DataModel.Placeable;
-using Kitty.GameStates.World.Buildings.Decorations;
 using UnityEngine;
 
 namespace Kitty.GameStates.World.Buildings

@@ -8,7 +8,7 @@ namespace Kitty.GameStates.World.Actions
 		{
 		}
 
-		public virtual void HandleChangeAction(BaseAction action, PropertyContainer properties)
+		public virtual void HandleChangeAction(BaseAction action, PropertyContainer properties = null)
 		{
 			if (base.CurrentState is IdleAction)
 			{
@@ -20,7 +20,7 @@ namespace Kitty.GameStates.World.Actions
 			}
 		}
 
-		public override void PushState(State<WorldState> newState, PropertyContainer stateData)
+		public override void PushState(State<WorldState> newState, PropertyContainer stateData = null)
 		{
 			GlobalEventDispatcher.DispatchEvent("WILL_CHANGE_ACTION_EVENT", newState);
 			base.PushState(newState, stateData);

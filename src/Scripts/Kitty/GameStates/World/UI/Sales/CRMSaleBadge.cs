@@ -1,12 +1,10 @@
 using gs.crm;
 using gs.popup;
 using gs.system;
-using Kitty.DataModel.MetaState;
 using Kitty.Managers;
 using Kitty.UI;
 using Kitty.Utils;
 using Core;
-using Core.MiniJSON;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 
@@ -14,7 +12,6 @@ using System;
 using System.Security.Cryptography;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 namespace Kitty.GameStates.World.UI.Sales
 {

@@ -459,7 +459,7 @@ namespace Kitty.Managers
 		/// <param name="itemId">Item identifier.</param>
 		/// <param name="count">The amount to add to the inventory.</param>
 		/// <param name="tracking">Optional object to perform analytics tracking.</param>
-		public static IDeltaContext AddInventoryItem(string itemId, long count, AnalyticsTracking tracking)
+		public static IDeltaContext AddInventoryItem(string itemId, long count, AnalyticsTracking tracking = null)
 		{
 			ItemDef itemDef = ItemManager.GetItemDef(itemId);
 
@@ -580,7 +580,7 @@ namespace Kitty.Managers
 		/// </summary>
 		/// <param name="itemId">Item identifier.</param>
 		/// <param name="amtToRemove">The amount to remove from the inventory.</param>
-		public static void RemoveInventoryItem(string itemId, long amtToRemove, AnalyticsTracking tracking)
+		public static void RemoveInventoryItem(string itemId, long amtToRemove, AnalyticsTracking tracking = null)
 		{
 			ItemDef def = ItemManager.GetItemDef(itemId);
 

@@ -10,7 +10,6 @@ namespace Kitty.GameStates.World.Actions
     using Kitty.Tracking;
     using Kitty.UI.Popup;
     using Kitty.Utils;
-    using Kitty.Utils.UI;
     using Managers;
     using System.Collections.Generic;
     using UnityEngine;

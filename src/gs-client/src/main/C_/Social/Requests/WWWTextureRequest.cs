@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Json;
 using gs;
 using Core.AsyncTasks;
 using gs.log;

@@ -1,4 +1,5 @@
 using Core;
+using gs.data;
 using Kitty.Managers;
 using Kitty.UI.Items;
 using Kitty.Utils;

@@ -1,5 +1,5 @@
 using Core;
-using Core.Signaling;
+using Kitty.DataModel;
 using Kitty.Managers;
 using System;
 using UnityEngine;

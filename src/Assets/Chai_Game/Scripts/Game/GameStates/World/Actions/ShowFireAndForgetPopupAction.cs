@@ -12,7 +12,7 @@ namespace Kitty.GameStates.World.Actions {
 
             string popupId;
             if (stateData.TryGet("popupId", out popupId)) {
-                PopupManager.Queue.Push(popupId, stateData: stateData, successCallback: CompleteCallback, failCallback: CompleteCallback);
+                PopupManager.Queue.Push(popupId, CompleteCallback, CompleteCallback, stateData);
             }
             else {
                 Complete();

@@ -1,9 +1,6 @@
 using gs;
-using gs.Loader;
 using Kitty.DataModel.Buildings;
-using Kitty.GameStates.World.Messages;
 using Kitty.Managers;
-using Kitty.Subsystems.Notification;
 
 namespace Kitty.GameStates.World.Buildings {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Kitty.Ads;
 using Kitty.UI;
-using Kitty.UI.Menu;
 using UnityEngine;
 
 

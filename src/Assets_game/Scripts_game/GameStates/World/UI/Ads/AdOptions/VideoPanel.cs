@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Core;
 using Core.AsyncTasks;
+using Core.AdManager.Rewards;
 using gs;
 using Kitty.Ads;
 using Kitty.Analytics;
@@ -175,7 +176,7 @@ namespace Kitty.GameStates.World.UI.Ads.AdOptions
 
 		private IRewardedVideoAdTask GetAd(AdContext context)
 		{
-			return this.Ads.IsAdAvailable(this.adContext) != AdAvailability.Available ? null : this.Ads.GetRewardedVideoAd(context.PlacementId);
+			return this.Ads.IsAdAvailable(this.adContext) != AdAvailableResult.Available ? null : this.Ads.GetRewardedVideoAd(context.PlacementId);
 		}
 
 		private void OnAdCompleted(IAsyncTask task, IDisposable loadingPanelHandle)

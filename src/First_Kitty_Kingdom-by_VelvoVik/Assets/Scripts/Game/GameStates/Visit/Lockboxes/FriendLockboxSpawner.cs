@@ -8,7 +8,6 @@ using Kitty.GameStates.WorldViewer;
 using Kitty.GameStates.WorldViewer.UI;
 using Kitty.GameStates.WorldViewer.UI.Lockboxes;
 using Kitty.Managers;
-using DiningCurryInputs = Kitty.Managers.ConditionalValueManager.DiningCurryInputs;
 
 namespace Kitty.GameStates.Visit.Lockboxes {
     public class FriendLockboxSpawner : LockboxSpawner {

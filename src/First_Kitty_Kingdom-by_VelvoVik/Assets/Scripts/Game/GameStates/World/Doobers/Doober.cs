@@ -8,8 +8,6 @@ using gs.util;
 using Kitty.UI.State;
 using Kitty.Utils;
 using Kitty.UI;
-using Kitty.Visuals;
-using Kitty.Visuals.FX;
 
 namespace Kitty.GameStates.World.Doobers {
 

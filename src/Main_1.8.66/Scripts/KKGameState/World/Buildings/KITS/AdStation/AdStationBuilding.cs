@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Kitty.Ads;
 using Kitty.DataModel.Buildings;
-using Kitty.DataModel.Placeable;
 using Kitty.Managers;
 using Kitty.Services;
 
@@ -18,7 +17,7 @@ namespace Kitty.GameStates.World.Buildings.AdStation
 
 		private static readonly AdType[] HIGHTLIGHT_AD_TYPES = new []
 		{
-			AdType.Video,
+			AdType.RewardedVideo,
 		};
 
 		public override bool IsLevelLocked

@@ -2,23 +2,17 @@ using UnityEngine;
 using Kitty.Utils;
 using gs;
 using gs.data;
-using Core.Stores;
 using Core;
 using Kitty;
 using Kitty.Social;
 using Kitty.Services;
 using Kitty.Social.Clans;
 using Kitty.DataModel;
-using Core.Dialog;
-using Kitty.GameStates.World.UI.Invalid.InvalidAction;
 using Kitty.GameStates.World;
 using Kitty.GameStates.World.Actions;
-using Kitty.GameStates.WorldActions;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;
 using Kitty.DataModel.Buildings;
-using Kitty.GameStates.World.UI.Ingredients;
-using Kitty.HUD.TopBar.Buttons;
 
 
 namespace Kitty.GameStates.World.Actions

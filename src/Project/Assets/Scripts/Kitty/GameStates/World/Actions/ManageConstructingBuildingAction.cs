@@ -31,7 +31,7 @@ namespace Kitty.GameStates.World.Actions
             Owner.Container.HideHud(false, true, true);
             WorldUI.Instance.ShowInstantCompleteTimerWidget((int)building.Model.BuildingDef.BuildTimeRequirement
                                             , building.Timer
-                                            , LocalizationUtils.Get("building-constructing", null)
+                                            , LocalizationUtils.Get("building-constructing")
                                             , "hard-currency-icon"
                                             , "building-construction"
                                             , OnCompleteConstructionImmediately

@@ -91,7 +91,7 @@ namespace Kitty.Utils
 			return returnString;
 		}
 
-		public static string Get(string key, IEnumerable<KeyValuePair<string, object>> replacements)
+		public static string Get<T>(string key, IEnumerable<KeyValuePair<string, T>> replacements)
 		{
 			string returnString = I2.Loc.ScriptLocalization.Get(key);
 			if (string.IsNullOrEmpty(returnString))

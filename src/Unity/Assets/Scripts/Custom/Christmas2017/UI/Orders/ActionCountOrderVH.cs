@@ -4,7 +4,6 @@ using System;
 using TMPro;
 
 using Kitty.DataModel;
-using Kitty.Shindigs.Custom.Christmas2017.Orders;
 using Kitty.UI.State;
 using Kitty.Tracking;
 using Kitty.Utils;

@@ -1,14 +1,9 @@
-using Common_Scripts.Utils;
 using Core;
 using Core.AssetManager;
-using Core.Logger;
 using gs;
 using System;
 using System.Collections.Generic;
-using Core.Localization;
 using Kitty.DataModel;
-using Kitty.Ethanol;
-using Kitty.Goods;
 using Kitty.Managers;
 using Kitty.Orders;
 using Kitty.Orders.Types;
@@ -340,8 +335,8 @@ namespace Kitty.Shindigs.Custom.Christmas2017.UI
             
             TooltipManager.ShowTooltip(
                 tooltipType: TooltipManager.TooltipType.HEADER_BODY,
-                side: TooltipManager.TooltipShowSide.TOP,
-                target: go.transform,
+                tooltipShowSide: TooltipManager.TooltipShowSide.TOP,
+                targetTransform: go.transform,
                 data: new PropertyContainer("header_loc_id", headerText)
             );
         }
@@ -362,7 +357,7 @@ namespace Kitty.Shindigs.Custom.Christmas2017.UI
             transAnimation.Play(TRANS_OUT_ANIM);
         }
 
-        public void TransitionIn(Action onComplete)
+        public void TransitionIn(Action onComplete = null)
         {
             transAnimProxy.ClearAllEvents();
             transAnimProxy.AnimationComplete += delegate (string animation)

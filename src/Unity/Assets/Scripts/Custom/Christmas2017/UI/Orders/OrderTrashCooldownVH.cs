@@ -5,7 +5,6 @@ using System;
 using TMPro;
 
 using Kitty.Managers;
-using Kitty.Shindigs.Custom.Christmas2017.Orders;
 using Kitty.Utils;
 
 using UnityEngine;

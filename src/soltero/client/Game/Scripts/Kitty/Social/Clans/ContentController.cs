@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Core.AssetManager;
 using Core.AsyncTasks;
 using Core;
-using Core.PropertyBag;
 using gs;
 using gs.data;
 using Kitty.Analytics;
@@ -11,7 +10,6 @@ using Kitty.Audio;
 using Kitty.DataModel.Clans;
 using Kitty.GameStates.World;
 using Kitty.Managers;
-using Kitty.Runtime;
 using Kitty.Social.Clans;
 using Kitty.Social.Clans.Ops;
 using Kitty.Social.Contacts;
@@ -19,7 +17,6 @@ using Kitty.UI.Popup;
 using Kitty.Utils;
 using UnityEngine;
 using System.Linq;
-using Core.UI.LongList;
 using gs.clan;
 using Kitty.AsyncTasks;
 
@@ -618,14 +615,14 @@ namespace Kitty.Social
                 foreach (string memberId in clanProxy.Clan.players.Keys)
                 {
                     ClanRoleDef playerRoleDef = ClanDataManager.GetClanRoleDef(clanProxy.Clan, memberId);
-                    if (playerRoleDef.GSRank == Rank.LEADER)
+                    if (playerRoleDef.GSRank == Rank.Leader)
                     {
                         containsLeader = true;
                         break;
                     }
                 }
 
-                if (roleDef.GSRank == Rank.MEMBER && !containsLeader)
+                if (roleDef.GSRank == Rank.Member && !containsLeader)
                 {
                     InvalidActionParams invalidationParams = new InvalidActionParams()
                     {

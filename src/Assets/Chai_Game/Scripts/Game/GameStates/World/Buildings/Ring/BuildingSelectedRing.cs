@@ -1,5 +1,4 @@
 using gs;
-using Core.Signaling;
 using Pathfinding;
 using UnityEngine;
 using Core.AssetManager;

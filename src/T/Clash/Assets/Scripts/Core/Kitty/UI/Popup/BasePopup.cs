@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Kitty.Managers;
-using Kitty.Theming;
 using Core;
 using Core.AssetManager;
 using gs.log;

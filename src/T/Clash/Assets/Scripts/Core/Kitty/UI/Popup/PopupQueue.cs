@@ -39,7 +39,7 @@ namespace Kitty.UI.Popup
 			UnloadAssets();
 		}
 
-		public void Push(String id, Action<BasePopup> ctaCallback = null, Action<BasePopup> cancelCallback = null, PropertyContainer data = null, string instanceId = "")
+		public void Push(String id, Action<BasePopup> ctaCallback = null, Action<BasePopup> cancelCallback = null, PropertyContainer properties = null, string instanceId = "")
 		{
 			if (!string.IsNullOrEmpty(instanceId))
 			{
@@ -62,7 +62,7 @@ namespace Kitty.UI.Popup
 				KittyGameStateController.Instance.ShowVeil();
 			}
 
-			PopupProxy proxy = new PopupProxy(popupDef, ctaCallback, cancelCallback, data, instanceId);
+			PopupProxy proxy = new PopupProxy(popupDef, ctaCallback, cancelCallback, properties, instanceId);
 			popupProxyQueue.Enqueue(proxy);	
 			
 			proxy.Load(OnPopupLoaded);				

@@ -77,7 +77,7 @@ namespace Kitty.GameStates.World
             {
                 ChangeUIState(UI_STATE_COOLDOWN);
             }
-            else if (orderSetModel.OrderSetState == TimedOrdersOrderSetModel.States.Locked)
+            else if (orderSetModel.OrderSetState == TimedOrdersOrderSetModel.States.WaitingToLoad)
             {
                 if (orderSetModel.TimedOrdersModel.GetPreviousOrderSetModel(orderSetModel) != null)
                 {

@@ -614,9 +614,9 @@ namespace Kitty.Social
                 int maxLoyaltyAmount = crateData.Size;
 
                 competitionVH.Tooltip.UpdateForBucketFill(
-                    icon: ClanDataManager.GetTaskIcon(task.DefId),
-                    loyaltyAmount: loyaltyAmount,
-                    maxLoyaltyAmount: maxLoyaltyAmount,
+                    iconId: ClanDataManager.GetTaskIcon(task.DefId),
+                    numerator: loyaltyAmount,
+                    denominator: maxLoyaltyAmount,
                     crateVH.transform.position,
                     SocialGate.CompetitionHelpingUnlocked && task.CanRequestHelp,
                     () =>

@@ -1,0 +1,11 @@
+using Core;
+
+namespace Kitty.GameStates.World.Actions
+{
+	/// <summary>
+	/// Base of a kitten's behaviour states; Owner is the kitten.
+	/// </summary>
+	public class KittenBaseAction : State<Kitten>
+	{
+	}
+}
