@@ -111,6 +111,8 @@ namespace Kitty.Managers
             viewLoaded = false;
             timedOrdersModel = null;
             state = null;
+            timedOrdersDefs = null;
+            curveDef = null;
         }
 
         /// <summary>

@@ -73,6 +73,9 @@ namespace Kitty.NGUI
 				copy.transform.SetParent(transform.parent, false);
 				copy.transform.position = transform.position;
 				copy.transform.localScale = scaled ? restScale : transform.localScale;
+				// Held above the menus (as NGUI's drag and drop root holds what is dragged), so that a menu hiding its
+				// items while one is dragged out of it leaves the copy under the finger.
+				copy.transform.SetParent(transform.root, true);
 				dragged = copy.GetComponent<SGNUIDragDropItem>();
 				dragged.cloneOnDrag = false;
 				dragged.isCopy = true;

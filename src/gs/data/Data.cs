@@ -548,7 +548,7 @@ namespace gs.data
                 {
                     return false;
                 }
-                IEnumerable entries = source != null ? (IEnumerable)source : plainSource;
+                IEnumerable entries = source != null ? (IEnumerable)source : ToEntries(plainSource);
                 foreach (object entry in entries)
                 {
                     string key;
@@ -574,6 +574,14 @@ namespace gs.data
                 return true;
             }
             return false;
+        }
+
+        static List<object> ToEntries(IDictionary map)
+        {
+            List<object> list = new List<object>();
+            IDictionaryEnumerator e = map.GetEnumerator();
+            while (e.MoveNext()) list.Add(e.Entry);
+            return list;
         }
 
         static bool TryItems(object value, Type elementType, out List<object> items)

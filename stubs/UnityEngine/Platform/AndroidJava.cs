@@ -8,10 +8,12 @@ namespace UnityEngine
     {
         private readonly string className;
         private readonly CultureInfo locale;
+        private readonly object[] ctorArgs;
 
         public AndroidJavaObject(string className, params object[] args)
         {
             this.className = (className ?? string.Empty).Replace('/', '.');
+            ctorArgs = args;
         }
 
         private AndroidJavaObject(string className, CultureInfo locale) : this(className)
@@ -21,6 +23,11 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
+            if (methodName == "CheckAndResolve" && ctorArgs != null && ctorArgs.Length >= 2)
+            {
+                GameObject target = GameObject.Find((string)ctorArgs[0]);
+                if (target != null) target.SendMessage((string)ctorArgs[1], "2");
+            }
         }
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)

@@ -67,6 +67,7 @@ namespace Kitty.GameStates.Loading
 			steps.Enqueue(() => new DeviceBlacklistCheckAsyncTask());
 			steps.Enqueue(() => { LoadPlayer(); return null; });
 			steps.Enqueue(() => { LoadManagers(); return null; });
+			steps.Enqueue(() => new GenericAsyncTask((complete, error) => PopupManager.Load(complete, message => error(new AsyncTaskError(message, 0))), "PopupManager.Load"));
 			steps.Enqueue(() => new OnlineOnlyManager.BeginMonitoringTask());
 			NextStep();
 		}
@@ -161,8 +162,8 @@ namespace Kitty.GameStates.Loading
 
 			PopupManager.Init();
 			CameraManager.Init();
-			LockboxManager.Init();
 			TimedRewardsManager.Init();
+			LockboxManager.Init();
 			SocialHelpManager.Init();
 			ClientClanManager.Init();
 

@@ -129,6 +129,12 @@ namespace Kitty.GameStates.World
 			TryQueueGood();
 		}
 
+		/// <summary>Buys the next locked slot (as the production menu does).</summary>
+		public void OnBuySlotButtonClicked()
+		{
+			ProductionBuildingMenu.BuySlot(productionBuilding, Refresh);
+		}
+
 		protected override void OnMenuDisabled()
 		{
 			base.OnMenuDisabled();

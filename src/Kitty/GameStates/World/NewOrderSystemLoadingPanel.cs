@@ -199,6 +199,14 @@ namespace Kitty.GameStates.World
 		{
 			if (requirements != null && requirements.OrderHelpRequestedCallback != null && !requirements.SocialHelpShowDisabledHelpButton)
 			{
+				// The request friends see: the order's good and count, and the XP and coins filling it gives.
+				BaseOrderModel order = requirements.OrderModel;
+				if (order != null && !string.IsNullOrEmpty(requirements.SocialHelpType))
+				{
+					order.HelpRequested = true;
+					SocialHelpManager.CreateRequest(requirements.SocialHelpType, requirements.SocialHelpMajorEntry, requirements.SocialHelpMinorEntry,
+						order.RequiredGoodId, order.RequiredGoodCount, order.XpReward, order.CoinReward);
+				}
 				requirements.OrderHelpRequestedCallback();
 			}
 		}

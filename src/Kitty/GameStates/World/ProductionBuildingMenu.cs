@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Core;
 using Kitty.DataModel;
+using Kitty.DataModel.Buildings;
 using Kitty.GameStates.World.Buildings;
 using Kitty.Managers;
 using Kitty.NGUI;
@@ -16,7 +17,8 @@ namespace Kitty.GameStates.World
 	/// button that finishes all queued goods for premium currency. Dragging a good onto the building, or clicking it,
 	/// queues it: PRODUCTION_MENU_QUEUE_SUCCESS or PRODUCTION_MENU_QUEUE_FAILURE (with the result) is dispatched, and
 	/// missing ingredients can be bought through. PRODUCTION_MENU_QUEUE_INITIALIZED is dispatched when the menu opens,
-	/// PRODUCTION_MENU_DRAG_BEGIN when a good is picked up.
+	/// PRODUCTION_MENU_DRAG_BEGIN when a good is picked up. The buy slot button adds a place to the queue (up to the
+	/// building's total slots) for the next slot's cost: its coins, or its premium currency when it has no coin price.
 	/// </summary>
 	public class ProductionBuildingMenu : BaseBuildingMenu
 	{
@@ -32,6 +34,8 @@ namespace Kitty.GameStates.World
 		[SerializeField] private TMPro.TextMeshPro timerLabel;
 		[SerializeField] private TMPro.TextMeshPro rushCostLabel;
 		[SerializeField] private GameObject rushContainer;
+		[SerializeField] private GameObject buySlotContainer;
+		[SerializeField] private TMPro.TextMeshPro slotCostLabel;
 
 		private static gs.log.Logger logger = gs.LoggerFactory.GetLogger<ProductionBuildingMenu>();
 
@@ -93,6 +97,11 @@ namespace Kitty.GameStates.World
 		public void OnRushButtonClicked()
 		{
 			RushAll(productionBuilding, Refresh);
+		}
+
+		public void OnBuySlotButtonClicked()
+		{
+			BuySlot(productionBuilding, Refresh);
 		}
 
 		public void OnGoodItemClicked(ProductionBuildingMenuGoodItem item)
@@ -214,6 +223,17 @@ namespace Kitty.GameStates.World
 			{
 				queueLabel.text = string.Format("{0}/{1}", productionBuilding.Model.QueuedGoodIds.Count, productionBuilding.Model.QueueSize);
 			}
+			ProductionBuildingModel model = productionBuilding.Model;
+			bool slotForSale = model.QueueSize < model.MaxQueueSize;
+			if (buySlotContainer != null)
+			{
+				buySlotContainer.SetActive(slotForSale);
+			}
+			if (slotCostLabel != null)
+			{
+				slotCostLabel.text = !slotForSale ? string.Empty
+					: (model.SlotUnlockSoftCurrencyAmount > 0 ? model.SlotUnlockSoftCurrencyAmount : model.SlotUnlockPremiumCurrencyAmount).ToString();
+			}
 			RefreshTimer();
 		}
 
@@ -288,6 +308,41 @@ namespace Kitty.GameStates.World
 				refresh();
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Buys the building's next queue slot (while it has fewer than its total slots): the slot's coin price, or its premium
+		/// price when it has no coin price; missing coins can be bought through. True when the slot was added now.
+		/// </summary>
+		internal static bool BuySlot(ProductionBuilding building, Action refresh)
+		{
+			if (building == null || building.Model.QueueSize >= building.Model.MaxQueueSize)
+			{
+				return false;
+			}
+			ProductionBuildingModel model = building.Model;
+			int softCost = model.SlotUnlockSoftCurrencyAmount;
+			int premiumCost = softCost > 0 ? 0 : model.SlotUnlockPremiumCurrencyAmount;
+			int newSize = model.QueueSize + 1;
+			Action addSlot = () =>
+			{
+				if (building != null && building.Model != null)
+				{
+					building.Model.QueueSize = newSize;
+					logger.Info("Building {0} has {1} production slots", building.Model.Id, building.Model.QueueSize);
+				}
+				if (refresh != null)
+				{
+					refresh();
+				}
+			};
+			if (UIUtil.TrySpendResources(softCost, premiumCost, null, UIUtil.MissingResourceIntention.CONSUME_REMAINING,
+				model.BuildingDef.BuildingType, "Unlock slot", what: model.BuildingDef.Id, successCallback: addSlot))
+			{
+				addSlot();
+				return true;
+			}
+			return false;
 		}
 
 		/// <summary>Finishes all the goods queued in the building for premium currency, when the player has enough.</summary>

@@ -49,6 +49,8 @@
 // ASSET FILE FORMAT (Resources path "A/B" = file "A/B.asset"):
 //   {"type": "Full.Type.Name", "fields": {...}}  a ScriptableObject of that type named after the file, fields as above
 //   (no "#" references), unset fields given Unity's defaults, then OnAfterDeserialize, Awake and OnEnable.
+//   With "type": "UnityEngine.AnimationClip" the file is a legacy animation clip: "m_Length", "m_Loop" and "m_Events" (each
+//   {"time", "functionName", "stringParameter", ...}), for an Animation's clips ("res:Path" in its "m_Animations").
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -380,11 +382,15 @@ namespace UnityEngine.StandIn
 
         // ---- Assets ----
 
-        internal static ScriptableObject LoadScriptableObject(string file, string path)
+        internal static Object LoadScriptableObject(string file, string path)
         {
             JObject json = JObject.Parse(File.ReadAllText(file));
             string typeName = (string)json["type"];
             Type type = FindType(typeName);
+            if (type == typeof(AnimationClip))
+            {
+                return LoadClip(file, path, json);
+            }
             if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
             {
                 throw new ViewException("no ScriptableObject type '" + typeName + "'");
@@ -400,6 +406,19 @@ namespace UnityEngine.StandIn
             SerializedFields.Complete(asset, null, new Completion { Callbacks = true, ExplicitNulls = ctx.ExplicitNulls }, null, 0);
             asset.SendCreated();
             return asset;
+        }
+
+        // An AnimationClip asset: its length, loop and events (m_Length, m_Loop, m_Events) as fields.
+        private static AnimationClip LoadClip(string file, string path, JObject json)
+        {
+            AnimationClip clip = new AnimationClip();
+            clip.name = System.IO.Path.GetFileNameWithoutExtension(file);
+            JObject fields = json["fields"] as JObject;
+            if (fields != null)
+            {
+                ApplyFields(clip, fields, new Context { Path = path });
+            }
+            return clip;
         }
 
         // ---- Field values ----
