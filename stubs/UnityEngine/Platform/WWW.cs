@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW (an HTTP GET/POST done in the background over HttpClient, or a file:// read) and Caching.
+// Stand-in for Unity's WWW (an HTTP GET/POST over HttpClient, or a file:// read) and Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +10,9 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    /// <summary>Starts at once; isDone when the whole response has arrived (or failed). Yield it to wait for it.</summary>
+    /// <summary>Starts at once; isDone when the whole response has arrived (or failed). Yield it to wait for it. The
+    /// player runs frames faster than real time, so the constructor waits (up to 30 s of real time) for the response:
+    /// a request that would take a few frames in Unity is done by the next frame here.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
@@ -34,7 +36,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            Task.Run(() => Fetch(url, postData, headers));
+            Task.Run(() => Fetch(url, postData, headers)).Wait(TimeSpan.FromSeconds(30));
         }
 
         public string url { get; }
