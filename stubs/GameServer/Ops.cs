@@ -113,10 +113,11 @@ namespace GameServer
         private object GetWorld(Dictionary<string, object> me, Dictionary<string, object> args)
         {
             Dictionary<string, object> player = KnownPlayer(Required(args, "id"));
-            object state = Tree.Get(player, "state");
+            // The world part of the player's state, as the game's own world state reads it (WorldState.State).
+            object state = Tree.Get(player, "state.world");
             if (state == null)
             {
-                throw new OpError(2, "user " + player["id"] + " has no state yet");
+                throw new OpError(2, "user " + player["id"] + " has no world yet");
             }
             return Tree.Obj("state", state);
         }

@@ -23,6 +23,9 @@ namespace Player
   tap PATH          a press and release of the mouse at PATH's screen point (a world object through the world
                     camera, a UI object through its UI camera); the game's own raycast finds what is there
   drag PATH PATH    press at the first object's screen point, move to the second's over 10 frames, release
+  scroll PATH N     the mouse wheel turned by N (negative: towards the player) over PATH's screen point
+  type PATH TEXT    types TEXT (the rest of the line) into the input field at PATH, as the device keyboard does:
+                    the field is focused, takes the text and ends editing; then 5 frames run
   wait SECONDS      runs frames (1/30 s each) for that much game time
   tree [PATH]       the active hierarchy (under PATH): names, [components], ""label text""
   state [PATH]      the player's state (gs), or the value at a dotted path in it (""account.level""), as JSON
@@ -45,6 +48,12 @@ drag cannot tell where the first path ends.";
                     break;
                 case "drag":
                     Drag(argument);
+                    break;
+                case "scroll":
+                    Scroll(argument);
+                    break;
+                case "type":
+                    TypeText(argument);
                     break;
                 case "wait":
                     Wait(argument);
@@ -123,6 +132,66 @@ drag cannot tell where the first path ends.";
                 Frames(1);
             }
             InputState.ReleaseMouseButton(0, b);
+            Frames(FramesAfterInput);
+        }
+
+        private void TypeText(string argument)
+        {
+            string path;
+            string text;
+            string s = argument.Trim();
+            if (s.StartsWith("\"", StringComparison.Ordinal))
+            {
+                int end = s.IndexOf('"', 1);
+                end = end < 0 ? s.Length : end;
+                path = s.Substring(1, end - 1);
+                text = end + 1 < s.Length ? s.Substring(end + 1).Trim() : "";
+            }
+            else
+            {
+                int space = s.IndexOf(' ');
+                path = space < 0 ? s : s.Substring(0, space);
+                text = space < 0 ? "" : s.Substring(space + 1).Trim();
+            }
+            GameObject go = Need(path);
+            if (go == null)
+            {
+                return;
+            }
+            TMPro.TMP_InputField field = go.GetComponent<TMPro.TMP_InputField>();
+            if (field == null || !go.activeInHierarchy)
+            {
+                Say("error: " + Scene.PathOf(go) + (field == null ? " has no input field" : " is inactive"));
+                return;
+            }
+            field.ActivateInputField();
+            field.text = Unquote(text);
+            field.DeactivateInputField();
+            Say("typed \"" + field.text + "\" into " + Scene.PathOf(go));
+            Frames(FramesAfterInput);
+        }
+
+        private void Scroll(string argument)
+        {
+            string s = argument.Trim();
+            int space = s.LastIndexOf(' ');
+            float amount;
+            if (space < 0 || !float.TryParse(s.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out amount))
+            {
+                Say("error: scroll needs a path and an amount");
+                return;
+            }
+            GameObject go = Need(Unquote(s.Substring(0, space)));
+            Vector2 point;
+            if (go == null || !ScreenPoint(go, out point))
+            {
+                return;
+            }
+            Say("scroll " + amount.ToString(CultureInfo.InvariantCulture) + " at " + Scene.PathOf(go) + " at " + Scene.Format(point));
+            InputState.SetMousePosition(point);
+            Frames(1);
+            InputState.Scroll(new Vector2(0f, amount));
+            Frames(1);
             Frames(FramesAfterInput);
         }
 

@@ -89,7 +89,7 @@ namespace Core
 		/// Replaces the current state with newState; with clearStack every state on the stack is exited first.
 		/// The states left below are not resumed: newState is entered on top of them.
 		/// </summary>
-		public virtual void ChangeState(State<T> newState, PropertyContainer stateData = null, bool clearStack = true)
+		public virtual void ChangeState(State<T> newState, PropertyContainer stateData = null, bool clearStack = false)
 		{
 			if (newState == null || disposed)
 			{

@@ -17,6 +17,7 @@ namespace Kitty.Timing
         private readonly IDictionary<string, object> state;
         private readonly Func<long> clock;
         private bool running;
+        private bool completed;
 
         public StateTimer(string id, IDictionary<string, object> state, Func<long> clock)
         {
@@ -81,7 +82,13 @@ namespace Kitty.Timing
             }
         }
 
-        public bool IsComplete { get; private set; }
+        /// <summary>True once the timer completed, and for a timer restored from the state whose time has passed (so that
+        /// a timer that ran out while the game was closed is seen complete when it is loaded again).</summary>
+        public bool IsComplete
+        {
+            get { return completed || (!running && !IsDestroyed && !Paused && Data.Has(state, START_KEY) && TimeRemaining <= 0); }
+            private set { completed = value; }
+        }
 
         public bool IsDestroyed { get; private set; }
 
@@ -113,7 +120,7 @@ namespace Kitty.Timing
 
         public void Update()
         {
-            if (!running || IsComplete || IsDestroyed || Paused || TimeRemaining > 0)
+            if (!running || completed || IsDestroyed || Paused || TimeRemaining > 0)
             {
                 return;
             }

@@ -57,10 +57,39 @@ namespace gs.data
             return (T)converted;
         }
 
-        /// <summary>The JSON text of a value (maps, lists, arrays, numbers, strings, bools, null).</summary>
+        /// <summary>The JSON text of a value (maps, lists, arrays, numbers, strings, bools, null). An engine object inside
+        /// (a GameObject or component in an event's data that is logged) is written as its name string.</summary>
         public static string Stringify(this object obj, Formatting formatting = Formatting.None)
         {
-            return JsonConvert.SerializeObject(obj, formatting);
+            return JsonConvert.SerializeObject(obj, formatting, StringifySettings);
+        }
+
+        private static readonly JsonSerializerSettings StringifySettings = new JsonSerializerSettings
+        {
+            Converters = { new EngineObjectConverter() }
+        };
+
+        private sealed class EngineObjectConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return typeof(UnityEngine.Object).IsAssignableFrom(objectType);
+            }
+
+            public override bool CanRead
+            {
+                get { return false; }
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteValue(value.ToString());
+            }
         }
 
         static bool ReadToken(JsonTextReader reader)

@@ -125,8 +125,7 @@ namespace Kitty.Tests.Online
             Assert.NotEqual(firstId, secondId);
 
             IDictionary<string, object> world = Op("GetWorld", Data.Obj("id", firstId));
-            Assert.Equal("Whisker Hollow", Data.Opt<string>(world, "state.world.name"));
-            Assert.Equal(4L, Data.Opt<long>(world, "state.account.level"));
+            Assert.Equal("Whisker Hollow", Data.Opt<string>(world, "state.name"));
 
             IDictionary<string, object> friends = Op("friends.Update", Data.Obj("friends", Data.Obj(firstId, Data.Obj())));
             Assert.True(Data.Has(friends, "friends." + firstId));

@@ -122,7 +122,7 @@ namespace Kitty.Tests.World
             Assert.Equal(new[] { "Move.OnExit", "Move.Dispose", "Rotate.OnEnter" }, Log);
             Log.Clear();
 
-            machine.ChangeState(new LoggingState("Intro"));
+            machine.ChangeState(new LoggingState("Intro"), null, true);
 
             Assert.Equal(1, machine.StateCount);
             Assert.Equal(new[] { "Rotate.OnExit", "Rotate.Dispose", "Idle.OnExit", "Idle.Dispose", "Intro.OnEnter" }, Log);

@@ -133,6 +133,9 @@ namespace Kitty.GameStates.Loading
 		{
 			AnalyticsManager.TrackEvent(new FlowItemLoadStartTracking("managers", -1.0));
 
+			// the state patrol's fixes of the saved state that must run before the definitions are read
+			Kitty.Command.StatePatrolToolManager.Instance.StateData = null;
+			Kitty.Command.StatePatrolToolManager.Instance.Run(StatePatrolToolCommandDef.RunLocations.BeforeLoadDefs);
 			ItemManager.LoadDefs();
 			AudioManager.LoadDefs();
 			ShopManager.LoadDefs();

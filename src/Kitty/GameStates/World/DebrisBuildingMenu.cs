@@ -63,6 +63,7 @@ namespace Kitty.GameStates.World
 
 		public void EnableMenu(DebrisBuilding building, Transform placeableTransform, Action destroyDebrisCallback)
 		{
+			gameObject.SetActive(true);
 			base.EnableMenu(building, placeableTransform);
 			debrisBuilding = building;
 			this.destroyDebrisCallback = destroyDebrisCallback;

@@ -31,6 +31,19 @@ namespace Kitty.GameStates.World
 		{
 			get
 			{
+				if (timedReward == null && HarvestableModel != null && string.IsNullOrEmpty(HarvestableModel.TimedRewardId))
+				{
+					// A new kitten: its bonus def names the timed reward it brings; the first one is on its way.
+					KittenBonusDef bonusDef = CharacterDef != null ? BonusDef : null;
+					TimedRewardModel created = bonusDef != null && !string.IsNullOrEmpty(bonusDef.TimedRewardId)
+						? TimedRewardsManager.CreateModel(bonusDef.TimedRewardId, false)
+						: null;
+					if (created != null)
+					{
+						HarvestableModel.TimedRewardId = created.Id;
+					}
+				}
+
 				if (timedReward == null && HarvestableModel != null && !string.IsNullOrEmpty(HarvestableModel.TimedRewardId))
 				{
 					timedReward = TimedRewardsManager.GetModel(HarvestableModel.TimedRewardId);

@@ -199,11 +199,21 @@ namespace Kitty.GameStates.World
 		{
 			if (requirements != null && requirements.OrderHelpRequestedCallback != null && !requirements.SocialHelpShowDisabledHelpButton)
 			{
-				// The request friends see: the order's good and count, and the XP and coins filling it gives.
+				// The request friends see: the order's good and count, and the XP and coins filling it gives. The order
+				// counts as asked once the server has the request.
 				BaseOrderModel order = requirements.OrderModel;
 				if (order != null && !string.IsNullOrEmpty(requirements.SocialHelpType))
 				{
-					order.HelpRequested = true;
+					Action created = null;
+					Action failed = null;
+					created = () => { order.HelpRequested = true; failed(); };
+					failed = () =>
+					{
+						SocialHelpManager.RequestCreatedEvent -= created;
+						SocialHelpManager.RequestCreateFailedEvent -= failed;
+					};
+					SocialHelpManager.RequestCreatedEvent += created;
+					SocialHelpManager.RequestCreateFailedEvent += failed;
 					SocialHelpManager.CreateRequest(requirements.SocialHelpType, requirements.SocialHelpMajorEntry, requirements.SocialHelpMinorEntry,
 						order.RequiredGoodId, order.RequiredGoodCount, order.XpReward, order.CoinReward);
 				}

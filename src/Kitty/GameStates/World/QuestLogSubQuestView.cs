@@ -70,15 +70,11 @@ namespace Kitty.GameStates.World
 				{
 					return;
 				}
+				// the container sets it as the details open and close; only a click raises OnSelected/OnDeselected
 				selected = value;
 				if (selectedHighlight != null)
 				{
 					selectedHighlight.SetActive(selected);
-				}
-				Action<string> callback = selected ? OnSelected : OnDeselected;
-				if (callback != null && model != null)
-				{
-					callback(model.Def.Id);
 				}
 			}
 		}
@@ -209,9 +205,20 @@ namespace Kitty.GameStates.World
 			}
 		}
 
+		/// <summary>A click on a chip opens its details (the chain view passes OnSelected on to the quest log); a click on
+		/// the selected chip closes them.</summary>
 		private void OnClick()
 		{
-			if (model != null && WorldUI.Instance != null && WorldUI.Instance.QuestLogView != null)
+			if (model == null)
+			{
+				return;
+			}
+			Action<string> callback = selected ? OnDeselected : OnSelected;
+			if (callback != null)
+			{
+				callback(model.Def.Id);
+			}
+			else if (!selected && WorldUI.Instance != null && WorldUI.Instance.QuestLogView != null)
 			{
 				WorldUI.Instance.QuestLogView.OnShowQuestDetails(model.Def.Id);
 			}

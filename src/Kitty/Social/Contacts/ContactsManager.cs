@@ -23,6 +23,7 @@ namespace Kitty.Social.Contacts
     {
         public const string ADMIN_USER_ID = "admin";
         private const string ADMIN_NAME_LOC = "inbox-admin-sender";
+        private const string ADMIN_IMAGE = "icon-admin";
 
         private static readonly Dictionary<string, Contact> contacts = new Dictionary<string, Contact>();
         private static readonly Dictionary<string, Texture> imageCache = new Dictionary<string, Texture>();
@@ -45,7 +46,7 @@ namespace Kitty.Social.Contacts
                     adminContact = new Contact(ADMIN_USER_ID, BackingNetwork.LANVANIA);
                     adminContact.Info = new ContactInfo
                     {
-                        DisplayInfo = new DisplayInfo { Name = LocalizationUtils.Get(ADMIN_NAME_LOC) }
+                        DisplayInfo = new DisplayInfo { Name = LocalizationUtils.Get(ADMIN_NAME_LOC), ImageUri = ADMIN_IMAGE }
                     };
                 }
                 return adminContact;

@@ -22,7 +22,6 @@ namespace Kitty.DataModel
 		public enum RunLocations
 		{
 			AfterWorldInit,
-			AfterWorldLoad,
 			BeforeWorldInit,
 			BeforeLoadDefs,
 			BeforeRunChecks,

@@ -26,13 +26,13 @@ namespace Kitty.GameStates.World.Regions
 		{
 			if (immediate)
 			{
-				Destroy(this.gameObject);
+				GameObject.Destroy(this.gameObject);
 			}
 			else
 			{
 				AnimationStateEvents.RespondExit(this.animator, destroyStateName, _ =>
 				{
-					Destroy(this.gameObject);
+					GameObject.Destroy(this.gameObject);
 				});
 				this.animator.SetTrigger(destroyParamName);
 			}

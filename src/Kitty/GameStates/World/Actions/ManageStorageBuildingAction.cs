@@ -110,7 +110,6 @@ namespace Kitty.GameStates.World.Actions
 
 				increaseStorageMenu.transform.SetParent(Owner.Container.transform, false);
 				increaseStorageMenu.Init(null, DestroyIncreaseStorageMenu, properties);
-				increaseStorageMenu.Show();
 			});
 		}
 

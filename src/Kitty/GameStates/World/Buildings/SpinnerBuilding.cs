@@ -14,8 +14,9 @@ namespace Kitty.GameStates.World.Buildings
 	/// <summary>
 	/// The prize wheel. Its slices come from the spinner config ("spinners" config, spinner SpinnerId); each spin costs
 	/// premium currency along the config's spin cost curve, lands on one of the slices not yet won (by weight) and
-	/// gives that slice's loot. Once every slice has been won, or the config's reset interval has passed since the
-	/// first spin, the wheel starts afresh. Its state (spins, won slices, reset time) is kept in the building's state.
+	/// gives that slice's loot. The wheel starts afresh once the config's reset interval has passed since the first
+	/// spin (on the game's clock, ServerTimestampManager), or, when every slice has been won, for the config's reset
+	/// premium cost. Its state (spins, won slices, reset time) is kept in the building's state.
 	/// </summary>
 	public class SpinnerBuilding : BaseBuilding
 	{
@@ -68,6 +69,22 @@ namespace Kitty.GameStates.World.Buildings
 			get { return config != null && config.Enabled && !spinning && UnclaimedSlices().Any(); }
 		}
 
+		/// <summary>
+		/// Every slice has been won: the wheel waits for its reset interval, or a reset for premium currency.
+		/// </summary>
+		public bool CanResetForPremium
+		{
+			get { return config != null && config.Enabled && !spinning && config.Slices != null && config.Slices.Count > 0 && !UnclaimedSlices().Any(); }
+		}
+
+		/// <summary>
+		/// The premium currency a reset of the wheel costs (config "rpc").
+		/// </summary>
+		public int ResetPremiumCost
+		{
+			get { return config != null ? config.ResetPremiumCost : 0; }
+		}
+
 		public override void Init(BaseBuildingModel model, string buildingType, bool isNewBuilding)
 		{
 			base.Init(model, buildingType, isNewBuilding);
@@ -114,7 +131,7 @@ namespace Kitty.GameStates.World.Buildings
 
 			if (Spins == 0 && config.ResetInterval > TimeSpan.Zero)
 			{
-				Data.Set(Model.State, RESET_TS_KEY, DateTimeOffset.UtcNow.Add(config.ResetInterval).ToUnixTimeMilliseconds());
+				Data.Set(Model.State, RESET_TS_KEY, ServerTimestampManager.NowTimestampMS + (long)config.ResetInterval.TotalMilliseconds);
 			}
 
 			Spins = Spins + 1;
@@ -144,6 +161,25 @@ namespace Kitty.GameStates.World.Buildings
 				finish();
 			}
 
+			return true;
+		}
+
+		/// <summary>
+		/// Pays the reset premium cost and starts the wheel afresh. Returns false when every slice has not been won yet.
+		/// </summary>
+		public bool ResetForPremium()
+		{
+			if (!CanResetForPremium)
+			{
+				return false;
+			}
+
+			int cost = ResetPremiumCost;
+			if (cost > 0)
+			{
+				PlayerModel.Instance.CurrencyConsume("premium", cost).Apply();
+			}
+			Reset();
 			return true;
 		}
 
@@ -198,7 +234,10 @@ namespace Kitty.GameStates.World.Buildings
 			return Enumerable.Range(0, config.Slices.Count).Where(i => !claimed.Contains(i));
 		}
 
-		private void TryReset()
+		/// <summary>
+		/// Starts the wheel afresh when its reset interval has passed.
+		/// </summary>
+		public void TryReset()
 		{
 			if (config == null || spinning)
 			{
@@ -206,16 +245,18 @@ namespace Kitty.GameStates.World.Buildings
 			}
 
 			long resetTs = Data.Opt<long>(Model.State, RESET_TS_KEY, 0L);
-			bool timeUp = resetTs > 0 && DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() >= resetTs;
-			bool allClaimed = config.Slices != null && config.Slices.Count > 0 && !UnclaimedSlices().Any();
-
-			if (timeUp || allClaimed)
+			if (resetTs > 0 && ServerTimestampManager.NowTimestampMS >= resetTs)
 			{
-				Data.Del(Model.State, SPINS_KEY);
-				Data.Del(Model.State, CLAIMED_KEY);
-				Data.Del(Model.State, RESET_TS_KEY);
-				RefreshWheel();
+				Reset();
 			}
+		}
+
+		private void Reset()
+		{
+			Data.Del(Model.State, SPINS_KEY);
+			Data.Del(Model.State, CLAIMED_KEY);
+			Data.Del(Model.State, RESET_TS_KEY);
+			RefreshWheel();
 		}
 
 		private void RefreshWheel()

@@ -34,11 +34,11 @@ namespace Kitty.GameStates.World.Terrain
 			if (immediate || animator == null || !animator.isActiveAndEnabled ||
 				!animator.HasState(0, Animator.StringToHash(destroyStateName)))
 			{
-				Destroy(gameObject);
+				Object.Destroy(gameObject);
 				return;
 			}
 
-			Kitty.Events.AnimationStateEvents.RespondExit(animator, destroyStateName, _ => Destroy(gameObject));
+			Kitty.Events.AnimationStateEvents.RespondExit(animator, destroyStateName, _ => Object.Destroy(gameObject));
 			animator.SetTrigger(destroyParamName);
 		}
 	}

@@ -394,7 +394,7 @@ namespace Kitty.GameStates.World
 			AnalyticsManager.TrackEvent(new FlowItemLoadStartTracking("initworld", -1.0));
 			WorldModel registeredWorld = WorldManager.GetRegisteredWorld(this.worldInstanceId);
 			StatePatrolToolManager.Instance.StateData = registeredWorld.State;
-			StatePatrolToolManager.Instance.Run(StatePatrolToolCommandDef.RunLocations.AfterWorldLoad, new Dictionary<string, object>
+			StatePatrolToolManager.Instance.Run(StatePatrolToolCommandDef.RunLocations.BeforeWorldInit, new Dictionary<string, object>
 			{
 				{
 					"world-model",

@@ -53,6 +53,7 @@ namespace Kitty.GameStates.World.UI.Social.Helping
 			this.contact = contact;
 			this.requests = requests ?? new List<SocialHelpManager.SocialHelpRequestEntry>();
 			name = contact.UserId;
+			gameObject.SetActive(true);
 			if (nameLabel != null)
 			{
 				nameLabel.text = ContactsManager.ConstructPlayerName(contact);
@@ -84,11 +85,8 @@ namespace Kitty.GameStates.World.UI.Social.Helping
 				return;
 			}
 			Dictionary<string, object> extraData = new Dictionary<string, object>();
+			// The world state adds whether each kind of help is unlocked (social-help-unlocked-...) as it starts the visit.
 			extraData["activeHelpRequestEntries"] = requests;
-			foreach (SocialHelpManager.SocialHelpRequestEntry request in requests)
-			{
-				extraData[string.Format(SocialHelpManager.HELP_UNLOCKED_KEY, request.Type)] = SocialHelpManager.CanHelp(request.Type);
-			}
 			VisitClicked(this, new VisitClickedEventArgs(contact, extraData));
 		}
 	}

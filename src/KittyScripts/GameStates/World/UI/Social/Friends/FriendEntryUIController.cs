@@ -37,6 +37,7 @@ namespace Kitty.GameStates.World.UI.Social.Friends
 		public void Initialize(Contact contact)
 		{
 			base.gameObject.SetActive(true);
+			base.name = contact.UserId;
 			contactRenderer.Contact = contact;
 		}
 

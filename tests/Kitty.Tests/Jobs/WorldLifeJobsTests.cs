@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Kitty.Tests.Jobs
+{
+    // The world's life (issue 11) played as a person plays it: the player program (stubs/Player, built next to the tests)
+    // starts the game from the project's Resources on a new data folder and takes taps, drags and waits one at a time; the
+    // results are read from its "state" and "tree" output and from the screen points that its tap and drag print.
+    [Collection("Engine")]
+    public class WorldLifeJobsTests : IDisposable
+    {
+        private const string Kitten = "Characters/Kitten";
+
+        private readonly string resources;
+        private readonly string data;
+
+        public WorldLifeJobsTests()
+        {
+            resources = Path.Combine(FindRepository(), "src", "Resources");
+            data = Path.Combine(Path.GetTempPath(), "kitty-worldlife-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(data))
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
+        // J8: the tabby kitten of the starting town, tapped with its gift ready, gives the gift's coins and a ginger kitten,
+        // which comes into the world with its description tooltip (level 1, production 5 % faster); the tabby wanders the
+        // grid; its next gift (10-15 s of wall-clock time: the game's timers read the system clock) brings a second ginger
+        // kitten: the ginger one goes up to level 2, and on the next start the bakery's bread (one minute) takes 10 % less time.
+        [Fact]
+        public void J8_Kittens_GiveTheirGiftWanderAndABonusKittenLevelsUp()
+        {
+            using (PlayerProcess player = new PlayerProcess(resources, data))
+            {
+                Assert.Contains("Kitten [AINavAgent, HarvestableKitten", player.Run("tree Characters"));
+
+                TapWhenOnScreen(player, Kitten);
+                player.Run("wait 2");
+                long coins = long.Parse(player.Run("state currencies.soft.balance"));
+                Assert.InRange(coins, 510L, 520L);
+                Assert.Equal("1", player.Run("state world.kittens.kitten-ginger.level"));
+                Assert.Contains("kitten-ginger [Animator", player.Run("tree Characters"));
+                string tooltip = player.Run("tree KittenDescriptionToolTip(Clone)");
+                Assert.Contains("TitleLabel [TextMeshPro] \"Level 1 kitten\"", tooltip);
+                Assert.Contains("BodyLabel [TextMeshPro] \"Production 5% faster\"", tooltip);
+                Assert.StartsWith("tap ", player.Run("tap kitten-ginger"));
+                Assert.DoesNotContain("KittenDescriptionToolTip", player.Run("tree UI Root"));
+
+                // The tabby walks: where the player sees it moves while the camera stays (a tap on it now only jiggles it).
+                string before = player.Run("tap " + Kitten + "/kitten-tabby");
+                player.Run("wait 8");
+                string after = player.Run("tap " + Kitten + "/kitten-tabby");
+                Assert.NotEqual(Point(before), Point(after));
+
+                Stopwatch clock = Stopwatch.StartNew();
+                while (player.Run("state timedrewards.entries.tr-kitten-tabby.s") != "\"RewardReady\"" && clock.Elapsed.TotalSeconds < 40)
+                {
+                    player.Run("wait 1");
+                }
+                TapWhenOnScreen(player, Kitten + "/kitten-tabby");
+                player.Run("wait 2");
+                Assert.Equal("2", player.Run("state world.kittens.kitten-ginger.level"));
+                Assert.InRange(long.Parse(player.Run("state currencies.soft.balance")), coins + 10, coins + 20);
+                player.AssertNoExceptions();
+            }
+
+            // The next start (the game saved when it stopped) has both kittens; bread queued in the bakery is timed with
+            // the ginger kitten's bonus.
+            using (PlayerProcess player = new PlayerProcess(resources, data))
+            {
+                string kittens = player.Run("tree Characters");
+                Assert.Contains("kitten-ginger [Animator", kittens);
+                Assert.Contains("kitten-tabby [Animator", kittens);
+                Assert.StartsWith("tap ", player.Run("tap bakery(Clone)"));
+                Assert.StartsWith("clicked ", player.Run("click GoodsGrid/goods-bread"));
+                string timerId = player.Run("state world.sectors.main.grids.main.placeables.p-bakery.timerid").Trim('"');
+                Assert.Equal("54000", player.Run("state timers." + timerId + ".interval"));
+                player.AssertNoExceptions();
+            }
+        }
+
+        // J37: the owl, on its perch with no building of its own, barks when tapped: the bark tooltip shows its line and
+        // closes by itself. The baker stands at its marker by the bakery.
+        [Fact]
+        public void J37_TappingTheOwl_ShowsItsBark()
+        {
+            using (PlayerProcess player = new PlayerProcess(resources, data))
+            {
+                Assert.Contains("baker [Animator", player.Run("tree baker-home"));
+                Assert.Contains("owl [Animator", player.Run("tree owl-perch"));
+                Assert.StartsWith("tap ", player.Run("tap owl-perch"));
+                string bark = player.Run("tree BarkTechToolTip(Clone)");
+                Assert.Contains("MainLabel [TextMeshPro] \"Hoo! Keep the town busy and the kittens happy.\"", bark);
+                Assert.Contains("SubLabel [TextMeshPro] \"Complete more quests to unlock Char owl\"", bark);
+                player.Run("wait 4");
+                Assert.DoesNotContain("BarkTechToolTip", player.Run("tree UI Root"));
+                player.AssertNoExceptions();
+            }
+        }
+
+        // J40: a drag from the town hall towards the bakery moves the camera so that the town hall follows the pointer; the
+        // mouse wheel zooms in and out; a tap on a building focuses the camera on it, bringing it to the middle of the screen
+        // (1280 x 720).
+        [Fact]
+        public void J40_DraggingMovesZoomingChangesAndFocusingCentresTheCamera()
+        {
+            using (PlayerProcess player = new PlayerProcess(resources, data))
+            {
+                float[][] first = Points(player.Run("drag townhall(Clone) bakery(Clone)"));
+                player.Run("wait 2");
+                float[][] back = Points(player.Run("drag bakery(Clone) townhall(Clone)"));
+                float[] from = first[0];
+                float[] to = first[1];
+                float[] townhall = back[1];
+                float along = ((townhall[0] - from[0]) * (to[0] - from[0]) + (townhall[1] - from[1]) * (to[1] - from[1])) / Distance(to, from);
+                Assert.True(along > 0.3f * Distance(to, from), "the drag went from " + Show(from) + " to " + Show(to) + "; then the town hall was at " + Show(townhall));
+
+                // The wheel turned towards the player zooms in, the other way out: the two buildings' screen points draw
+                // apart, then together.
+                player.Run("wait 2");
+                Assert.StartsWith("scroll -0.04 at ", player.Run("scroll townhall(Clone) -0.04"));
+                player.Run("wait 2");
+                float[][] zoomedIn = Points(player.Run("drag bakery(Clone) townhall(Clone)"));
+                Assert.True(Distance(zoomedIn[0], zoomedIn[1]) > 1.3f * Distance(back[0], back[1]),
+                    "apart by " + Distance(back[0], back[1]) + " before zooming in, by " + Distance(zoomedIn[0], zoomedIn[1]) + " after");
+                player.Run("wait 2");
+                Assert.StartsWith("scroll 1 at ", player.Run("scroll bakery(Clone) 1"));
+                player.Run("wait 2");
+                float[][] zoomedOut = Points(player.Run("drag bakery(Clone) townhall(Clone)"));
+                Assert.True(Distance(zoomedOut[0], zoomedOut[1]) < 0.8f * Distance(zoomedIn[0], zoomedIn[1]),
+                    "apart by " + Distance(zoomedIn[0], zoomedIn[1]) + " before zooming out, by " + Distance(zoomedOut[0], zoomedOut[1]) + " after");
+
+                player.Run("wait 2");
+                float[] bakery = Point(player.Run("tap bakery(Clone)"));
+                Assert.True(Math.Abs(bakery[0] - 640f) > 20f, "bakery at " + Show(bakery));
+                player.Run("wait 2");
+                bakery = Point(player.Run("tap bakery(Clone)"));
+                Assert.True(Math.Abs(bakery[0] - 640f) < 5f && Math.Abs(bakery[1] - 360f) < 40f, "bakery at " + Show(bakery));
+                player.AssertNoExceptions();
+            }
+        }
+
+        // Taps the object once it is on the screen (a kitten walks about), waiting half a second between tries. (The game
+        // looks for kittens first, so a building in front of one does not take the tap.)
+        private static void TapWhenOnScreen(PlayerProcess player, string path)
+        {
+            for (int i = 0; i < 120; i++)
+            {
+                string output = player.Run("tap " + path);
+                if (output.StartsWith("tap ", StringComparison.Ordinal))
+                {
+                    return;
+                }
+                player.Run("wait 0.5");
+            }
+            Assert.Fail(path + " never came on the screen");
+        }
+
+        // The screen point that a tap or drag printed ("at (x, y)"), also printed when the object is off the screen.
+        private static float[] Point(string output)
+        {
+            Match match = Regex.Match(output, @"at \((-?[0-9.]+), (-?[0-9.]+)\)");
+            Assert.True(match.Success, output);
+            return Point(match);
+        }
+
+        // The two screen points that a drag printed.
+        private static float[][] Points(string output)
+        {
+            MatchCollection matches = Regex.Matches(output, @"at \((-?[0-9.]+), (-?[0-9.]+)\)");
+            Assert.True(matches.Count == 2, output);
+            return new[] { Point(matches[0]), Point(matches[1]) };
+        }
+
+        private static string Show(float[] point)
+        {
+            return "(" + point[0].ToString(CultureInfo.InvariantCulture) + ", " + point[1].ToString(CultureInfo.InvariantCulture) + ")";
+        }
+
+        private static float[] Point(Match match)
+        {
+            return new[]
+            {
+                float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture),
+                float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture),
+            };
+        }
+
+        private static float Distance(float[] a, float[] b)
+        {
+            return (float)Math.Sqrt((a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]));
+        }
+
+        // The player program in its own process, given one command at a time: Run returns what the command printed
+        // (without the game's log lines); the whole output is kept for the exception check.
+        private sealed class PlayerProcess : IDisposable
+        {
+            private const string End = "end-of-command";
+
+            private readonly Process process;
+            private readonly StringBuilder all = new StringBuilder();
+
+            public PlayerProcess(string resources, string data)
+            {
+                ProcessStartInfo start = new ProcessStartInfo("dotnet")
+                {
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false,
+                };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+                start.ArgumentList.Add("--resources");
+                start.ArgumentList.Add(resources);
+                start.ArgumentList.Add("--data");
+                start.ArgumentList.Add(data);
+                process = Process.Start(start);
+                process.ErrorDataReceived += (sender, e) => { lock (all) { all.AppendLine(e.Data); } };
+                process.BeginErrorReadLine();
+                Run("wait 1");
+                Assert.Contains("World loaded", all.ToString());
+            }
+
+            public string Run(string command)
+            {
+                process.StandardInput.WriteLine(command);
+                process.StandardInput.WriteLine("tree " + End);
+                process.StandardInput.Flush();
+                List<string> lines = new List<string>();
+                bool echoed = false;
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null)
+                {
+                    lock (all)
+                    {
+                        all.AppendLine(line);
+                    }
+                    if (line.Contains("no object \"" + End + "\""))
+                    {
+                        break;
+                    }
+                    if (line == "> " + command)
+                    {
+                        echoed = true;
+                    }
+                    else if (echoed && !line.StartsWith("> ", StringComparison.Ordinal) && !line.StartsWith("[", StringComparison.Ordinal)
+                        && !line.StartsWith("   at ", StringComparison.Ordinal))
+                    {
+                        lines.Add(line);
+                    }
+                }
+                return string.Join("\n", lines).Trim();
+            }
+
+            public void AssertNoExceptions()
+            {
+                Assert.DoesNotContain("[Exception]", all.ToString());
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    process.StandardInput.WriteLine("quit");
+                    process.StandardInput.Close();
+                    if (!process.WaitForExit(60000))
+                    {
+                        process.Kill();
+                    }
+                }
+                finally
+                {
+                    process.Dispose();
+                }
+            }
+        }
+
+        private static string FindRepository()
+        {
+            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+            {
+                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
+                    {
+                        return dir.FullName;
+                    }
+                }
+            }
+            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
+        }
+    }
+}
