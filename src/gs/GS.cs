@@ -37,9 +37,12 @@ namespace gs
             { "gs.util.GSGameObjectFactory", "gs.util.UnityGameObjectFactory" },
             { "gs.clan.ClanManager", "gs.clan.AsyncOpClanManager" },
             { "gs.chat.ChatManager", "gs.chat.DefaultChatManager" },
+            { "gs.chat.ChatTransport", "gs.chat.HttpChatTransport" },
             { "gs.quest.QuestManager", "gs.quest.DefaultQuestManager" },
             { "gs.security.Authentication", "gs.security.HMACAuthentication" },
             { "gs.asyncop.AsyncOpTransport", "gs.asyncop.HttpAsyncOpTransport" },
+            { "gs.crm.CRMAdapter", "gs.crm.ConfigCRMAdapter" },
+            { "gs.popup.PopupFactory", "gs.popup.UnityPopupFactory" },
         };
 
         private static ConcreteAPI api;

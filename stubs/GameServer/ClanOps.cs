@@ -13,6 +13,7 @@ namespace GameServer
             NOT_INVITED = 7, NOT_BANNED = 9, ALREADY_BANNED = 10, CLAN_FULL = 12, NOT_FOUND = 13, ALREADY_IN_CLAN = 15;
         private const long LEADER = 1, ELDER = 2, MEMBER = 3;
         private const long AUTO = 0, PENDING = 1, RESTRICTED = 2;
+        private const long SYSTEM_MESSAGE = 1;
         private const int MAX_MEMBERS = 50;
 
         private void AddClanOps()
@@ -49,6 +50,7 @@ namespace GameServer
                 }
                 Tree.MapAt(clan, "pending").Remove(p);
                 AddMember(clan, p, Tree.Map(a, "data"));
+                PostJoined(clan, p);
             }));
             Add("clan.decline", (me, a) => Change(me, a, ELDER, (clan, p) =>
             {
@@ -172,6 +174,20 @@ namespace GameServer
             }
         }
 
+        /// <summary>The chat server's notice in the clan's channel that a player joined (a SYSTEM message, from no one).</summary>
+        private void PostJoined(Dictionary<string, object> clan, string playerId)
+        {
+            string channel = (string)clan["id"];
+            List<object> messages = Tree.Get(data.Chat, channel) as List<object>;
+            if (messages == null)
+            {
+                messages = new List<object>();
+                data.Chat[channel] = messages;
+            }
+            messages.Add(Tree.Obj("id", data.NextId("c"), "from", null, "name", null,
+                "text", Tree.Str(data.Player(playerId), "name", playerId) + " joined the clan", "type", SYSTEM_MESSAGE, "ts", GameData.Now));
+        }
+
         private static void AddMember(Dictionary<string, object> clan, string playerId, Dictionary<string, object> entryData)
         {
             Dictionary<string, object> players = Tree.MapAt(clan, "players");
@@ -290,6 +306,7 @@ namespace GameServer
             if (permission == AUTO || invited)
             {
                 AddMember(clan, myId, Tree.Map(args, "data"));
+                PostJoined(clan, myId);
                 return Tree.Obj("status", "joined", "clan", clan);
             }
             if (permission == RESTRICTED)

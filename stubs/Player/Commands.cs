@@ -23,6 +23,7 @@ namespace Player
   tap PATH          a press and release of the mouse at PATH's screen point (a world object through the world
                     camera, a UI object through its UI camera); the game's own raycast finds what is there
   drag PATH PATH    press at the first object's screen point, move to the second's over 10 frames, release
+  hold PATH SECONDS a press at PATH's screen point held for that much game time (a long press), then a release
   scroll PATH N     the mouse wheel turned by N (negative: towards the player) over PATH's screen point
   type PATH TEXT    types TEXT (the rest of the line) into the input field at PATH, as the device keyboard does:
                     the field is focused, takes the text and ends editing; then 5 frames run
@@ -48,6 +49,9 @@ drag cannot tell where the first path ends.";
                     break;
                 case "drag":
                     Drag(argument);
+                    break;
+                case "hold":
+                    Hold(argument);
                     break;
                 case "scroll":
                     Scroll(argument);
@@ -105,6 +109,28 @@ drag cannot tell where the first path ends.";
             Say("tap " + Scene.PathOf(go) + " at " + Scene.Format(point) + "; under it: " + (hit != null ? Scene.PathOf(hit) : "no collider"));
             InputState.PressMouseButton(0, point);
             Frames(1);
+            InputState.ReleaseMouseButton(0, point);
+            Frames(FramesAfterInput);
+        }
+
+        private void Hold(string argument)
+        {
+            int split = argument.LastIndexOf(' ');
+            float seconds;
+            if (split < 0 || !float.TryParse(argument.Substring(split + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0f)
+            {
+                Say("error: hold needs a path and a number of seconds");
+                return;
+            }
+            GameObject go = Need(Unquote(argument.Substring(0, split).Trim()));
+            Vector2 point;
+            if (go == null || !ScreenPoint(go, out point))
+            {
+                return;
+            }
+            Say("hold " + Scene.PathOf(go) + " at " + Scene.Format(point) + " for " + seconds.ToString(CultureInfo.InvariantCulture) + " s");
+            InputState.PressMouseButton(0, point);
+            Frames(Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 1e-4)));
             InputState.ReleaseMouseButton(0, point);
             Frames(FramesAfterInput);
         }

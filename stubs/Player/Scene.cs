@@ -103,7 +103,8 @@ namespace Player
 
         /// <summary>
         /// Where a tap on the object lands on screen. An object on a layer that an NGUI
-        /// event camera draws is placed as NGUI places it (its widget's center); any other object through the world camera
+        /// event camera draws is placed as NGUI places it (its widget's center); any other object through the world camera, or
+        /// through a camera drawn over it that draws and sees the object (CameraAbove)
         /// (its collider's center, else a child's collider's, else its renderer's, else its position). False with the reason
         /// when no camera sees it or the point is behind the camera or off the screen.
         /// </summary>
@@ -121,7 +122,7 @@ namespace Player
             }
             else
             {
-                Camera camera = worldCamera;
+                Camera camera = CameraAbove(go, worldCamera) ?? worldCamera;
                 if (camera == null)
                 {
                     error = "there is no world camera";
@@ -141,6 +142,28 @@ namespace Player
                 return false;
             }
             return true;
+        }
+
+        /// <summary>A camera drawn over the world camera (greater depth, such as a minigame's own camera) that draws the
+        /// object's layer and has it in its view: the object is seen, and touched, through that one.</summary>
+        private static Camera CameraAbove(GameObject go, Camera worldCamera)
+        {
+            Camera[] cameras = Camera.allCameras;
+            for (int i = cameras.Length - 1; i >= 0; i--)
+            {
+                Camera camera = cameras[i];
+                if (camera == worldCamera || camera.GetComponent<UICamera>() != null || !camera.gameObject.activeInHierarchy
+                    || (worldCamera != null && camera.depth <= worldCamera.depth) || (camera.cullingMask & (1 << go.layer)) == 0)
+                {
+                    continue;
+                }
+                Vector3 view = camera.WorldToViewportPoint(WorldCenter(go));
+                if (view.z > 0f && view.x >= 0f && view.x <= 1f && view.y >= 0f && view.y <= 1f)
+                {
+                    return camera;
+                }
+            }
+            return null;
         }
 
         /// <summary>What is under the screen point: the nearest collider through NGUI's event cameras (highest camera

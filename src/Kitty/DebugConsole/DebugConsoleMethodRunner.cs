@@ -35,6 +35,7 @@ namespace Kitty.DebugConsole
 			ParameterInfo[] parameters = method.GetParameters();
 			object[] args = parameters.Length == 0 ? new object[0] : new object[] { parameter ?? string.Empty };
 			logger.Info("Running debug console method '{0}'", methodName);
+			Core.DALVEROConsole.Log("Running " + methodName + (string.IsNullOrEmpty(parameter) ? string.Empty : " " + parameter));
 			method.Invoke(null, args);
 			return true;
 		}

@@ -62,6 +62,15 @@ namespace Kitty.DebugConsole
 			}
 		}
 
+		// a click on a bool item (as the player delivers it) flips its toggle
+		private void OnClick()
+		{
+			if (toggle != null && toggle.gameObject.activeSelf)
+			{
+				toggle.isOn = !toggle.isOn;
+			}
+		}
+
 		private void OnToggleChanged(bool value)
 		{
 			DebugConsole.Instance.SetConsoleProperty(propertyName, value);

@@ -22,6 +22,15 @@ namespace Kitty.DebugConsole
 			}
 		}
 
+		// a click on the tab (as the player delivers it) turns its toggle on
+		private void OnClick()
+		{
+			if (toggle != null)
+			{
+				toggle.isOn = true;
+			}
+		}
+
 		private void OnToggleChanged(bool isOn)
 		{
 			if (isOn)

@@ -58,6 +58,16 @@ namespace Kitty.GameStates
 		/// </summary>
 		public void ToggleDebugMenu(bool show)
 		{
+			if (debugMenu == null && show && Debug.isDebugBuild && uiRootTransform != null)
+			{
+				// no debug menu in the scene: the one in Resources, on the UI root
+				GameObject view = Resources.Load<GameObject>("Debug/DebugMenu");
+				if (view != null)
+				{
+					debugMenu = Instantiate(view, uiRootTransform, false);
+					debugMenu.name = view.name;
+				}
+			}
 			if (debugMenu != null)
 			{
 				debugMenu.SetActive(show && Debug.isDebugBuild);
@@ -82,6 +92,7 @@ namespace Kitty.GameStates
 			currentTransition = null;
 			isTransitioning = false;
 			Clear();
+			Loading.LoadingState.Unload();
 
 			if (reloadData)
 			{

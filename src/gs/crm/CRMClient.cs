@@ -7,7 +7,8 @@ namespace gs.crm
     /// <summary>
     /// GS.Api.CRM: checkForEvent(trigger) gives the chain of events waiting for a trigger, or null when there is none.
     /// The events come from the CRMAdapter service ("gs.crm.CRMAdapter" in the descriptor's "di"); with none
-    /// configured no trigger has events. Popups of events are made by the PopupFactory service, if there is one.
+    /// configured the library's default, ConfigCRMAdapter, gives the campaigns of the game config. Popups of events are
+    /// made by the PopupFactory service (by default UnityPopupFactory).
     /// </summary>
     public class CRMClient
     {

@@ -58,7 +58,8 @@ namespace gs.data
         }
 
         /// <summary>The JSON text of a value (maps, lists, arrays, numbers, strings, bools, null). An engine object inside
-        /// (a GameObject or component in an event's data that is logged) is written as its name string.</summary>
+        /// (a GameObject or component in an event's data that is logged) is written as its name string, a delegate (a callback
+        /// in an event's data) as its method's name.</summary>
         public static string Stringify(this object obj, Formatting formatting = Formatting.None)
         {
             return JsonConvert.SerializeObject(obj, formatting, StringifySettings);
@@ -73,7 +74,7 @@ namespace gs.data
         {
             public override bool CanConvert(Type objectType)
             {
-                return typeof(UnityEngine.Object).IsAssignableFrom(objectType);
+                return typeof(UnityEngine.Object).IsAssignableFrom(objectType) || typeof(Delegate).IsAssignableFrom(objectType);
             }
 
             public override bool CanRead
@@ -88,7 +89,8 @@ namespace gs.data
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
-                writer.WriteValue(value.ToString());
+                Delegate callback = value as Delegate;
+                writer.WriteValue(callback != null ? callback.Method.Name : value.ToString());
             }
         }
 

@@ -147,6 +147,24 @@ namespace Kitty.Tests.Boot
         // As when the app quits: the game leaves its world (the state's own exit) and stops its services, so that
         // nothing of this run stays subscribed in the game's static singletons (PlayerModel, the managers) for the
         // tests that follow in this process.
+        [Fact]
+        public void AReset_AsAConfigChangeAsksIt_LoadsTheGameAgainUpToTheWorld()
+        {
+            using (Session session = new Session())
+            {
+                Assert.True(session.Boot(resources, data), session.BootResult + "\n" + Problems(session));
+                session.Run("wait 2");
+
+                global::Kitty.GameStates.KittyGameStateController.Instance.Reset(true);
+                session.Run("wait 10");
+
+                Assert.True(session.IsInWorld(), session.CurrentStateName() + "\n" + Problems(session));
+                Assert.Empty(Exceptions(session));
+                Assert.Equal(6L, Data.Opt<long>(GS.Api.State, "inventory.goods-wheat.count", -1L));
+                EndTheGame(session);
+            }
+        }
+
         private static void EndTheGame(Session session)
         {
             global::Core.GameStateController controller = session.Controller as global::Core.GameStateController;
@@ -154,7 +172,7 @@ namespace Kitty.Tests.Boot
             {
                 controller.CurrentState.OnExit();
             }
-            global::Kitty.Services.KittyServices.Reset();
+            global::Kitty.GameStates.Loading.LoadingState.Unload();
         }
 
         private static List<string> Exceptions(Session session)

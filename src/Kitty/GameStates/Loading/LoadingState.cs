@@ -5,10 +5,12 @@ using Core.AsyncTasks;
 using Kitty.Analytics;
 using Kitty.AsyncTasks;
 using Kitty.Characters;
+using Kitty.Config;
 using Kitty.Connection;
 using Kitty.DataModel;
 using Kitty.Managers;
 using Kitty.Services;
+using Kitty.State;
 using Kitty.Social.Clans;
 using Kitty.Tracking;
 using Kitty.UI.Popup;
@@ -171,6 +173,42 @@ namespace Kitty.GameStates.Loading
 			ClientClanManager.Init();
 
 			AnalyticsManager.TrackEvent(new FlowItemLoadEndTracking("managers"));
+		}
+
+		/// <summary>
+		/// Undoes the launch before the game starts again from this state (KittyGameStateController.Reset): the
+		/// monitors that GSInitAsyncTask started stop, and the services and the managers let go of their definitions
+		/// and models, so that the next launch loads them afresh.
+		/// </summary>
+		public static void Unload()
+		{
+			LowStorageMonitor.StopMonitoring();
+			ConfigChangeMonitor.StopMonitoring();
+			KittyServices.Reset();
+
+			AudioManager.Dispose();
+			ShopManager.Dispose();
+			EconomyManager.Dispose();
+			RegionManager.Dispose();
+			CellTypeManager.Dispose();
+			PlaceableManager.Dispose();
+			PlaceableSpawnerManager.Dispose();
+			BuildingManager.Dispose();
+			GoodsManager.Dispose();
+			KittenBonusManager.Dispose();
+			BuildingBonusManager.Dispose();
+			UntimedOrdersManager.Dispose();
+			CharacterBarkManager.Dispose();
+			TimedRewardsManager.Dispose();
+			LockboxManager.Dispose();
+			KittyQuestManager.Dispose();
+			AchievementsManager.Dispose();
+			SocialHelpManager.Dispose();
+			ClanDataManager.Dispose();
+			CustomerMessagingManager.Dispose();
+			PopupManager.Dispose();
+			ClientClanManager.Dispose();
+			InventoryManager.Dispose();
 		}
 
 		private void EnterWorld()
