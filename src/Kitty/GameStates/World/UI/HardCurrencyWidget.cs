@@ -1,81 +1,14 @@
-using System;
-using Kitty.DataModel;
-using Kitty.GameStates.WorldViewer.UI;
-using UnityEngine;
-
 namespace Kitty.GameStates.World.UI
 {
 	/// <summary>
-	/// The HUD's premium currency (gems) balance. A change is queued with EnqueueDelta and shown when its context is
-	/// applied (when the doobers bringing it land); SetValue shows a balance at once. Doobers of premium currency fly here.
+	/// The HUD's premium currency (gems) balance; SetValue shows a balance at once. Doobers of premium currency fly here.
 	/// </summary>
-	public class HardCurrencyWidget : MonoBehaviour, IDooberReceiver
+	public class HardCurrencyWidget : CurrencyWidget
 	{
-		private const string HIT_REACT_ANIM = "HUDHitReact";
-
-		[SerializeField] private TMPro.TextMeshPro balanceLabel;
-		[SerializeField] private Transform dooberDestination;
-		[SerializeField] private Animation hitReactAnimation;
-
-		private long displayedBalance;
-
-		public Transform DooberDestination
-		{
-			get { return dooberDestination != null ? dooberDestination : transform; }
-		}
-
-		public long DisplayedBalance
-		{
-			get { return displayedBalance; }
-		}
-
-		public void Init()
-		{
-		}
-
-		public void Dispose()
-		{
-		}
-
 		public void SetValue(uint balance)
 		{
 			displayedBalance = balance;
 			Refresh();
-		}
-
-		public void EnqueueDelta(CurrencyDeltaContext context)
-		{
-			EventHandler onApplied = null;
-			onApplied = (sender, e) =>
-			{
-				context.Applied -= onApplied;
-				if (this != null)
-				{
-					displayedBalance = Math.Max(0, displayedBalance + context.DeltaValue);
-					Refresh();
-				}
-			};
-			context.Applied += onApplied;
-		}
-
-		public void PrepareToReceiveDoober()
-		{
-		}
-
-		public void PlayHitReact()
-		{
-			if (hitReactAnimation != null && hitReactAnimation.GetClip(HIT_REACT_ANIM) != null)
-			{
-				hitReactAnimation.Play(HIT_REACT_ANIM);
-			}
-		}
-
-		private void Refresh()
-		{
-			if (balanceLabel != null)
-			{
-				balanceLabel.text = displayedBalance.ToString();
-			}
 		}
 	}
 }
