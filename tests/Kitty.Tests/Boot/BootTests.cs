@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using gs;
 using gs.data;
+using Kitty.Tests.Jobs;
 using Player;
 using Xunit;
 
@@ -14,25 +12,8 @@ namespace Kitty.Tests.Boot
     // The game started as the player program starts it (Player.Session), from the project's own Resources
     // (src/Resources: config0, state0, the manifest, the views), up to the world.
     [Collection("Engine")]
-    public class BootTests : IDisposable
+    public class BootTests : PlayerJobs
     {
-        private readonly string resources;
-        private readonly string data;
-
-        public BootTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-boot-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
-
         [Fact]
         public void AFirstStart_ReachesTheWorld_WithTheStartingInventory_TheTownAndTheHud()
         {
@@ -85,68 +66,19 @@ namespace Kitty.Tests.Boot
         {
             // Each start is the player program in its own process, as a person runs it, on the same data folder.
             // The game saves at its state manager's sync point (one minute of play).
-            string first = RunPlayer("wait 61", "state account.installts", "quit");
-            Assert.Contains("World loaded", first);
-            Assert.DoesNotContain("[Exception]", first);
-            string installTimestamp = ValueAfter(first, "> state account.installts");
+            PlayerOutput first = Play("wait 61", "state account.installts");
+            string installTimestamp = first.After("state account.installts");
             Assert.Matches("^[0-9]+$", installTimestamp);
 
-            string second = RunPlayer("state account.installts", "state inventory.goods-wheat.count",
-                "state tracking.introcinematicshown.count", "tree UI Root", "quit");
-            Assert.Contains("World loaded", second);
-            Assert.DoesNotContain("[Exception]", second);
-            Assert.Equal(installTimestamp, ValueAfter(second, "> state account.installts"));
-            Assert.Equal("6", ValueAfter(second, "> state inventory.goods-wheat.count"));
-            Assert.Contains("ShopButton", second);
+            PlayerOutput second = Play("state account.installts", "state inventory.goods-wheat.count",
+                "state tracking.introcinematicshown.count", "tree UI Root");
+            Assert.Equal(installTimestamp, second.After("state account.installts"));
+            Assert.Equal("6", second.After("state inventory.goods-wheat.count"));
+            Assert.Contains("ShopButton", second.After("tree UI Root"));
             // The intro cinematic was shown on the first start only.
-            Assert.Equal("1", ValueAfter(second, "> state tracking.introcinematicshown.count"));
+            Assert.Equal("1", second.After("state tracking.introcinematicshown.count"));
         }
 
-        // Runs the player program (stubs/Player, built next to the tests) with these commands; returns its output.
-        private string RunPlayer(params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-boot-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, commands);
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string output = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    return output + error.Result;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // The first line of output after the line that echoes the command.
-        private static string ValueAfter(string output, string commandEcho)
-        {
-            string[] lines = output.Replace("\r", "").Split('\n');
-            int index = Array.IndexOf(lines, commandEcho);
-            Assert.True(index >= 0 && index + 1 < lines.Length, "no output for " + commandEcho);
-            return lines[index + 1].Trim();
-        }
-
-        // As when the app quits: the game leaves its world (the state's own exit) and stops its services, so that
-        // nothing of this run stays subscribed in the game's static singletons (PlayerModel, the managers) for the
-        // tests that follow in this process.
         [Fact]
         public void AReset_AsAConfigChangeAsksIt_LoadsTheGameAgainUpToTheWorld()
         {
@@ -165,6 +97,9 @@ namespace Kitty.Tests.Boot
             }
         }
 
+        // As when the app quits: the game leaves its world (the state's own exit) and stops its services, so that
+        // nothing of this run stays subscribed in the game's static singletons (PlayerModel, the managers) for the
+        // tests that follow in this process.
         private static void EndTheGame(Session session)
         {
             global::Core.GameStateController controller = session.Controller as global::Core.GameStateController;
@@ -183,21 +118,6 @@ namespace Kitty.Tests.Boot
         private static string Problems(Session session)
         {
             return string.Join("\n", session.Errors.Take(40));
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

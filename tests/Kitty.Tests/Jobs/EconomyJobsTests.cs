@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -14,28 +10,9 @@ namespace Kitty.Tests.Jobs
     // taps, clicks, typing and waits; the results are read from its "state" and "tree" output. Each job runs in its own
     // player process, as one start of the game.
     [Collection("Engine")]
-    public class EconomyJobsTests : IDisposable
+    public class EconomyJobsTests : PlayerJobs
     {
-        private readonly string data;
-        private string resources;
-        private string copiedResources;
-
-        public EconomyJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-jobs-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            foreach (string dir in new[] { data, copiedResources })
-            {
-                if (dir != null && Directory.Exists(dir))
-                {
-                    Directory.Delete(dir, true);
-                }
-            }
-        }
+        protected override string FirstWait { get { return "wait 3"; } }
 
         // J15: a player whose goods storage is full (50 of 50) is told so when picking apples. A tap on the goods warehouse
         // closes the tree's menu, the next opens the warehouse's: it lists what the storage holds, the most plentiful item
@@ -44,8 +21,8 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J15_Storage_WarnsWhenFull_ListsSellsAndUpgrades()
         {
-            UseResourcesWithStartingItem("goods-cookie", 40);
-            Output output = Play(
+            Change("state0.json", state => Data.Set(state, "inventory.goods-cookie.count", 40L));
+            PlayerOutput output = Play(
                 "tap appletree(Clone)", "click HarvestTool", "wait 0.5",
                 "tree invalidActionManager", "state inventory.goods-apple", "wait 2",
                 "tap goodswarehouse(Clone)", "wait 1", "tap goodswarehouse(Clone)", "wait 1",
@@ -92,7 +69,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J16_TownHall_ShowsTheCityAndAchievements_AndRenamesIt()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap townhall(Clone)", "wait 1",
                 "tree townhallbuildingmenu(Clone)",
                 "click EditNameButton",
@@ -129,7 +106,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J35_EnoughXp_RaisesTheLevel_ThePopupListsRewardsAndUnlocks()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap goodswarehouse(Clone)", "wait 1",
                 "click StorageBuildingUI(Clone)/IncreaseStorageButton", "wait 1",
                 "click IncreaseStorageUI(Clone)/PurchaseButton", "wait 1",
@@ -170,7 +147,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J32_PremiumShop_ListsPacks_AnUnpaidPurchaseFails_AndGemsBuyWhatIsMissing()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "click AddGemsButton", "wait 1",
                 "tree IAPShopMenu(Clone)",
                 "click IAPShopMenu(Clone)/AllTab",
@@ -218,122 +195,6 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(20L, Data.Opt<long>(currencies, "premium.balance", 0L));
             Assert.Equal(300L, Data.Opt<long>(currencies, "soft.balance", 0L));
             Assert.Equal("null", output.After("state inventory.bum-bolt"));
-        }
-
-        // A copy of the project's Resources whose starting state holds that much more of an item (a player whose storage
-        // is fuller than the project's new player's).
-        private void UseResourcesWithStartingItem(string itemId, int count)
-        {
-            copiedResources = Path.Combine(Path.GetTempPath(), "kitty-jobs-resources-" + Guid.NewGuid().ToString("N"));
-            CopyDirectory(resources, copiedResources);
-            string statePath = Path.Combine(copiedResources, "Data", "state0.json");
-            Dictionary<string, object> state = JSON.Parse<Dictionary<string, object>>(File.ReadAllText(statePath));
-            Data.Set(state, "inventory." + itemId + ".count", (long)count);
-            File.WriteAllText(statePath, JSON.Stringify(state));
-            resources = copiedResources;
-        }
-
-        private static void CopyDirectory(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            }
-            foreach (string dir in Directory.GetDirectories(from))
-            {
-                CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
-            }
-        }
-
-        // Starts the player program on a new data folder, waits in the world, runs the commands and quits.
-        private Output Play(params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-jobs-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, new[] { "wait 3" }.Concat(commands).Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string text = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    Output output = new Output(text + error.Result);
-                    Assert.Contains("World loaded", output.Text);
-                    Assert.DoesNotContain("[Exception]", output.Text);
-                    foreach (string command in commands)
-                    {
-                        Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-                    }
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The output of the first run of the command: the lines after its echo up to the next echo, without log lines.
-            public string After(string command)
-            {
-                int index = Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !line.StartsWith("[", StringComparison.Ordinal) && !line.StartsWith("   at ", StringComparison.Ordinal)));
-            }
-
-            // The value that "state PATH" printed (its last run, or its first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                int index = first ? Array.IndexOf(lines, "> state " + path) : Array.LastIndexOf(lines, "> state " + path);
-                Assert.True(index >= 0, "no output for state " + path + "\n" + Text);
-                string json = string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !line.StartsWith("[", StringComparison.Ordinal) || line.StartsWith("[\"", StringComparison.Ordinal) || line == "["));
-                return JSON.Parse<T>(json);
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

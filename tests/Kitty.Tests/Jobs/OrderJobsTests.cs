@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -15,39 +11,21 @@ namespace Kitty.Tests.Jobs
     // starting state the test sets), player commands (tap, click, wait), and the results read from the player's state
     // (state) and the views (tree) it printed.
     [Collection("Engine")]
-    public class OrderJobsTests : IDisposable
+    public class OrderJobsTests : PlayerJobs
     {
         private const string TIMED_ORDER = "world.timedorder";
         private const string CARS = "world.trains.train_1.traincars";
         private const string TRAIN_STATE = "world.trains.train_1.trainstate";
 
-        private readonly string resources;
-        private readonly string data;
+        protected override string FirstWait { get { return "wait 3"; } }
 
-        public OrderJobsTests()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "kitty-orders-" + Guid.NewGuid().ToString("N"));
-            resources = Path.Combine(root, "Resources");
-            data = Path.Combine(root, "save");
-            string source = Path.Combine(FindRepository(), "src", "Resources");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(resources, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(Path.GetDirectoryName(resources), true);
-        }
+        protected override bool CommandsMayFail { get { return true; } }
 
         [Fact]
         public void J12_ATimedOrderIsStarted_ItsCratesFilled_ItsLockboxesRevealed_AndItsCooldownRushed()
         {
             // The player (online, so that friends can be asked for help) has the goods the board's crates may ask for.
-            StartingState(state => Goods(state, "goods-wheat", 15, "goods-bread", 9, "goods-milk", 9));
+            Change("state0.json", state => Goods(state, "goods-wheat", 15, "goods-bread", 9, "goods-milk", 9));
             List<string> commands = new List<string> { "state " + TIMED_ORDER, "tap orderboard(Clone)", "tree TimedOrdersWorldUI(Clone)",
                 "click TimedOrdersWorldUI(Clone)/StartButton", "state " + TIMED_ORDER + ".timedorderstate", "wait 2",
                 // Friends are asked for help on the first crate; a tap on the board brings its panel back.
@@ -67,7 +45,7 @@ namespace Kitty.Tests.Jobs
             commands.AddRange(new[] { "state " + TIMED_ORDER + ".timedorderstate", "state account.xp", "state currencies",
                 "click TimedOrdersWorldUI(Clone)/RushButton", "click HCSpendConfirmationTooltip(Clone)/confirmButton",
                 "state " + TIMED_ORDER + ".timedorderstate", "state currencies.premium.balance" });
-            Output output;
+            PlayerOutput output;
             using (GameServer.Server server = new GameServer.Server(FreePort(), null))
             {
                 server.Start();
@@ -92,7 +70,7 @@ namespace Kitty.Tests.Jobs
         public void J13_ATrainsCarsAreFilled_AnOrderTrashedAndRefreshed_AndTheTrainLeavesAndComesBack()
         {
             // The player has the goods the cars may ask for, and a fill token (the game's fill tokens are on).
-            StartingState(state => Goods(state, "goods-wheat", 6, "goods-bread", 6, "goods-cookie", 6, "goods-pie", 6, "goods-apple", 6, "token-fill", 1));
+            Change("state0.json", state => Goods(state, "goods-wheat", 6, "goods-bread", 6, "goods-cookie", 6, "goods-pie", 6, "goods-apple", 6, "token-fill", 1));
             Change("config0.json", config => Data.Set(config, "globals.ft-system-enabled.value", true));
             List<string> commands = new List<string> { "state " + CARS, "tap WorldTrain(Clone)/Car1", "tree NewOrderSystemLoadingPanel(Clone)",
                 "click NewOrderSystemLoadingPanel(Clone)/trashButton", "state " + CARS,
@@ -113,7 +91,7 @@ namespace Kitty.Tests.Jobs
                 commands.AddRange(new[] { "tap WorldTrain(Clone)/Car" + car, "wait 3", "click LevelUpPopup(Clone)/DoneButton" });
             }
             commands.AddRange(new[] { "state inventory", "wait 10", "state " + TRAIN_STATE, "state " + CARS });
-            Output output = Play(commands.ToArray());
+            PlayerOutput output = Play(commands.ToArray());
 
             List<IDictionary<string, object>> cars = output.States<IDictionary<string, object>>(CARS);
             string first = Cars(cars[0])[0];
@@ -136,14 +114,14 @@ namespace Kitty.Tests.Jobs
         public void J14_GeneratedOrders_AskOnlyForGoodsThePlayerCanMake()
         {
             // A town without a bakery: its player makes wheat, apples and milk, but no bread, cookies or pies.
-            StartingState(state => Data.Get<IDictionary<string, object>>(state, "world.sectors.main.grids.main.placeables").Remove("p-bakery"));
+            Change("state0.json", state => Data.Get<IDictionary<string, object>>(state, "world.sectors.main.grids.main.placeables").Remove("p-bakery"));
             // The train's orders, and twenty more: the player refreshes the first car's order again and again.
             List<string> commands = new List<string> { "state " + CARS, "tap WorldTrain(Clone)/Car1" };
             for (int i = 0; i < 20; i++)
             {
                 commands.AddRange(new[] { "click NewOrderSystemLoadingPanel(Clone)/refreshButton", "state " + CARS });
             }
-            Output output = Play(commands.ToArray());
+            PlayerOutput output = Play(commands.ToArray());
 
             HashSet<string> makeable = MakeableGoods(JSON.Parse(File.ReadAllText(Path.Combine(resources, "Data", "config0.json"))),
                 JSON.Parse(File.ReadAllText(Path.Combine(resources, "Data", "state0.json"))));
@@ -187,29 +165,6 @@ namespace Kitty.Tests.Jobs
             return makeable;
         }
 
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        /// <summary>Changes the starting state (state0) of the test's copy of the data.</summary>
-        private void StartingState(Action<IDictionary<string, object>> change)
-        {
-            Change("state0.json", change);
-        }
-
-        private void Change(string file, Action<IDictionary<string, object>> change)
-        {
-            string path = Path.Combine(resources, "Data", file);
-            IDictionary<string, object> map = (IDictionary<string, object>)JSON.Parse(File.ReadAllText(path));
-            change(map);
-            File.WriteAllText(path, JSON.Stringify(map));
-        }
-
         private static void Goods(IDictionary<string, object> state, params object[] counts)
         {
             for (int i = 0; i < counts.Length; i += 2)
@@ -222,97 +177,6 @@ namespace Kitty.Tests.Jobs
         private static List<string> Cars(IDictionary<string, object> cars)
         {
             return cars.OrderBy(car => Data.Opt<long>(car.Value, "displayIndex", 0L)).Select(car => car.Key).ToList();
-        }
-
-        // Starts the player program on the test's data, waits in the world until its opening ends, runs the commands
-        // and quits.
-        private Output Play(params string[] commands)
-        {
-            return Play(new string[0], commands);
-        }
-
-        private Output Play(string[] options, string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetDirectoryName(resources), "commands.txt");
-            File.WriteAllLines(commandFile, new[] { "wait 3" }.Concat(commands).Concat(new[] { "quit" }));
-            ProcessStartInfo start = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-            };
-            foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "--resources", resources, "--data", data }.Concat(options).Concat(new[] { commandFile }))
-            {
-                start.ArgumentList.Add(argument);
-            }
-            using (Process process = Process.Start(start))
-            {
-                Task<string> error = process.StandardError.ReadToEndAsync();
-                string text = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(300000), "the player did not end");
-                Output output = new Output(text + error.Result);
-                Assert.Contains("World loaded", output.Text);
-                return output;
-            }
-        }
-
-        // What the player printed: each command echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The outputs of every run of the command, without log lines.
-            public List<string> All(string command)
-            {
-                return Enumerable.Range(0, lines.Length).Where(i => lines[i] == "> " + command)
-                    .Select(i => string.Join("\n", lines.Skip(i + 1).TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                        .Where(line => !line.StartsWith("[", StringComparison.Ordinal) && !line.StartsWith("   at ", StringComparison.Ordinal))))
-                    .ToList();
-            }
-
-            public string After(string command)
-            {
-                List<string> all = All(command);
-                Assert.True(all.Count > 0, "no output for " + command + "\n" + Text);
-                return all[0];
-            }
-
-            // The values that every run of "state PATH" printed, read as T.
-            public List<T> States<T>(string path)
-            {
-                return All("state " + path).Select(json => JSON.Parse<T>(json)).ToList();
-            }
-
-            // The value of the last run of "state PATH" (or the first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                List<T> all = States<T>(path);
-                Assert.True(all.Count > 0, "no output for state " + path + "\n" + Text);
-                return first ? all[0] : all[all.Count - 1];
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

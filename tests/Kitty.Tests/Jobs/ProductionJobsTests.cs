@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -13,26 +10,9 @@ namespace Kitty.Tests.Jobs
     // starts the game from the project's Resources on a new data folder and runs taps, clicks, drags and waits; the results
     // are read from its "state" and "tree" output. Each job runs in its own player process, as one start of the game.
     [Collection("Engine")]
-    public class ProductionJobsTests : IDisposable
+    public class ProductionJobsTests : PlayerJobs
     {
         private const string Placeables = "world.sectors.main.grids.main.placeables.";
-
-        private readonly string resources;
-        private readonly string data;
-
-        public ProductionJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-jobs-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
 
         // J5: the bakery's menu queues bread (two wheat taken) in the first of its two free slots, sells a third slot for
         // coins, queues a second bread, rushes both for premium currency, and taps on the bakery collect the breads (with
@@ -40,7 +20,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J5_Bakery_QueuesSellsASlotRushesAndCollects()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap bakery(Clone)", "click GoodsGrid/goods-bread",
                 "state " + Placeables + "p-bakery.queuedgoodids", "state inventory.goods-wheat.count",
                 "click BuySlotButton",
@@ -69,7 +49,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J6_Farm_PlantsRushesAndHarvests()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap farm(Clone)", "wait 1", "drag Item1 Plot1", "wait 1",
                 "state " + Placeables + "p-farm.plots", "state currencies.soft.balance",
                 "tap Plot1", "click FarmPlotStatusTooltip(Clone)/Container/RushButton", "click HCSpendConfirmationTooltip(Clone)/confirmButton",
@@ -92,7 +72,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J7_AppleTree_CollectsRushesAndCollectsAgain()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap appletree(Clone)", "click HarvestTool", "wait 2",
                 "state inventory.goods-apple.count", "state " + Placeables + "p-appletree.growing_state",
                 "click InstantCompleteButton", "click HCSpendConfirmationTooltip(Clone)/confirmButton",
@@ -113,7 +93,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J9_Feeding_TroutRaisesTheBakerysMastery()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap feedingstation(Clone)", "wait 1", "click CatEntry(Clone)", "wait 1",
                 "tree FeedingMenu(Clone)",
                 "click fish-trout", "click fish-trout", "wait 1",
@@ -129,94 +109,6 @@ namespace Kitty.Tests.Jobs
             Assert.True(Data.Opt<bool>(output.State<Dictionary<string, object>>(Placeables + "p-bakery.ab"), "production", false));
             Assert.Contains("Level [TextMeshPro] \"1\"", output.After("tree FeedingLevelUpPopup(Clone)"));
             Assert.Equal(3L, output.State<long>("inventory.goods-bread.count"));
-        }
-
-        // Starts the player program on a new data folder, waits a second in the world, runs the commands and quits.
-        private Output Play(params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-jobs-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, new[] { "wait 1" }.Concat(commands).Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string text = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    Output output = new Output(text + error.Result);
-                    Assert.Contains("World loaded", output.Text);
-                    Assert.DoesNotContain("[Exception]", output.Text);
-                    foreach (string command in commands)
-                    {
-                        Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-                    }
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The output of the first run of the command: the lines after its echo up to the next echo, without log lines.
-            public string After(string command)
-            {
-                int index = Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !line.StartsWith("[", StringComparison.Ordinal) && !line.StartsWith("   at ", StringComparison.Ordinal)));
-            }
-
-            // The value that "state PATH" printed (its last run, or its first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                int index = first ? Array.IndexOf(lines, "> state " + path) : Array.LastIndexOf(lines, "> state " + path);
-                Assert.True(index >= 0, "no output for state " + path + "\n" + Text);
-                string json = string.Join("\n", lines.Skip(index + 1).TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal)));
-                return JSON.Parse<T>(json);
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

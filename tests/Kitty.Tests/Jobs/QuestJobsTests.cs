@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -14,7 +11,7 @@ namespace Kitty.Tests.Jobs
     // starts the game from the project's Resources on a new data folder and runs taps, clicks, drags and waits; the results
     // are read from its "state" and "tree" output.
     [Collection("Engine")]
-    public class QuestJobsTests : IDisposable
+    public class QuestJobsTests : PlayerJobs
     {
         // Bread baked at the bakery and rushed (the player starts with one): the first story sub quest wants two.
         private static readonly string[] BakeBread =
@@ -29,30 +26,13 @@ namespace Kitty.Tests.Jobs
             "click q-bake-bread", "click QuestDetailsView(Clone)/completeButton", "wait 3",
         };
 
-        private readonly string resources;
-        private readonly string data;
-
-        public QuestJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-quest-jobs-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
-
         // J18: the epic quest and its chain (bake bread, then grow wheat) are in the quest log from the start; baked bread
         // makes the first sub quest ready, its details show the requirement met, and turning it in takes the two breads,
         // grants its coins and experience and unlocks the next sub quest of the chain.
         [Fact]
         public void J18_StoryQuests_ProgressFromBaking_TurnInGrantsRewards_AndUnlocksTheNext()
         {
-            Output output = Play(Commands(
+            PlayerOutput output = Play(Commands(
                 new[] { "state quests", "tree QuestLogView(Clone)" }, BakeBread,
                 new[] { "state quests.q-bake-bread.state", "state account.xp", "click q-bake-bread", "tree QuestDetailsView(Clone)",
                     "click QuestDetailsView(Clone)/completeButton", "wait 3",
@@ -90,7 +70,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J38_AQuestPhase_RunsItsCommandChain_InOrder()
         {
-            Output output = Play(Commands(BakeBread, TurnInBreadQuest, new[]
+            PlayerOutput output = Play(Commands(BakeBread, TurnInBreadQuest, new[]
             {
                 "tree OverlayContainer", "click NarrativeSpeechBubble(Clone)/TapToDismiss", "wait 1",
                 "tree UI Root/Camera/OverlayContainer", "click TapToDismiss", "wait 1",
@@ -115,7 +95,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J17_Achievements_ProgressFromQuests_TheCompletedTiersRewardIsCollected()
         {
-            Output output = Play(Commands(new[] { "state quests.ach-quests-1.state" }, BakeBread, TurnInBreadQuest, new[]
+            PlayerOutput output = Play(Commands(new[] { "state quests.ach-quests-1.state" }, BakeBread, TurnInBreadQuest, new[]
             {
                 "click NarrativeSpeechBubble(Clone)/TapToDismiss", "wait 1", "click TapToDismiss", "wait 1",
                 "state quests.ach-quests-1", "state currencies.premium.balance",
@@ -142,14 +122,14 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J19_DailyQuests_TasksRewardsSystemRewardAndTheDiscountedOffer()
         {
-            string goodsResources = CopyOfResources(state =>
+            Change("state0.json", state =>
             {
                 foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple" })
                 {
                     Data.Set(state, "inventory." + good + ".count", 6L);
                 }
             });
-            Output output = Play(goodsResources, new[]
+            PlayerOutput output = Play(new[]
             {
                 "wait 2", "state world.dailyquest", "state currencies",
                 "tap WorldTrain(Clone)/Car1", "click NewOrderSystemLoadingPanel(Clone)/loadButton", "wait 3",
@@ -191,8 +171,8 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J44_StatePatrol_FixesRunOnceAtTheirRunLocations()
         {
-            Output first = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
-            Output second = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
+            PlayerOutput first = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
+            PlayerOutput second = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
 
             Dictionary<string, object> done = first.State<Dictionary<string, object>>("world.statepatrol");
             Assert.True(Data.Opt<bool>(done, "migrate-invalid-regions", false));
@@ -204,126 +184,9 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(repaired, second.State<long>("tracking.buildings.trainstation.repaired.count"));
         }
 
-        // A copy of the project's Resources (removed with the test's data) whose starting state the change sets.
-        private string CopyOfResources(Action<IDictionary<string, object>> change)
-        {
-            string copy = Path.Combine(data, "Resources");
-            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, Path.GetRelativePath(resources, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string statePath = Path.Combine(copy, "Data", "state0.json");
-            IDictionary<string, object> state = (IDictionary<string, object>)JSON.Parse(File.ReadAllText(statePath));
-            change(state);
-            File.WriteAllText(statePath, JSON.Stringify(state));
-            return copy;
-        }
-
         private static string[] Commands(params string[][] parts)
         {
             return parts.SelectMany(part => part).ToArray();
-        }
-
-        // Starts the player program on the data folder, waits a second in the world, runs the commands and quits.
-        private Output Play(params string[] commands)
-        {
-            return Play(resources, commands);
-        }
-
-        private Output Play(string resourcesPath, string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-quest-jobs-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, new[] { "wait 1" }.Concat(commands).Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resourcesPath);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string text = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    Output output = new Output(text + error.Result);
-                    Assert.Contains("World loaded", output.Text);
-                    Assert.DoesNotContain("[Exception]", output.Text);
-                    foreach (string command in commands)
-                    {
-                        Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-                    }
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines
-        // ("[Log] ...", "[Warning] ...", "[Error] ...", "[Exception] ..." and stack lines), which are left out.
-        private sealed class Output
-        {
-            private static readonly Regex LogLine = new Regex("^(\\[(Log|Warning|Error|Exception|Assert)\\]|   at )");
-
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The output of the first run of the command, up to the next echo.
-            public string After(string command)
-            {
-                int index = Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", Block(index));
-            }
-
-            // The value that "state PATH" printed (its last run, or its first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                int index = first ? Array.IndexOf(lines, "> state " + path) : Array.LastIndexOf(lines, "> state " + path);
-                Assert.True(index >= 0, "no output for state " + path + "\n" + Text);
-                return JSON.Parse<T>(string.Join("\n", Block(index)));
-            }
-
-            private IEnumerable<string> Block(int echoIndex)
-            {
-                return lines.Skip(echoIndex + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !LogLine.IsMatch(line));
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

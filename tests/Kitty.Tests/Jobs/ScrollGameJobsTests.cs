@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -13,24 +10,8 @@ namespace Kitty.Tests.Jobs
     // starts the game from the project's Resources on a new data folder and runs taps, clicks and waits; the results are
     // read from its "state" and "tree" output. Each job runs in its own player process, as one start of the game.
     [Collection("Engine")]
-    public class ScrollGameJobsTests : IDisposable
+    public class ScrollGameJobsTests : PlayerJobs
     {
-        private readonly string resources;
-        private readonly string data;
-
-        public ScrollGameJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-jobs-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
 
         // J10: a tap on the fishing pond starts the scroll game "fishing" (its UI with the rod and the net); the rod dragged
         // onto a fish in the pond catches it (a trout or a wild fish, by the game's spawn curves) into the inventory; the
@@ -39,7 +20,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J10_FishingPond_CatchesFishAndSellsTools()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap pond(Clone)", "wait 2", "tree FishingUI(Clone)",
                 "click StartButton", "wait 3", "drag RodIcon Chunk0/sg-fish(Clone)", "wait 3",
                 "state inventory",
@@ -63,7 +44,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J11_ScrollGame_ScrollsChunksCatchesWithToolsAndCountsTheCatches()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "tap pond(Clone)", "wait 2", "tree FishingScene",
                 "click StartButton", "wait 3", "state fishing.distance",
                 "drag RodIcon Chunk0/sg-fish(Clone)", "wait 3",
@@ -83,94 +64,6 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("ScoreLabel [TextMeshPro] \"1\"", output.After("tree ScoreLabel"));
             Assert.Single(output.After("tree Chunk0").Split('\n').Where(line => line.Contains("[CatchableView")));
             Assert.Contains("Points [TextMeshPro] \"x1\"", output.After("tree EndPopup"));
-        }
-
-        // Starts the player program on a new data folder, waits a second in the world, runs the commands and quits.
-        private Output Play(params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-jobs-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, new[] { "wait 1" }.Concat(commands).Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string text = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    Output output = new Output(text + error.Result);
-                    Assert.Contains("World loaded", output.Text);
-                    Assert.DoesNotContain("[Exception]", output.Text);
-                    foreach (string command in commands)
-                    {
-                        Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-                    }
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The output of the first run of the command: the lines after its echo up to the next echo, without log lines.
-            public string After(string command)
-            {
-                int index = Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !line.StartsWith("[", StringComparison.Ordinal) && !line.StartsWith("   at ", StringComparison.Ordinal)));
-            }
-
-            // The value that "state PATH" printed (its last run, or its first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                int index = first ? Array.IndexOf(lines, "> state " + path) : Array.LastIndexOf(lines, "> state " + path);
-                Assert.True(index >= 0, "no output for state " + path + "\n" + Text);
-                string json = string.Join("\n", lines.Skip(index + 1).TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal)));
-                return JSON.Parse<T>(json);
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using gs.data;
 using Xunit;
@@ -14,26 +11,9 @@ namespace Kitty.Tests.Jobs
     // (stubs/Player, built next to the tests) starts the game from the project's Resources on a new data folder and takes
     // taps, clicks and waits on its input; the results are read from its "state" and "tree" output.
     [Collection("Engine")]
-    public class UnlockJobsTests : IDisposable
+    public class UnlockJobsTests : PlayerJobs
     {
         private const string Spinner = "world.sectors.main.grids.main.placeables.p-spinner.";
-
-        private readonly string resources;
-        private readonly string data;
-
-        public UnlockJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-unlock-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
 
         // J21: the local chest's timed reward is ready at the start, so a chest stands in the world; the first chest of
         // the day opens for free and its loot flies out as doobers to the purse or the storage. The timed reward comes
@@ -152,129 +132,6 @@ namespace Kitty.Tests.Jobs
         private static int Count(string text, string part)
         {
             return text.Split('\n').Count(line => line.Contains(part));
-        }
-
-        // The player program on its input: each command's output (without the game's log lines) is read as it comes.
-        private sealed class PlayerProcess : IDisposable
-        {
-            private const string End = "end-of-command";
-
-            // A line of the game's log ("[Warning] ..."), not of a command's output (a JSON array starts with "[" too).
-            private static readonly Regex LogLine = new Regex(@"^\[[A-Za-z]+\] ");
-
-            private readonly Process process;
-            private readonly StringBuilder all = new StringBuilder();
-
-            public PlayerProcess(string resources, string data)
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                process = Process.Start(start);
-                process.ErrorDataReceived += (sender, e) => { lock (all) { all.AppendLine(e.Data); } };
-                process.BeginErrorReadLine();
-                Run("wait 1");
-                Assert.Contains("World loaded", Log());
-            }
-
-            // Runs the command; its output follows its echo up to the marker command's error line.
-            public string Run(string command)
-            {
-                process.StandardInput.WriteLine(command);
-                process.StandardInput.WriteLine("tree " + End);
-                process.StandardInput.Flush();
-                List<string> lines = new List<string>();
-                bool echoed = false;
-                string line;
-                while ((line = process.StandardOutput.ReadLine()) != null)
-                {
-                    lock (all)
-                    {
-                        all.AppendLine(line);
-                    }
-                    if (line.Contains("no object \"" + End + "\""))
-                    {
-                        break;
-                    }
-                    if (line == "> " + command)
-                    {
-                        echoed = true;
-                    }
-                    else if (echoed && !line.StartsWith("> ", StringComparison.Ordinal) && !LogLine.IsMatch(line)
-                        && !line.StartsWith("   at ", StringComparison.Ordinal))
-                    {
-                        lines.Add(line);
-                    }
-                }
-                string output = string.Join("\n", lines).Trim();
-                if (!command.StartsWith("tree", StringComparison.Ordinal))
-                {
-                    Assert.False(output.StartsWith("error", StringComparison.Ordinal), command + ": " + output);
-                }
-                return output;
-            }
-
-            // The value at that path of the player's state, as "state PATH" prints it.
-            public T State<T>(string path)
-            {
-                string json = Run("state " + path);
-                Assert.True(json != "null", "no " + path + " in the player's state");
-                return JSON.Parse<T>(json);
-            }
-
-            public void AssertNoExceptions()
-            {
-                Assert.DoesNotContain("[Exception]", Log());
-            }
-
-            private string Log()
-            {
-                lock (all)
-                {
-                    return all.ToString();
-                }
-            }
-
-            public void Dispose()
-            {
-                try
-                {
-                    process.StandardInput.WriteLine("quit");
-                    process.StandardInput.Close();
-                    if (!process.WaitForExit(60000))
-                    {
-                        process.Kill();
-                    }
-                }
-                finally
-                {
-                    process.Dispose();
-                }
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

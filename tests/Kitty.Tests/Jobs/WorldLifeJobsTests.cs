@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -14,26 +12,9 @@ namespace Kitty.Tests.Jobs
     // starts the game from the project's Resources on a new data folder and takes taps, drags and waits one at a time; the
     // results are read from its "state" and "tree" output and from the screen points that its tap and drag print.
     [Collection("Engine")]
-    public class WorldLifeJobsTests : IDisposable
+    public class WorldLifeJobsTests : PlayerJobs
     {
         private const string Kitten = "Characters/Kitten";
-
-        private readonly string resources;
-        private readonly string data;
-
-        public WorldLifeJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-worldlife-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
 
         // J8: the tabby kitten of the starting town, tapped with its gift ready, gives the gift's coins and a ginger kitten,
         // which comes into the world with its description tooltip (level 1, production 5 % faster); the tabby wanders the
@@ -158,7 +139,7 @@ namespace Kitty.Tests.Jobs
         {
             for (int i = 0; i < 120; i++)
             {
-                string output = player.Run("tap " + path);
+                string output = player.Run("tap " + path, true);
                 if (output.StartsWith("tap ", StringComparison.Ordinal))
                 {
                     return;
@@ -201,105 +182,6 @@ namespace Kitty.Tests.Jobs
         private static float Distance(float[] a, float[] b)
         {
             return (float)Math.Sqrt((a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]));
-        }
-
-        // The player program in its own process, given one command at a time: Run returns what the command printed
-        // (without the game's log lines); the whole output is kept for the exception check.
-        private sealed class PlayerProcess : IDisposable
-        {
-            private const string End = "end-of-command";
-
-            private readonly Process process;
-            private readonly StringBuilder all = new StringBuilder();
-
-            public PlayerProcess(string resources, string data)
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                process = Process.Start(start);
-                process.ErrorDataReceived += (sender, e) => { lock (all) { all.AppendLine(e.Data); } };
-                process.BeginErrorReadLine();
-                Run("wait 1");
-                Assert.Contains("World loaded", all.ToString());
-            }
-
-            public string Run(string command)
-            {
-                process.StandardInput.WriteLine(command);
-                process.StandardInput.WriteLine("tree " + End);
-                process.StandardInput.Flush();
-                List<string> lines = new List<string>();
-                bool echoed = false;
-                string line;
-                while ((line = process.StandardOutput.ReadLine()) != null)
-                {
-                    lock (all)
-                    {
-                        all.AppendLine(line);
-                    }
-                    if (line.Contains("no object \"" + End + "\""))
-                    {
-                        break;
-                    }
-                    if (line == "> " + command)
-                    {
-                        echoed = true;
-                    }
-                    else if (echoed && !line.StartsWith("> ", StringComparison.Ordinal) && !line.StartsWith("[", StringComparison.Ordinal)
-                        && !line.StartsWith("   at ", StringComparison.Ordinal))
-                    {
-                        lines.Add(line);
-                    }
-                }
-                return string.Join("\n", lines).Trim();
-            }
-
-            public void AssertNoExceptions()
-            {
-                Assert.DoesNotContain("[Exception]", all.ToString());
-            }
-
-            public void Dispose()
-            {
-                try
-                {
-                    process.StandardInput.WriteLine("quit");
-                    process.StandardInput.Close();
-                    if (!process.WaitForExit(60000))
-                    {
-                        process.Kill();
-                    }
-                }
-                finally
-                {
-                    process.Dispose();
-                }
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }
