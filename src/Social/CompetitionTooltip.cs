@@ -91,7 +91,7 @@ namespace Kitty.Social
 
 			icon.SetTextureAssetId(iconId);
 			headerLabel.text = LocalizationUtils.Get("n-of-m", numerator.ToString(), denominator.ToString());
-			helpButton.enabled = false;
+			helpButton.enabled = canRequestHelp;
 		}
 
 		public void UpdateForRewards(RewardEntryVO entryVO, bool collectable, Vector3 position, Action onChosenPressed)

@@ -14,7 +14,8 @@ namespace GameServer
     ///   "help": {id: {"id", "createdBy", "createdAt", "type", "data", "completedBy", "completedAt"}}
     ///   "inbox": {playerId: [{"id", "type", "subject", "from", "params", "createdAt", "read"}]}
     ///   "clans": {id: clan (see gs.clan.Clan)}, "chat": {channel: [message]},
-    ///   "competitions": {id: {"id", "league", "starttime", "endtime", "clans": {clanId: {"points"}}, "data", "lastupdate"}},
+    ///   "competitions": {id: {"id", "league", "leaderboard", "starttime", "endtime", "lastupdate", "clans": {clanId: {"points"}}}}
+    ///               (see Ops' CompetitionOps), "settings": {"competitionseconds", "leagues"} for them,
     ///   "taskdefs": [task definitions for competitions.GetNewTasks], "appstatus": the maintenance status,
     ///   "next": the last id given out.
     /// Written to the data file after every request that came in.

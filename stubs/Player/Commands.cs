@@ -185,15 +185,25 @@ drag cannot tell where the first path ends.";
                 return;
             }
             TMPro.TMP_InputField field = go.GetComponent<TMPro.TMP_InputField>();
-            if (field == null || !go.activeInHierarchy)
+            UnityEngine.UI.InputField uiField = go.GetComponent<UnityEngine.UI.InputField>();
+            if ((field == null && uiField == null) || !go.activeInHierarchy)
             {
-                Say("error: " + Scene.PathOf(go) + (field == null ? " has no input field" : " is inactive"));
+                Say("error: " + Scene.PathOf(go) + (field == null && uiField == null ? " has no input field" : " is inactive"));
                 return;
             }
-            field.ActivateInputField();
-            field.text = Unquote(text);
-            field.DeactivateInputField();
-            Say("typed \"" + field.text + "\" into " + Scene.PathOf(go));
+            if (field != null)
+            {
+                field.ActivateInputField();
+                field.text = Unquote(text);
+                field.DeactivateInputField();
+            }
+            else
+            {
+                uiField.ActivateInputField();
+                uiField.text = Unquote(text);
+                uiField.DeactivateInputField();
+            }
+            Say("typed \"" + (field != null ? field.text : uiField.text) + "\" into " + Scene.PathOf(go));
             Frames(FramesAfterInput);
         }
 

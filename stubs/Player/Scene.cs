@@ -56,7 +56,8 @@ namespace Player
         }
 
         /// <summary>The active hierarchy under the object (all roots when null), one line per object, indented by depth:
-        /// its name, its components but the Transform ("(off)" when disabled), and the text of a label.</summary>
+        /// its name, its components but the Transform ("(off)" when disabled), the text of a label, and the texts its
+        /// scripts' OnGUI drew in the last frame.</summary>
         public static string Tree(GameObject top)
         {
             StringBuilder sb = new StringBuilder();
@@ -253,6 +254,7 @@ namespace Player
         {
             StringBuilder sb = new StringBuilder(go.name);
             List<string> components = new List<string>();
+            List<string> drawn = new List<string>();
             foreach (Component c in go.GetComponents<Component>())
             {
                 if (c == null || c is Transform)
@@ -263,6 +265,7 @@ namespace Player
                 Collider collider = c as Collider;
                 bool off = (behaviour != null && !behaviour.enabled) || (collider != null && !collider.enabled);
                 components.Add(c.GetType().Name + (off ? "(off)" : ""));
+                drawn.AddRange(Host.DrawnTexts(c));
             }
             if (components.Count > 0)
             {
@@ -272,6 +275,10 @@ namespace Player
             if (text != null)
             {
                 sb.Append(' ').Append(Newtonsoft.Json.JsonConvert.ToString(text));
+            }
+            foreach (string shown in drawn)
+            {
+                sb.Append(' ').Append(Newtonsoft.Json.JsonConvert.ToString(shown));
             }
             return sb.ToString();
         }

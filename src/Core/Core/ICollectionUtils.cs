@@ -24,7 +24,7 @@ namespace Core
 				yield break;
 
 			var current = randomSources.Select((rs, i) => !rs.Any() ? default(T) : rs[counters[i]]).ToArray();
-			yield return current;
+			if (allowDuplicates || current.Distinct(equalityComparer).Count() == size) yield return current;
 
 			while (counters.Any(i => i < source.Count()) && randomSources.Any())
 			{
@@ -56,7 +56,7 @@ namespace Core
 					randomSources[i] = source.Randomize(rng).ToArray();
 				}
 				current = randomSources.Select((rs, i) => rs != null ? rs[counters[i]] : default(T)).ToArray();
-				yield return current;
+				if (allowDuplicates || current.Distinct(equalityComparer).Count() == size) yield return current;
 
 			}
 		}

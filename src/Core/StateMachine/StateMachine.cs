@@ -62,10 +62,17 @@ namespace Core
 				return;
 			}
 
+			// A state may leave the stack as it is suspended (a menu that goes away when covered); the state resumed
+			// below it is then suspended in its turn.
 			State<T> current = CurrentState;
-			if (current != null)
+			while (current != null)
 			{
 				current.Suspend();
+				if (CurrentState == current)
+				{
+					break;
+				}
+				current = CurrentState;
 			}
 
 			Enter(newState, stateData);

@@ -110,6 +110,12 @@ namespace Kitty.Command
 			{
 				return vector;
 			}
+			// Buildings give their repaired-state arrow as "x,y,z".
+			string[] parts = value.ToString().Split(',');
+			if (parts.Length == 3 && MathUtils.TryParseVector(parts[0] + "x" + parts[1] + "y" + parts[2] + "z", out vector))
+			{
+				return vector;
+			}
 			logger.Warn("Could not read a vector from '{0}' ({1})", key, value);
 			return Vector3.zero;
 		}

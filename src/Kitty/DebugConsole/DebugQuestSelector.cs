@@ -9,7 +9,9 @@ namespace Kitty.DebugConsole
     /// The debug console's "auto-complete-quests": fast-forwards the quests up to the one selected, playing their
     /// commands on the way. The selection is the console's parameter: "EPIC_QUEST_ID" completes the last sub quest
     /// of each of that epic quest's chains, "EPIC_QUEST_ID,i,j,..." the i-th sub quest of the first chain, the j-th
-    /// of the second and so on; an empty parameter completes every epic quest.
+    /// of the second and so on; an empty parameter completes every epic quest. As with "skip-all-quests", the state is
+    /// then saved and the game quits 300 frames later (the fast-forward drops the active epic quest that the HUD's quest
+    /// log holds; the next start builds it again).
     /// </summary>
     public class DebugQuestSelector
     {
@@ -49,6 +51,9 @@ namespace Kitty.DebugConsole
         private void OnComplete()
         {
             logger.Info("Quests completed");
+            GS.Api.Update();
+            KittyDataManager.ForceDiskCommit();
+            Core.DelayedCallController.WaitForEndOfNFrames(300, Kitty.Utils.GameUtils.KillApp);
         }
     }
 }

@@ -305,7 +305,7 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    // Release: the drag ends, the press ends, and a press released over its object without a drag is a click.
+    // Release: the drag ends, the press ends, and a press released over its object without a drag or a long press is a click.
     private static void Release(MouseOrTouch t)
     {
         GameObject pressed = t.pressed;
@@ -318,7 +318,7 @@ public class UICamera : MonoBehaviour
             }
             onPress?.Invoke(pressed, false);
             Notify(pressed, "OnPress", false);
-            if (!t.dragStarted && pressed == t.current)
+            if (!t.dragStarted && !t.longPressed && pressed == t.current)
             {
                 t.clickTime = Time.time;
                 onClick?.Invoke(pressed);

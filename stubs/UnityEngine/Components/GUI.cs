@@ -1,4 +1,6 @@
-// Stand-in for Unity's immediate-mode GUI, Gizmos, RenderSettings and Canvas: settings are kept, nothing is drawn or clicked.
+// Stand-in for Unity's immediate-mode GUI, Gizmos, RenderSettings and Canvas: settings and the texts drawn are kept, nothing is drawn or clicked.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -42,24 +44,66 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Nothing is drawn and no button is ever pressed.</summary>
+    /// <summary>Nothing is drawn and no button is ever pressed; the texts each script's OnGUI drew in the frame are kept.</summary>
     public static class GUI
     {
+        private static readonly Dictionary<Component, List<string>> s_Drawn = new Dictionary<Component, List<string>>();
+
+        /// <summary>The script whose OnGUI the frame is running.</summary>
+        internal static Component Drawing { get; set; }
+
         public static void Box(Rect position, string text)
         {
+            Draw(text);
         }
 
         public static void Label(Rect position, string text)
         {
+            Draw(text);
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Draw(text);
         }
 
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text)
+        {
+            Draw(text);
+            return false;
+        }
 
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static bool Button(Rect position, string text, GUIStyle style)
+        {
+            Draw(text);
+            return false;
+        }
+
+        internal static void BeginFrame()
+        {
+            s_Drawn.Clear();
+        }
+
+        internal static IList<string> DrawnBy(Component script)
+        {
+            List<string> texts;
+            return script != null && s_Drawn.TryGetValue(script, out texts) ? texts.ToArray() : new string[0];
+        }
+
+        private static void Draw(string text)
+        {
+            if (Drawing == null)
+            {
+                return;
+            }
+            List<string> texts;
+            if (!s_Drawn.TryGetValue(Drawing, out texts))
+            {
+                texts = new List<string>();
+                s_Drawn[Drawing] = texts;
+            }
+            texts.Add(text ?? string.Empty);
+        }
     }
 
     /// <summary>Editor drawing aids: nothing is drawn.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's engine loop: scene roots, the frame (Start, Update, coroutines, LateUpdate, destroys), host settings.
+// Stand-in for the Unity player's engine loop: scene roots, the frame (Start, Update, coroutines, LateUpdate, OnGUI, destroys), host settings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,8 +67,9 @@ namespace UnityEngine.StandIn
         // ---- The frame ----
 
         /// <summary>One frame: Time advances; async operations queued earlier complete; Start for new scripts; Update;
-        /// coroutines waiting for the next frame, for seconds, for instructions or operations; LateUpdate; coroutines
-        /// waiting for the end of the frame; then the objects passed to Destroy are destroyed.</summary>
+        /// coroutines waiting for the next frame, for seconds, for instructions or operations; LateUpdate; OnGUI (the texts
+        /// each script draws are kept until the next frame's OnGUI, see DrawnTexts); coroutines waiting for the end of the
+        /// frame; then the objects passed to Destroy are destroyed.</summary>
         public static void Frame(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -108,6 +109,18 @@ namespace UnityEngine.StandIn
                     {
                         Lifecycle.Send(c, m.LateUpdate);
                     }
+                }
+            }
+
+            GUI.BeginFrame();
+            foreach (Component c in scripts)
+            {
+                MessageSet m = Lifecycle.Messages(c.GetType());
+                if (m.OnGUI != null && IsRunning(c))
+                {
+                    GUI.Drawing = c;
+                    Lifecycle.Send(c, m.OnGUI);
+                    GUI.Drawing = null;
                 }
             }
 
@@ -181,6 +194,12 @@ namespace UnityEngine.StandIn
         }
 
         // ---- Scene ----
+
+        /// <summary>The texts (boxes, labels, buttons) that the script's OnGUI drew in the last frame; empty when none.</summary>
+        public static IList<string> DrawnTexts(Component script)
+        {
+            return GUI.DrawnBy(script);
+        }
 
         /// <summary>The scene's root objects, in order.</summary>
         public static IList<GameObject> SceneRoots()

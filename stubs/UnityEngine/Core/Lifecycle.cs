@@ -1,4 +1,4 @@
-// Stand-in for Unity's script messages: Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy and SendMessage.
+// Stand-in for Unity's script messages: Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy and SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,13 +13,14 @@ namespace UnityEngine.StandIn
         public MethodInfo Start;
         public MethodInfo Update;
         public MethodInfo LateUpdate;
+        public MethodInfo OnGUI;
         public MethodInfo OnDisable;
         public MethodInfo OnDestroy;
         public MethodInfo OnApplicationPause;
 
         public bool NeedsFrames
         {
-            get { return Start != null || Update != null || LateUpdate != null; }
+            get { return Start != null || Update != null || LateUpdate != null || OnGUI != null; }
         }
     }
 
@@ -41,6 +42,7 @@ namespace UnityEngine.StandIn
                     Start = FindMessage(type, "Start", Type.EmptyTypes),
                     Update = FindMessage(type, "Update", Type.EmptyTypes),
                     LateUpdate = FindMessage(type, "LateUpdate", Type.EmptyTypes),
+                    OnGUI = FindMessage(type, "OnGUI", Type.EmptyTypes),
                     OnDisable = FindMessage(type, "OnDisable", Type.EmptyTypes),
                     OnDestroy = FindMessage(type, "OnDestroy", Type.EmptyTypes),
                     OnApplicationPause = FindMessage(type, "OnApplicationPause", new[] { typeof(bool) })

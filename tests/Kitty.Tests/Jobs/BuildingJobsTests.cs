@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using gs.data;
 using Xunit;
 
@@ -16,33 +13,18 @@ namespace Kitty.Tests.Jobs
     // run on the system clock, so a construction or a spawn takes its seconds of wall-clock time: "sleep N" (a pause of
     // the test, not a command) lets them pass while the player waits for its next line.
     [Collection("Engine")]
-    public class BuildingJobsTests : IDisposable
+    public class BuildingJobsTests : PlayerJobs
     {
         private const string Placeables = "world.sectors.main.grids.main.placeables.";
 
-        private readonly string resources;
-        private readonly string data;
-
-        public BuildingJobsTests()
-        {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-building-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
-            {
-                Directory.Delete(data, true);
-            }
-        }
+        protected override string FirstWait { get { return "wait 2"; } }
 
         // J1: the shop's well first stands where the camera looks, on a taken spot: a tap there is refused (nothing paid,
         // the shop opens again); dragged to a free spot it is placed and paid for, and starts its construction.
         [Fact]
         public void J1_BuildFromTheShop_PaysOnAFreeSpot_RefusesATakenOne()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "click ShopButton", "click shop-well", "tap well(Clone)", "wait 1",
                 "state currencies.soft.balance", "state " + Placeables + "well", "tree PlaceableShop(Clone)",
                 "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
@@ -58,12 +40,45 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("well(Clone) [Placeable, BoxCollider, StaticBuilding]", output.After("tree Placeables"));
         }
 
+        // J1: a long press on a building opens its edit menu. A new well, long-pressed while it constructs (a tap first closes
+        // its construction timer), is stored: its construction is rushed first, for one premium, then it leaves the grid and
+        // waits in the inventory. The bakery is dragged next to its baker, turned and confirmed there; dragged again onto the
+        // town hall (only cancel is offered) and the edit cancelled, it stays where it was.
+        [Fact]
+        public void J1_LongPressABuilding_StoresIt_OrMovesAndTurnsIt_OrCancels()
+        {
+            PlayerOutput output = Play(
+                "click ShopButton", "click shop-well", "wait 1", "drag well(Clone) build-spot", "tap well(Clone)",
+                "hold well(Clone) 1.5", "tree editplaceablemenu(Clone)", "click StoreButton",
+                "tree SpendToContinuePopup(Clone)", "click SpendToContinuePopup(Clone)/SpendButton", "wait 1",
+                "state " + Placeables + "well", "state inventory.well.count", "state currencies.premium.balance",
+                "hold bakery(Clone) 1.5", "drag bakery(Clone) baker-home", "click RotateButton", "click ConfirmButton", "wait 1",
+                "state " + Placeables + "p-bakery",
+                "hold bakery(Clone) 2", "drag bakery(Clone) townhall(Clone)", "tree editplaceablemenu(Clone)/Buttons", "click CancelButton",
+                "wait 1", "state " + Placeables + "p-bakery", "tap bakery(Clone)");
+
+            Assert.Contains("StoreButton", output.After("tree editplaceablemenu(Clone)"));
+            Assert.Contains("Label [TextMeshPro] \"Finish now 1 <sprite name=\\\"hard-currency-icon\\\">\"", output.After("tree SpendToContinuePopup(Clone)"));
+            Assert.Equal("null", output.After("state " + Placeables + "well"));
+            Assert.Equal(1L, output.State<long>("inventory.well.count"));
+            Assert.Equal(24L, output.State<long>("currencies.premium.balance"));
+
+            Dictionary<string, object> bakery = output.State<Dictionary<string, object>>(Placeables + "p-bakery", true);
+            Assert.Equal(37L, Data.Opt<long>(bakery, "anchorcellindex", -1L));
+            Assert.Equal(1L, Data.Opt<long>(bakery, "orientation", -1L));
+            Assert.DoesNotContain("ConfirmButton", output.After("tree editplaceablemenu(Clone)/Buttons"));
+            Assert.Contains("CancelButton", output.After("tree editplaceablemenu(Clone)/Buttons"));
+            Assert.Equal(bakery, output.State<Dictionary<string, object>>(Placeables + "p-bakery"));
+            Regex point = new Regex(@" at (\(\d+, \d+\))");
+            Assert.Equal(point.Match(output.After("hold bakery(Clone) 2")).Groups[1].Value, point.Match(output.After("tap bakery(Clone)")).Groups[1].Value);
+        }
+
         // J2: a new well constructs over its five seconds; meanwhile the instant-complete widget shows; once built, a tap
         // reveals it (it idles, and its construction experience is granted).
         [Fact]
         public void J2_ANewBuildingConstructsOverTime_ThenATapRevealsIt()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "click ShopButton", "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
                 "tree InstantCompleteTimerWidget(Clone)", "state " + Placeables + "well.buildingstate",
                 "sleep 6", "wait 1", "state " + Placeables + "well.buildingstate",
@@ -75,12 +90,37 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(5L, output.State<long>("account.xp"));
         }
 
+        // J2: the broken shed is under repair for an hour; a tap shows its repair timer, rushed for its premium cost. The
+        // repaired shed replaces it, and a tap reveals it. A tap on the dirty hut gives the cleaning sponge: wiped over one
+        // muck chunk it stays dirty, over the second it is clean.
+        [Fact]
+        public void J2_ABrokenBuildingIsRepairedThenRevealed_ADirtyOneIsCleaned()
+        {
+            PlayerOutput output = Play(
+                "tap shed(Clone)", "wait 1", "tree InstantCompleteTimerWidget(Clone)", "click InstantCompleteButton", "wait 1",
+                "click HCSpendConfirmationTooltip(Clone)/confirmButton", "wait 1",
+                "state currencies.premium.balance", "state " + Placeables + "p-shed-broken", "state " + Placeables + "shed.buildingstate",
+                "tap shed(Clone)", "wait 2", "state " + Placeables + "shed.buildingstate",
+                "tap hut(Clone)", "wait 1", "drag BuildingSwipeMenu(Clone)/Container/Sponge hut(Clone)/Muck/Chunk1", "wait 1",
+                "state " + Placeables + "p-hut.buildingstate",
+                "drag BuildingSwipeMenu(Clone)/Container/Sponge hut(Clone)/Muck/Chunk2", "wait 1",
+                "state " + Placeables + "p-hut.buildingstate", "tree BuildingSwipeMenu(Clone)");
+
+            // 59 minutes and more left: nine premium.
+            Assert.Contains("itemLabel [TextMeshPro] \"Building repairing\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
+            Assert.Equal(16L, output.State<long>("currencies.premium.balance"));
+            Assert.Equal("null", output.After("state " + Placeables + "p-shed-broken"));
+            Assert.Equal(new[] { "Repaired", "Idling" }, output.States<string>(Placeables + "shed.buildingstate"));
+            Assert.Equal(new[] { "Dirty", "Idling" }, output.States<string>(Placeables + "p-hut.buildingstate"));
+            Assert.DoesNotContain("Sponge", output.After("tree BuildingSwipeMenu(Clone)"));
+        }
+
         // J3: a tap on the rock shows its debris menu; using the axe clears the rock, and its loot (coins and experience)
         // flies to the inventory.
         [Fact]
         public void J3_ClearDebris_ItsLootReachesTheInventory()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "drag Placeables/pond(Clone) Placeables/feedingstation(Clone)", "wait 1", "tap debris-rock(Clone)", "wait 1",
                 "tree debrisbuildingmenu(Clone)", "click ClearerItem", "wait 10",
                 "state inventory.axe", "state " + Placeables + "p-debris-rock", "state currencies.soft.balance", "state account.xp",
@@ -99,7 +139,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J4_ASpawnerSpawnsAtItsMarker_AndTheSpawnExpires()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "sleep 4", "wait 1", "state " + Placeables + "debris-bush", "state placeablespawners.bushes.spawnitems", "tree Placeables",
                 "sleep 6", "wait 1", "state " + Placeables + "debris-bush", "state placeablespawners.bushes.spawnitems");
 
@@ -120,7 +160,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J33_RushWithPremium_SpendsTheCost_OrShowsTheMissingCurrencyPopup()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "click ShopButton", "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
                 "click InstantCompleteButton", "wait 1", "click HCSpendConfirmationTooltip(Clone)/confirmButton", "wait 1",
                 "state currencies.premium.balance", "state " + Placeables + "well.buildingstate",
@@ -134,145 +174,6 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("Title [TextMeshPro] \"Not enough premium currency title\"", output.After("tree GenericPopup(Clone)"));
             Assert.Equal(24L, output.State<long>("currencies.premium.balance"));
             Assert.Equal("Constructing", output.State<string>(Placeables + "tower.buildingstate"));
-        }
-
-        // Starts the player program on a new data folder, waits two seconds in the world, then gives it the commands one
-        // line at a time ("sleep N": the test waits N seconds once the player has done the lines before), and quits.
-        private Output Play(params string[] commands)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-            };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-            start.ArgumentList.Add("--resources");
-            start.ArgumentList.Add(resources);
-            start.ArgumentList.Add("--data");
-            start.ArgumentList.Add(data);
-
-            List<string> lines = new List<string>();
-            using (Process process = Process.Start(start))
-            {
-                process.OutputDataReceived += (sender, e) => { if (e.Data != null) { lock (lines) { lines.Add(e.Data); } } };
-                process.ErrorDataReceived += (sender, e) => { if (e.Data != null) { lock (lines) { lines.Add(e.Data); } } };
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-
-                int waits = 0;
-                foreach (string command in new[] { "wait 2" }.Concat(commands).Concat(new[] { "quit" }))
-                {
-                    if (command.StartsWith("sleep ", StringComparison.Ordinal))
-                    {
-                        WaitFor(lines, process, waits);
-                        Thread.Sleep((int)(double.Parse(command.Substring(6), System.Globalization.CultureInfo.InvariantCulture) * 1000));
-                        continue;
-                    }
-                    if (command.StartsWith("wait ", StringComparison.Ordinal))
-                    {
-                        waits++;
-                    }
-                    process.StandardInput.WriteLine(command);
-                    process.StandardInput.Flush();
-                }
-                Assert.True(process.WaitForExit(300000), "the player did not end");
-                process.WaitForExit();
-            }
-
-            Output output;
-            lock (lines)
-            {
-                output = new Output(lines.ToArray());
-            }
-            Assert.Contains("World loaded", output.Text);
-            Assert.DoesNotContain("[Exception]", output.Text);
-            foreach (string command in commands.Where(c => !c.StartsWith("sleep ", StringComparison.Ordinal)))
-            {
-                Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-            }
-            return output;
-        }
-
-        // Waits until the player has done that many "wait" commands (it prints "waited" after each).
-        private static void WaitFor(List<string> lines, Process process, int waits)
-        {
-            DateTime limit = DateTime.UtcNow.AddMinutes(3);
-            while (DateTime.UtcNow < limit && !process.HasExited)
-            {
-                lock (lines)
-                {
-                    if (lines.Count(line => line.StartsWith("waited ", StringComparison.Ordinal)) >= waits)
-                    {
-                        return;
-                    }
-                }
-                Thread.Sleep(50);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private static readonly Regex LogLine = new Regex(@"^\[(Log|Warning|Error|Exception|Assert)\]|^   at |^---");
-            private readonly string[] lines;
-
-            public Output(string[] lines)
-            {
-                this.lines = lines;
-                Text = string.Join("\n", lines);
-            }
-
-            public string Text { get; private set; }
-
-            // The output of a run of the command (its first, or its last): the lines after its echo up to the next echo,
-            // without log lines.
-            public string After(string command, bool last = false)
-            {
-                int index = last ? Array.LastIndexOf(lines, "> " + command) : Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !LogLine.IsMatch(line)));
-            }
-
-            // The value that "state PATH" printed (its first run, or its last), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                return JSON.Parse<T>(After("state " + path, !first));
-            }
-
-            // The values that every run of "state PATH" printed, in order.
-            public List<T> States<T>(string path)
-            {
-                List<T> values = new List<T>();
-                for (int i = 0; i < lines.Length; i++)
-                {
-                    if (lines[i] == "> state " + path)
-                    {
-                        values.Add(JSON.Parse<T>(string.Join("\n", lines.Skip(i + 1)
-                            .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                            .Where(line => !LogLine.IsMatch(line)))));
-                    }
-                }
-                return values;
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

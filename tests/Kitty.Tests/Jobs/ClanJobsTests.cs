@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
+using gs.data;
 using Xunit;
 
 namespace Kitty.Tests.Jobs
@@ -14,111 +10,96 @@ namespace Kitty.Tests.Jobs
     // The clan jobs online: the game server's stand-in in this process, each player the player program in its own
     // process (as SocialJobsTests runs it) with its own --data folder (its own user on the server), on player commands.
     [Collection("Engine")]
-    public class ClanJobsTests : IDisposable
+    public class ClanJobsTests : PlayerJobs
     {
         private readonly GameServer.Server server;
-        private readonly string resources;
-        private readonly List<string> folders = new List<string>();
 
         public ClanJobsTests()
         {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = new GameServer.Server(port, null);
+            server = new GameServer.Server(FreePort(), null);
             server.Start();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             server.Dispose();
-            foreach (string folder in folders.Where(Directory.Exists))
-            {
-                Directory.Delete(folder, true);
-            }
+            base.Dispose();
         }
 
         [Fact]
         public void J27_APlayerCreatesAClanForItsCost_ARejectedNameIsRefused_AnotherFindsItAndJoins_TheLeaderPromotesAndKicks()
         {
             // The leader opens the clan hub from the HUD and creates a clan; a name with a bad word is refused first.
-            string leader = NewPlayer();
-            string output = RunPlayer(leader,
+            string leader = NewFolder();
+            PlayerOutput output = RunPlayer(leader,
                 "wait 2", "state currencies.soft.balance", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
                 "type NameInput stupid cats", "type DescInput We farm together", "click CreateButton", "wait 0.2",
                 "tree invalidActionManager/instancesParent", "wait 2", "state currencies.soft.balance",
                 "type NameInput Whiskers", "click CreateButton", "wait 5",
                 "state currencies.soft.balance", "tree ClanInfo");
-            Assert.DoesNotContain("[Exception]", output);
-            long before = First(After(output, "> state currencies.soft.balance"));
-            Assert.Contains("\"That clan name can't be used\"", After(output, "> tree invalidActionManager/instancesParent"));
-            Assert.Equal(before, First(After(output, "> state currencies.soft.balance", 2)));
+            long before = First(output.After("state currencies.soft.balance"));
+            Assert.Contains("\"That clan name can't be used\"", output.After("tree invalidActionManager/instancesParent"));
+            Assert.Equal(before, First(output.All("state currencies.soft.balance")[1]));
             // The clan costs what ClanSettings says (100 soft in the config); the server keeps it with its leader.
-            Assert.Equal(before - 100, First(After(output, "> state currencies.soft.balance", 3)));
+            Assert.Equal(before - 100, First(output.All("state currencies.soft.balance")[2]));
             Dictionary<string, object> clan = server.Data.Clans.Values.Cast<Dictionary<string, object>>().Single();
             Assert.Equal("Whiskers", clan["displayName"]);
             Assert.Equal("We farm together", clan["description"]);
             string leaderId = ((Dictionary<string, object>)clan["players"]).Keys.Single();
-            Assert.Contains("clanNameLabel [TextMeshPro] \"Whiskers\"", After(output, "> tree ClanInfo"));
+            Assert.Contains("clanNameLabel [TextMeshPro] \"Whiskers\"", output.After("tree ClanInfo"));
 
             // Another player searches for it by name, opens its info and joins (the clan lets anyone in).
-            string member = NewPlayer();
-            string join = RunPlayer(member,
+            string member = NewFolder();
+            PlayerOutput join = RunPlayer(member,
                 "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2", "type SearchInput Whiskers",
                 "click SearchButton", "wait 4", "tree ShortList", "click MoreInfoButton", "wait 4",
                 "click JoinClanButton", "wait 4", "click ClanButton", "wait 4", "tree ClanInfo");
-            Assert.DoesNotContain("[Exception]", join);
-            Assert.Contains("nameLabel [TextMeshPro] \"Whiskers\"", After(join, "> tree ShortList"));
+            Assert.Contains("nameLabel [TextMeshPro] \"Whiskers\"", join.After("tree ShortList"));
             string memberId = server.Data.Players.Keys.Single(id => id != leaderId);
             Assert.Contains(memberId, ((Dictionary<string, object>)clan["players"]).Keys);
-            string info = After(join, "> tree ClanInfo");
+            string info = join.After("tree ClanInfo");
             Assert.Contains("clanNameLabel [TextMeshPro] \"Whiskers\"", info);
             Assert.Contains("clanMemberCountLabel [TextMeshPro] \"2 of 30\"", info);
 
             // The leader opens the clan hub from the clubhouse and manages the member from the members tab: promotes it
             // to elder, then kicks it out.
-            string manage = RunPlayer(leader,
+            PlayerOutput manage = RunPlayer(leader,
                 "wait 3", "tap clubhouse(Clone)", "wait 3", "click MembersTab", "wait 4", "click ManageButton", "wait 2",
                 "click PromoteButton", "wait 2", "click Button1", "wait 2", "click ClosePromotionButton", "wait 4", "tree LongList",
                 "click ManageButton", "wait 2", "click KickButton", "wait 2", "click Button1", "wait 4", "tree LongList");
-            Assert.DoesNotContain("[Exception]", manage);
-            Assert.Contains("clanRankLabel [TextMeshPro] \"clan-role-elder\"", After(manage, "> tree LongList"));
-            Assert.DoesNotContain("clan-role-elder", After(manage, "> tree LongList", 2));
+            Assert.Contains("clanRankLabel [TextMeshPro] \"clan-role-elder\"", manage.After("tree LongList"));
+            Assert.DoesNotContain("clan-role-elder", manage.All("tree LongList")[1]);
             Assert.Equal(new[] { leaderId }, ((Dictionary<string, object>)clan["players"]).Keys.ToArray());
         }
 
         [Fact]
         public void J28_ClanMatesChat_TheJoinNoticeIsASystemMessage_UnreadMessagesAreCountedUntilTheChatIsOpened()
         {
-            string leader = NewPlayer();
-            string member = NewPlayer();
+            string leader = NewFolder();
+            string member = NewFolder();
             Dictionary<string, object> clan = FoundClanAndJoin(leader, member);
 
             // The leader opens the clan chat from the HUD and writes to the clan.
-            string output = RunPlayer(leader,
+            PlayerOutput output = RunPlayer(leader,
                 "wait 3", "click ChatButton", "wait 3", "type ChatInput Hello cats", "click SendButton", "wait 3",
                 "tree ClanChatUI(Clone)/ScrollView");
-            Assert.DoesNotContain("[Exception]", output);
-            Assert.Contains("messageLabel [TextMeshPro] \"Hello cats\"", After(output, "> tree ClanChatUI(Clone)/ScrollView"));
+            Assert.Contains("messageLabel [TextMeshPro] \"Hello cats\"", output.After("tree ClanChatUI(Clone)/ScrollView"));
 
             // The member sees one unread message on the chat button's badge; opening the chat shows it, marks it read
             // (the time of the newest message read is kept in the player's state) and the badge goes.
-            string read = RunPlayer(member,
+            PlayerOutput read = RunPlayer(member,
                 "wait 4", "tree SocialRegion", "click ChatButton", "wait 3", "tree ClanChatUI(Clone)/ScrollView",
                 "type ChatInput Hi there", "click SendButton", "wait 3", "tree ClanChatUI(Clone)/ScrollView",
                 "click CloseButton", "wait 2", "tree SocialRegion", "state chat");
-            Assert.DoesNotContain("[Exception]", read);
-            Assert.Contains("chatNotificationGO", After(read, "> tree SocialRegion"));
-            Assert.Contains("chatNotificationLabel [TextMeshPro] \"1\"", After(read, "> tree SocialRegion"));
-            string chat = After(read, "> tree ClanChatUI(Clone)/ScrollView");
+            Assert.Contains("chatNotificationGO", read.After("tree SocialRegion"));
+            Assert.Contains("chatNotificationLabel [TextMeshPro] \"1\"", read.After("tree SocialRegion"));
+            string chat = read.After("tree ClanChatUI(Clone)/ScrollView");
             Assert.Contains("\"Hello cats\"", chat);
             // The server's notice that the member joined is a system message: neither shown as an entry nor counted.
             Assert.DoesNotContain("joined the clan", chat);
-            Assert.Contains("\"Hi there\"", After(read, "> tree ClanChatUI(Clone)/ScrollView", 2));
-            Assert.DoesNotContain("chatNotificationGO", After(read, "> tree SocialRegion", 2));
-            Assert.Contains("\"lastread\"", After(read, "> state chat"));
+            Assert.Contains("\"Hi there\"", read.All("tree ClanChatUI(Clone)/ScrollView")[1]);
+            Assert.DoesNotContain("chatNotificationGO", read.All("tree SocialRegion")[1]);
+            Assert.Contains("\"lastread\"", read.After("state chat"));
 
             // The server keeps the channel: the join notice, then both messages.
             List<object> messages = (List<object>)server.Data.Chat[(string)clan["id"]];
@@ -128,96 +109,124 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(new[] { "Hello cats", "Hi there" }, kept.Skip(1).Select(m => (string)m["text"]).ToArray());
         }
 
+        [Fact]
+        public void J29_ATaskIsStartedAndFilled_AClanMateFillsTheCrateAskedHelpFor_TheNextIsTrashed_TheCompetitionEndsAndItsRewardsAreClaimed()
+        {
+            // The players have apples (the easy task's good); the server's competitions last 45 s.
+            Change("state0.json", state => Data.Set(state, "inventory.goods-apple.count", 6L));
+            server.Data.Root["settings"] = new Dictionary<string, object> { { "competitionseconds", 45L } };
+            string leader = NewFolder();
+            string member = NewFolder();
+            Dictionary<string, object> clan = FoundClanAndJoin(leader, member);
+            string leaderId = (string)clan["createdBy"];
+            string memberId = server.Data.Players.Keys.Single(id => id != leaderId);
+
+            // The leader's game loads the competition as it starts (the clan enters it); the leader opens the hub, starts the
+            // apple task, fills two crates and asks the clan for help with the third.
+            PlayerOutput started = RunPlayer(leader,
+                "wait 3", "click CompetitionButton", "wait 3", "click RaceStartCloseButton", "wait 1",
+                "tree Select/Task1", "click Task1/ChooseButton", "wait 3", "click Crate1", "wait 1", "click FillButton", "wait 3",
+                "click Crate2", "wait 1", "click FillButton", "wait 3", "click Crate3", "wait 1", "click HelpButton", "wait 3",
+                "tree Crates", "state inventory.goods-apple.count");
+            Assert.Contains("pointsLabel [TextMeshPro] \"20\"", started.After("tree Select/Task1"));
+            Assert.Equal(2, Regex.Matches(started.After("tree Crates"), @"UIButton\(off\)").Count);
+            Assert.Equal(2, First(started.After("state inventory.goods-apple.count")));
+            string competitionId = (string)Tree(clan, "data.competitions.current");
+            string task = "data.competitions.instances." + competitionId + ".players." + leaderId + ".task";
+            Assert.Equal("task-apples", Tree(clan, task + ".defid"));
+            Assert.Equal(2L, Tree(clan, task + ".helpbucket"));
+
+            // The member sees on the hub's leaderboard tab that the leader asks for help, finds the request in the help
+            // tab, visits the leader's town and fills the crate at its racetrack with two apples.
+            PlayerOutput helped = RunPlayer(member, "wait 3", "click CompetitionButton", "wait 3",
+                "click LeaderboardTab", "wait 3", "tree SocialCompetition_MyClubsPanel(Clone)/Layout", "click CloseButton", "wait 2",
+                "click SocialButton", "wait 2", "click HelpTab", "wait 6", "click " + leaderId + "/VisitButton", "wait 8",
+                "tap racetrack(Clone)", "wait 3", "click SocialCompetitionHelpUI(Clone)/Crates/Crate3", "wait 1", "click FillButton",
+                "wait 4", "state inventory.goods-apple.count");
+            Assert.Contains("helpRequestedGO", helped.After("tree SocialCompetition_MyClubsPanel(Clone)/Layout"));
+            Assert.Equal(4, First(helped.After("state inventory.goods-apple.count")));
+            List<object> buckets = (List<object>)Tree(clan, task + ".buckets");
+            Assert.Equal(memberId, Tree(buckets[2], "filledby"));
+
+            // The leader sees the help, acknowledges it and the task is done: its 20 points go to the clan and a cooldown
+            // follows; premium currency skips it, and the next task (catching fish) is trashed: a cooldown again.
+            PlayerOutput trashed = RunPlayer(leader,
+                "wait 3", "click CompetitionButton", "wait 3", "tree Crates/Crate3", "click Crate3",
+                "wait 5", "tree Cooldown", "click GetTaskNowButton", "wait 3", "click Task2/ChooseButton", "wait 3",
+                "tree Progress/NonTurnInTaskRenderer", "click Progress/TrashButton", "wait 2", "click Button2", "wait 3", "tree Cooldown");
+            Assert.Contains("acknowledgeHelpFX", trashed.After("tree Crates/Crate3"));
+            Assert.Contains("newTaskTimerLabel", trashed.After("tree Cooldown"));
+            Assert.Contains("\"clan-comp-task-fishing\"", trashed.After("tree Progress/NonTurnInTaskRenderer"));
+            Assert.Contains("newTaskTimerLabel", trashed.All("tree Cooldown")[1]);
+            Dictionary<string, object> player = (Dictionary<string, object>)Tree(clan, "data.competitions.instances." + competitionId + ".players." + leaderId);
+            Assert.Equal(20L, player["points"]);
+            Assert.Equal(1L, player["tasks"]);
+            Assert.False(player.ContainsKey("task"));
+            Assert.Equal(20L, Tree(server.Data.Competitions, competitionId + ".clans." + clan["id"] + ".points.p"));
+
+            // The competition ends: the leader's clan is first of its league (the top one) and gets its league rewards
+            // (loot table lt-level-2: 50 coins, 5 premium); its 20 points reached the first checkpoint, whose chosen
+            // reward (50 coins) is claimed too.
+            long end = (long)Tree(server.Data.Competitions, competitionId + ".endtime");
+            System.Threading.Thread.Sleep((int)Math.Max(0, end - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 1000));
+            PlayerOutput ended = RunPlayer(leader,
+                "wait 3", "state currencies", "click CompetitionButton", "wait 5",
+                "tree SocialCompetition_FundraiserComplete(Clone)", "click DismissButton", "wait 5", "state currencies",
+                "click EntryTemplate(Clone)", "wait 1", "click ChooseButton", "wait 2", "click ClaimButton", "wait 5", "state currencies",
+                "state CompetitionState.collectedcheckpointrewards");
+            Assert.Contains("finishRankLabel [TextMeshPro] \"1\"", ended.After("tree SocialCompetition_FundraiserComplete(Clone)"));
+            long soft = Currency(ended.After("state currencies"), "soft");
+            long premium = Currency(ended.After("state currencies"), "premium");
+            Assert.Equal(soft + 50, Currency(ended.All("state currencies")[1], "soft"));
+            Assert.Equal(premium + 5, Currency(ended.All("state currencies")[1], "premium"));
+            Assert.Equal(soft + 100, Currency(ended.All("state currencies")[2], "soft"));
+            Assert.Equal("true", ended.After("state CompetitionState.collectedcheckpointrewards").Trim());
+            Assert.Equal(0L, Tree(clan, "data.competitions.instances." + competitionId + ".finalization.rank"));
+            Assert.Equal("league-1", Tree(clan, "data.competitions.instances." + competitionId + ".finalization.newleague"));
+        }
+
         // The leader founds the clan Whiskers from the clan hub, the member finds it by name and joins; returns the
         // clan as the server keeps it.
         private Dictionary<string, object> FoundClanAndJoin(string leader, string member)
         {
-            string founded = RunPlayer(leader, "wait 2", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
+            RunPlayer(leader, "wait 2", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
                 "type NameInput Whiskers", "type DescInput We farm together", "click CreateButton", "wait 5");
-            Assert.DoesNotContain("[Exception]", founded);
-            string joined = RunPlayer(member, "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2",
+            RunPlayer(member, "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2",
                 "type SearchInput Whiskers", "click SearchButton", "wait 4", "click MoreInfoButton", "wait 4",
                 "click JoinClanButton", "wait 4");
-            Assert.DoesNotContain("[Exception]", joined);
             Dictionary<string, object> clan = server.Data.Clans.Values.Cast<Dictionary<string, object>>().Single();
             Assert.Equal(2, ((Dictionary<string, object>)clan["players"]).Count);
             return clan;
         }
 
+        private static object Tree(object data, string path)
+        {
+            foreach (string key in path.Split('.'))
+            {
+                Dictionary<string, object> map = data as Dictionary<string, object>;
+                if (map == null || !map.TryGetValue(key, out data))
+                {
+                    return null;
+                }
+            }
+            return data;
+        }
+
+        // A currency's balance in the JSON that "state currencies" printed.
+        private static long Currency(string currencies, string currency)
+        {
+            return (long)Tree(GameServer.Json.Parse(currencies), currency + ".balance");
+        }
+
+        // Runs the player program online against the server, as the user of that data folder.
+        private PlayerOutput RunPlayer(string data, params string[] commands)
+        {
+            return Play(new[] { "--data", data, "--server", server.Url }, commands);
+        }
+
         private static long First(string value)
         {
             return long.Parse(value.Split('\n')[0].Trim());
-        }
-
-        private string NewPlayer()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "kitty-clan-" + Guid.NewGuid().ToString("N"));
-            folders.Add(folder);
-            return folder;
-        }
-
-        // Runs the player program online against the server with these commands; returns its output.
-        private string RunPlayer(string data, params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-clan-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, commands.Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add("--server");
-                start.ArgumentList.Add(server.Url);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string output = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    return (output + error.Result).Replace("\r", "");
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the nth echo of a command printed, up to the next command.
-        private static string After(string output, string commandEcho, int nth = 1)
-        {
-            int index = -1;
-            for (int i = 0; i < nth; i++)
-            {
-                index = output.IndexOf(commandEcho + "\n", index + 1, StringComparison.Ordinal);
-                Assert.True(index >= 0, "no output for " + commandEcho + " #" + nth);
-            }
-            int start = index + commandEcho.Length + 1;
-            int end = output.IndexOf("\n> ", start, StringComparison.Ordinal);
-            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using gs.data;
 using Xunit;
 
@@ -13,23 +10,49 @@ namespace Kitty.Tests.Jobs
     // built next to the tests) starts the game from the project's Resources on a new data folder and runs taps, clicks and
     // waits; the results are read from its "state" and "tree" output. Each job runs in its own player process.
     [Collection("Engine")]
-    public class EventJobsTests : IDisposable
+    public class EventJobsTests : PlayerJobs
     {
-        private readonly string resources;
-        private readonly string data;
-
-        public EventJobsTests()
+        // J30: the Christmas 2017 event is on from the start (the test sets its dates in config shindigs around now);
+        // its touch points in the town (brought on screen by zooming out) open its menu on their tab. The Orders tab
+        // makes an order per slot: catch a fish (easy, 1 cocoa), send trains; a fish caught at the pond fills the
+        // first, whose complete button brings its cocoa into the inventory and a new order into the slot. The cocoa is
+        // the energy of the MiniGame tab's scroll game "christmas": played, it is used up at once, a toy mouse is
+        // caught with the net, and the out of energy popup shows. The prize track's first checkpoint (1 toy mouse) is
+        // then claimed as its tab opens: its reward menu shows 2 fishing nets, collected.
+        [Fact]
+        public void J30_Christmas2017_OrdersGiveCocoaForTheMiniGameWhoseMiceClaimThePrizeTrack()
         {
-            resources = Path.Combine(FindRepository(), "src", "Resources");
-            data = Path.Combine(Path.GetTempPath(), "kitty-jobs-" + Guid.NewGuid().ToString("N"));
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(data))
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Change("config0.json", config => Data.Set(config, "shindigs.e.christmas2017.t", new Dictionary<string, object>
             {
-                Directory.Delete(data, true);
-            }
+                { "p", now - 7 * 86400 }, { "s", now - 86400 }, { "e", now + 30 * 86400 }, { "c", now + 37 * 86400 },
+            }));
+            PlayerOutput output = Play(
+                "scroll townhall(Clone) 0.5", "wait 1", "tap OrdersTouchPoint", "wait 1", "tree Slots",
+                "state world.shindigs.christmas2017.orders.os.0.o", "click Event_Christmas17_Container(Clone)/CloseButton", "wait 1",
+                "tap pond(Clone)", "wait 2", "click StartButton", "wait 3", "drag RodIcon Chunk0/sg-fish(Clone)", "wait 3",
+                "click CloseButton", "wait 1", "click OkButton", "wait 2",
+                "tap OrdersTouchPoint", "wait 1", "tree Slots/Slot(Clone)/Fishing", "click Slot(Clone)/Fishing/CompleteButton", "wait 3",
+                "state inventory.xmas17-cocoa.count", "state world.shindigs.christmas2017.orders.os.0.o",
+                "click MiniGameTab", "wait 1", "click PlayButton", "wait 2", "tree ChristmasUI(Clone)/Tools", "click StartButton", "wait 1",
+                "drag NetIcon Chunk0/sg-mouse(Clone)", "wait 3", "tree OutOfEnergyPopup", "click OutOfEnergyPopup/OkButton", "wait 2",
+                "tap PrizeTrackTouchPoint", "wait 3", "tree RewardMenu", "click RewardMenu/CollectButton", "wait 3",
+                "state inventory", "state world.shindigs.christmas2017.prizetrack.cci");
+
+            string slots = output.After("tree Slots");
+            Assert.Contains("ProgressLabel [TextMeshPro] \"0 of 1\"", slots);
+            Assert.Contains("RewardLabel [TextMeshPro, TooltipReceiver] \"1\"", slots);
+            Assert.Contains("ProgressLabel [TextMeshPro] \"1 of 1\"", output.After("tree Slots/Slot(Clone)/Fishing"));
+            Assert.Equal(1L, output.State<long>("inventory.xmas17-cocoa.count"));
+            Assert.NotEqual(output.State<string>("world.shindigs.christmas2017.orders.os.0.o", true), output.State<string>("world.shindigs.christmas2017.orders.os.0.o"));
+            Assert.Contains("NetIcon [UIWidget, BoxCollider, SGNUIDragDropItem]", output.After("tree ChristmasUI(Clone)/Tools"));
+            Assert.Contains("BuyButton", output.After("tree OutOfEnergyPopup"));
+            Assert.Contains("Count [TextMeshPro] \"2\"", output.After("tree RewardMenu"));
+            Dictionary<string, object> inventory = output.State<Dictionary<string, object>>("inventory");
+            Assert.Equal(0L, Data.Opt<long>(inventory, "xmas17-cocoa.count", 0L));
+            Assert.Equal(1L, Data.Opt<long>(inventory, "xmas17-mouse.count", 0L));
+            Assert.Equal(2L, Data.Opt<long>(inventory, "fishing-net.count", 0L));
+            Assert.Equal(1L, output.State<long>("world.shindigs.christmas2017.prizetrack.cci"));
         }
 
         // J31: the ad station (brought on screen by zooming out) shows the ad offers; the rewarded video (the stand-in's blank
@@ -40,7 +63,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J31_AdStation_RewardedVideosGrantLootUpToTheDailyLimit()
         {
-            Output output = Play(
+            PlayerOutput output = Play(
                 "scroll townhall(Clone) 0.5", "wait 1", "tap adstation(Clone)", "wait 1",
                 "tree AdOptions(Clone)", "click AdOptions(Clone)/VideoPanel/WatchButton", "wait 2",
                 "tree RewardedVideo(Clone)", "click RewardedVideo(Clone)/MainButton", "wait 2",
@@ -72,7 +95,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J34_IdleCustomerMessageThenCrmSaleAndBadgesAtLaunch()
         {
-            Output first = Play(
+            PlayerOutput first = Play(
                 "scroll townhall(Clone) 0.5", "wait 1", "tap adstation(Clone)", "wait 1",
                 "click AdOptions(Clone)/VideoPanel/WatchButton", "wait 2", "click RewardedVideo(Clone)/MainButton", "wait 2",
                 "click RewardedVideo(Clone)/MainButton", "wait 3",
@@ -84,7 +107,7 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("Welcome back! The town missed you.", first.After("tree CMWelcome(Clone)"));
             Assert.Equal(1L, first.State<long>("customermessages.entries.cm-welcome.cvs"));
 
-            Output output = Play(
+            PlayerOutput output = Play(
                 "wait 1", "tree StarterPack(Clone)", "click StarterPack(Clone)/PurchaseButton", "wait 2",
                 "tree IAPShopConfirmationMenu(Clone)", "click IAPShopConfirmationMenu(Clone)/OkButton", "wait 2",
                 "tree HUD/SalesRegion", "click HUD/SalesRegion/saleButton", "wait 2", "tree UI Root/WorldUI(Clone)/HUD/SalesRegion",
@@ -96,94 +119,6 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("saleButton [CRMSaleBadge]", output.After("tree HUD/SalesRegion"));
             Assert.DoesNotContain("starterPackButton", output.After("tree HUD/SalesRegion"));
             Assert.Contains("starterPackButton [CRMStarterPackBadge]", output.After("tree UI Root/WorldUI(Clone)/HUD/SalesRegion"));
-        }
-
-        // Starts the player program on a new data folder, waits a second in the world, runs the commands and quits.
-        private Output Play(params string[] commands)
-        {
-            string commandFile = Path.Combine(Path.GetTempPath(), "kitty-jobs-commands-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllLines(commandFile, new[] { "wait 1" }.Concat(commands).Concat(new[] { "quit" }));
-            try
-            {
-                ProcessStartInfo start = new ProcessStartInfo("dotnet")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-                start.ArgumentList.Add("--resources");
-                start.ArgumentList.Add(resources);
-                start.ArgumentList.Add("--data");
-                start.ArgumentList.Add(data);
-                start.ArgumentList.Add(commandFile);
-                using (Process process = Process.Start(start))
-                {
-                    Task<string> error = process.StandardError.ReadToEndAsync();
-                    string text = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "the player did not end");
-                    Output output = new Output(text + error.Result);
-                    Assert.Contains("World loaded", output.Text);
-                    Assert.DoesNotContain("[Exception]", output.Text);
-                    foreach (string command in commands)
-                    {
-                        Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));
-                    }
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(commandFile);
-            }
-        }
-
-        // What the player printed: each command is echoed as "> command", then its output and the game's log lines.
-        private sealed class Output
-        {
-            private readonly string[] lines;
-
-            public Output(string text)
-            {
-                Text = text;
-                lines = text.Replace("\r", "").Split('\n');
-            }
-
-            public string Text { get; private set; }
-
-            // The output of the first run of the command: the lines after its echo up to the next echo, without log lines.
-            public string After(string command)
-            {
-                int index = Array.IndexOf(lines, "> " + command);
-                Assert.True(index >= 0, "no output for " + command + "\n" + Text);
-                return string.Join("\n", lines.Skip(index + 1)
-                    .TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal))
-                    .Where(line => !line.StartsWith("[", StringComparison.Ordinal) && !line.StartsWith("   at ", StringComparison.Ordinal)));
-            }
-
-            // The value that "state PATH" printed (its last run, or its first), read as T.
-            public T State<T>(string path, bool first = false)
-            {
-                int index = first ? Array.IndexOf(lines, "> state " + path) : Array.LastIndexOf(lines, "> state " + path);
-                Assert.True(index >= 0, "no output for state " + path + "\n" + Text);
-                string json = string.Join("\n", lines.Skip(index + 1).TakeWhile(line => !line.StartsWith("> ", StringComparison.Ordinal)));
-                return JSON.Parse<T>(json);
-            }
-        }
-
-        private static string FindRepository()
-        {
-            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            {
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    if (File.Exists(Path.Combine(dir.FullName, "Kitty.slnx")))
-                    {
-                        return dir.FullName;
-                    }
-                }
-            }
-            throw new InvalidOperationException("No Kitty.slnx above " + AppContext.BaseDirectory);
         }
     }
 }

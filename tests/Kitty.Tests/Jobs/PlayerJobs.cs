@@ -73,15 +73,18 @@ namespace Kitty.Tests.Jobs
         // Whether a command may end in an error (a click on a popup that shows only sometimes).
         protected virtual bool CommandsMayFail { get { return false; } }
 
+        // Whether the game's exceptions are allowed (logged by the engine, the frames going on), as when a test crashes it.
+        protected bool GameMayThrow { get; set; }
+
         protected PlayerOutput Play(params string[] commands)
         {
             return Play(new string[0], commands);
         }
 
         // Starts the player with the options (its --data is the test's folder unless they name another; --server ...),
-        // gives it its first wait in the world, then the commands ("sleep N": the test waits N seconds once the player has done
-        // the lines before), and "quit". The world must load, the game must not throw, and no command may end in an error
-        // unless the test allows it.
+        // gives it its first wait in the world, then the commands ("sleep N": the test waits N seconds once the player
+        // has done the lines before), and "quit". The world must load; the game must not throw and no command may end in
+        // an error, unless the test allows it.
         protected PlayerOutput Play(string[] options, params string[] commands)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet")
@@ -131,7 +134,10 @@ namespace Kitty.Tests.Jobs
                 output = new PlayerOutput(lines.ToArray());
             }
             Assert.Contains("World loaded", output.Text);
-            Assert.DoesNotContain("[Exception]", output.Text);
+            if (!GameMayThrow)
+            {
+                Assert.DoesNotContain("[Exception]", output.Text);
+            }
             foreach (string command in commands.Where(c => !CommandsMayFail && !c.StartsWith("sleep ", StringComparison.Ordinal)))
             {
                 Assert.False(output.After(command).StartsWith("error", StringComparison.Ordinal), command + ": " + output.After(command));

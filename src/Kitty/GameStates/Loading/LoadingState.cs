@@ -171,6 +171,7 @@ namespace Kitty.GameStates.Loading
 			LockboxManager.Init();
 			SocialHelpManager.Init();
 			ClientClanManager.Init();
+			CompetitionDataManager.Instance.Reset();
 
 			AnalyticsManager.TrackEvent(new FlowItemLoadEndTracking("managers"));
 		}
@@ -208,6 +209,7 @@ namespace Kitty.GameStates.Loading
 			CustomerMessagingManager.Dispose();
 			PopupManager.Dispose();
 			ClientClanManager.Dispose();
+			CompetitionDataManager.Instance.Dispose();
 			InventoryManager.Dispose();
 		}
 

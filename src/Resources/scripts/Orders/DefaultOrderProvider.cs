@@ -54,7 +54,7 @@ namespace Kitty.Orders
                         break;
                     case OrderType.MPS:
                         if (BuildingManager.TimedOrdersBuilding != null && BuildingManager.TimedOrdersBuilding.Available)
-                            return new TrainsOrder(GetActionCount(request.IdealTimeRange, def.MillisecondsPerMPS));
+                            return new MPSOrder(GetActionCount(request.IdealTimeRange, def.MillisecondsPerMPS));
                         break;
                     default:
                         throw new NotSupportedException();

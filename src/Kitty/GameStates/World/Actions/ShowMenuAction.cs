@@ -56,6 +56,13 @@ namespace Kitty.GameStates.World.Actions
 
 			if (DestroyOnSuspend)
 			{
+				// The menu goes away without the player closing it: hidden at once, so that its parts let go of their
+				// events, but with no OnCompleteSuccess.
+				if (menu != null)
+				{
+					closed = true;
+					menu.Hide(true);
+				}
 				DestroyMenu();
 				Complete();
 			}

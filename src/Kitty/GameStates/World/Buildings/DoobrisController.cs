@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Core;
-using Core.AssetManager;
+using Kitty.Utils;
 using UnityEngine;
 
 namespace Kitty.GameStates.World.Buildings
@@ -22,34 +22,27 @@ namespace Kitty.GameStates.World.Buildings
 		[SerializeField]
 		private string clearStateName = "Clear";
 
-		private AssetLoadProxy iconLoadProxy;
-		private string iconAssetKey;
+		private SpriteIcon icon;
 
 		/// <summary>
 		/// Shows the icon of the item with that asset key (none for null).
 		/// </summary>
 		public void Init(string iconAssetKey)
 		{
-			UnloadIcon();
-			this.iconAssetKey = iconAssetKey;
-
-			if (iconRenderer != null)
+			if (icon == null)
 			{
-				iconRenderer.enabled = false;
+				icon = new SpriteIcon(iconRenderer);
 			}
-
-			if (string.IsNullOrEmpty(iconAssetKey) || iconRenderer == null)
-			{
-				return;
-			}
-
-			iconLoadProxy = AssetManager.Instance.LoadAssetAsync(iconAssetKey, OnIconLoaded, null, false);
+			icon.Show(iconAssetKey);
 		}
 
 		public void Dispose()
 		{
 			StopAllCoroutines();
-			UnloadIcon();
+			if (icon != null)
+			{
+				icon.Unload();
+			}
 		}
 
 		/// <summary>
@@ -88,30 +81,6 @@ namespace Kitty.GameStates.World.Buildings
 			if (onComplete != null)
 			{
 				onComplete();
-			}
-		}
-
-		private void OnIconLoaded(AssetLoadProxy proxy)
-		{
-			if (proxy != iconLoadProxy || iconRenderer == null)
-			{
-				return;
-			}
-
-			Texture2D texture = AssetManager.Instance.Get<Texture>(iconAssetKey) as Texture2D;
-			if (texture != null)
-			{
-				iconRenderer.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-				iconRenderer.enabled = true;
-			}
-		}
-
-		private void UnloadIcon()
-		{
-			if (iconLoadProxy != null)
-			{
-				AssetManager.Instance.UnloadAssets(iconLoadProxy.LoadId);
-				iconLoadProxy = null;
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core.AssetManager;
 using Kitty.DataModel;
 using Kitty.GameStates.Visit;
 using Kitty.Managers;
@@ -38,8 +37,7 @@ namespace Kitty.GameStates.World.Buildings
 		private float fillAnimationDelay = 0.3f;
 
 		private WorldTrainCar trainCar;
-		private AssetLoadProxy iconLoadProxy;
-		private string iconAssetId;
+		private SpriteIcon icon;
 
 		public Action<WorldTrainCar> FillAnimationCompleteEvent;
 
@@ -85,7 +83,10 @@ namespace Kitty.GameStates.World.Buildings
 		{
 			base.Dispose();
 			InventoryManager.OnInventoryModified -= OnInventoryChanged;
-			UnloadIcon();
+			if (icon != null)
+			{
+				icon.Unload();
+			}
 			StopAllCoroutines();
 			helperContact = null;
 		}
@@ -332,45 +333,14 @@ namespace Kitty.GameStates.World.Buildings
 
 		private void SetIcon(string assetId)
 		{
-			if (assetId == iconAssetId)
+			if (icon == null)
 			{
-				return;
+				icon = new SpriteIcon(iconSpriteRenderer);
 			}
-
-			UnloadIcon();
-			iconAssetId = assetId;
-			if (string.IsNullOrEmpty(assetId) || iconSpriteRenderer == null)
+			if (assetId != icon.AssetKey)
 			{
-				return;
+				icon.Show(assetId);
 			}
-
-			iconLoadProxy = AssetManager.Instance.LoadAssetAsync(assetId, OnIconLoaded, null, false);
-		}
-
-		private void OnIconLoaded(AssetLoadProxy proxy)
-		{
-			if (proxy != iconLoadProxy || iconSpriteRenderer == null)
-			{
-				return;
-			}
-
-			Texture2D texture = AssetManager.Instance.Get<Texture>(iconAssetId) as Texture2D;
-			if (texture != null)
-			{
-				iconSpriteRenderer.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-				iconSpriteRenderer.enabled = true;
-			}
-		}
-
-		private void UnloadIcon()
-		{
-			if (iconLoadProxy != null)
-			{
-				AssetManager.Instance.UnloadAssets(iconLoadProxy.LoadId);
-				iconLoadProxy = null;
-			}
-
-			iconAssetId = null;
 		}
 
 		private void OnInventoryChanged(ItemDef.ItemType itemType, string itemId, long itemQuantity, ItemDeltaContext context)

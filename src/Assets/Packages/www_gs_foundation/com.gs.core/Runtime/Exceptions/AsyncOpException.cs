@@ -38,11 +38,11 @@ namespace Core.Exceptions
 
     public object ServerData { get; private set; }
 
-    public virtual string ServerMessage { get { return this.ServerData.Opt<string>("msg", null); } }
+    public virtual string ServerMessage { get { return this.ServerData.Opt<string>("msg", (string)null); } }
 
-    public virtual string ServerError { get { return this.ServerData.Opt<string>("error", null); } }
+    public virtual string ServerError { get { return this.ServerData.Opt<string>("error", (string)null); } }
 
-    public virtual string ServerClass { get { return this.ServerData.Opt<string>("cls", null); } }
+    public virtual string ServerClass { get { return this.ServerData.Opt<string>("cls", (string)null); } }
 
     public virtual string[] ServerStackTrace { get { return this.ServerData.OptArray<string>("st", x => x.ToString(), new string[0]); } }
 
