@@ -45,6 +45,19 @@ namespace Kitty.Analytics
             hookData[AnalyticsConsts.DataTypes.PREMIUM_BALANCE] = Data.Opt<long>(api.State, string.Format(BALANCE_PATH_FORMAT, "premium"), 0L);
         }
 
+        /// <summary>The common data and an item's transaction: the item and quantity, the currency and amount, where
+        /// (category, action).</summary>
+        protected void AddTransactionData(string itemId, int itemQuantity, string currencyCode, int amount, string category, string action)
+        {
+            AddCommonData();
+            SetData(AnalyticsConsts.DataTypes.ITEM_ID, itemId);
+            SetData(AnalyticsConsts.DataTypes.ITEM_QUANTITY, itemQuantity);
+            SetData(AnalyticsConsts.DataTypes.CURRENCY_CD, currencyCode);
+            SetData(AnalyticsConsts.DataTypes.CURRENCY_AMOUNT, amount);
+            SetData(AnalyticsConsts.DataTypes.CATEGORY, category);
+            SetData(AnalyticsConsts.DataTypes.ACTION, action);
+        }
+
         /// <summary>Sets a value, leaving out nulls.</summary>
         protected void SetData(string key, object value)
         {

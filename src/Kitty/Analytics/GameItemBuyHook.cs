@@ -6,13 +6,7 @@ namespace Kitty.Analytics
         public GameItemBuyHook(string itemId, int itemQuantity, string currencyCode, int amount, string category, string action, string src = null)
             : base(AnalyticsConsts.Hooks.GAME_ITEMBUY)
         {
-            AddCommonData();
-            SetData(AnalyticsConsts.DataTypes.ITEM_ID, itemId);
-            SetData(AnalyticsConsts.DataTypes.ITEM_QUANTITY, itemQuantity);
-            SetData(AnalyticsConsts.DataTypes.CURRENCY_CD, currencyCode);
-            SetData(AnalyticsConsts.DataTypes.CURRENCY_AMOUNT, amount);
-            SetData(AnalyticsConsts.DataTypes.CATEGORY, category);
-            SetData(AnalyticsConsts.DataTypes.ACTION, action);
+            AddTransactionData(itemId, itemQuantity, currencyCode, amount, category, action);
             SetData(AnalyticsConsts.DataTypes.SRC, src);
         }
     }

@@ -6,13 +6,7 @@ namespace Kitty.Analytics
         public ItemBuyTracking(string itemId, int itemQuantity, string currencyCode, int amount, string category, string src = null)
             : base(AnalyticsConsts.Hooks.GAME_ITEMBUY)
         {
-            AddCommonData();
-            SetData(AnalyticsConsts.DataTypes.ITEM_ID, itemId);
-            SetData(AnalyticsConsts.DataTypes.ITEM_QUANTITY, itemQuantity);
-            SetData(AnalyticsConsts.DataTypes.CURRENCY_CD, currencyCode);
-            SetData(AnalyticsConsts.DataTypes.CURRENCY_AMOUNT, amount);
-            SetData(AnalyticsConsts.DataTypes.CATEGORY, category);
-            SetData(AnalyticsConsts.DataTypes.ACTION, AnalyticsConsts.Actions.PURCHASE);
+            AddTransactionData(itemId, itemQuantity, currencyCode, amount, category, AnalyticsConsts.Actions.PURCHASE);
             SetData(AnalyticsConsts.DataTypes.SRC, src);
         }
     }

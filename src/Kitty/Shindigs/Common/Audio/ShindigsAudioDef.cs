@@ -1,26 +1,11 @@
 using System;
-using UnityEngine;
+using Kitty.ScrollGame;
 
 namespace Kitty.Shindigs.Common.Audio
 {
-	/// <summary>A sound of a shindig, played by id (AudioManager.PlayShindigAudio).</summary>
+	/// <summary>A sound of a shindig, played by id (AudioManager.PlayShindigAudio): an id and its clip, as a scroll game's.</summary>
 	[Serializable]
-	public class ShindigsAudioDef
+	public class ShindigsAudioDef : SGAudioDef
 	{
-		[SerializeField]
-		private string id;
-
-		[SerializeField]
-		private AudioClip audioClip;
-
-		public string Id
-		{
-			get { return id; }
-		}
-
-		public AudioClip AudioClip
-		{
-			get { return audioClip; }
-		}
 	}
 }
