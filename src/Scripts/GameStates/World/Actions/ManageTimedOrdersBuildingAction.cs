@@ -140,7 +140,7 @@ namespace Kitty.GameStates.World.Actions
 						return;
 					}
 
-					completedHelpEntry = SocialHelpManager.GetUsersCompletedRequestEntry("untimed-order", selectedCrate.TimedOrderCargoModel.OrderSetModel.Id, selectedCrate.TimedOrderCargoModel.Id);
+					completedHelpEntry = SocialHelpManager.GetUsersCompletedRequestEntry("timed-order", selectedCrate.TimedOrderCargoModel.OrderSetModel.Id, selectedCrate.TimedOrderCargoModel.Id);
 
 					if(!selectedCrate.TimedOrderCargoModel.Filled)
 					{
@@ -330,7 +330,7 @@ namespace Kitty.GameStates.World.Actions
 
 		private string GetDefaultLoadingPanelUIState()
 		{
-			bool inSocialHelpState = SocialHelpManager.UserHasRequestPending("untimed-order", selectedCrate.TimedOrderCargoModel.OrderSetModel.Id, selectedCrate.TimedOrderCargoModel.Id);
+			bool inSocialHelpState = SocialHelpManager.UserHasRequestPending("timed-order", selectedCrate.TimedOrderCargoModel.OrderSetModel.Id, selectedCrate.TimedOrderCargoModel.Id);
 			if(GlobalsManager.Opt<bool>("ft-system-enabled", false) && InventoryManager.InventoryItemCount(GlobalsManager.Get<string>("ft-balloons-item-id")) > 0)
 			{
 				if(inSocialHelpState)
@@ -383,7 +383,7 @@ namespace Kitty.GameStates.World.Actions
 
 				string orderId = selectedCrate.TimedOrderCargoModel.OrderSetModel.Id;
 				string cargoId = selectedCrate.TimedOrderCargoModel.Id;
-				SocialHelpManager.SocialHelpRequestEntry entry = SocialHelpManager.GetUsersPendingRequestEntry("untimed-order", orderId, cargoId);
+				SocialHelpManager.SocialHelpRequestEntry entry = SocialHelpManager.GetUsersPendingRequestEntry("timed-order", orderId, cargoId);
 				if(entry != null)
 				{
 					SocialHelpManager.DeleteRequest(entry.RequestId, false);
