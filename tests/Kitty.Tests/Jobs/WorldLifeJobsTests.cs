@@ -39,10 +39,11 @@ namespace Kitty.Tests.Jobs
                 Assert.StartsWith("tap ", player.Run("tap kitten-ginger"));
                 Assert.DoesNotContain("KittenDescriptionToolTip", player.Run("tree UI Root"));
 
-                // The tabby walks: where the player sees it moves while the camera stays (a tap on it now only jiggles it).
-                string before = player.Run("tap " + Kitten + "/kitten-tabby");
+                // The tabby walks: where the player sees it moves while the camera stays (a tap on it now only jiggles it;
+                // the point is printed even when it has walked off the screen).
+                string before = player.Run("tap " + Kitten + "/kitten-tabby", true);
                 player.Run("wait 8");
-                string after = player.Run("tap " + Kitten + "/kitten-tabby");
+                string after = player.Run("tap " + Kitten + "/kitten-tabby", true);
                 Assert.NotEqual(Point(before), Point(after));
 
                 Stopwatch clock = Stopwatch.StartNew();
