@@ -218,7 +218,7 @@ namespace GameServer
             }
             change(clan, Tree.Str(args, "playerId"));
             clan["updatedBy"] = me["id"];
-            clan["updatedAt"] = GameData.NowSeconds;
+            Touch(clan);
             return Tree.Obj("clan", clan);
         }
 
@@ -357,8 +357,17 @@ namespace GameServer
             }
             clan["data"] = updated;
             clan["updatedBy"] = me["id"];
-            clan["updatedAt"] = GameData.NowSeconds;
+            Touch(clan);
             return Tree.Obj("clan", clan);
+        }
+
+        /// <summary>
+        /// Marks the clan changed: its "updatedAt" (seconds) goes up with every change, even in the same second, as the
+        /// game keeps a clan it gets only when it is newer than the one it has (ClientClanManager.CacheClan).
+        /// </summary>
+        private static void Touch(Dictionary<string, object> clan)
+        {
+            clan["updatedAt"] = Math.Max(GameData.NowSeconds, Tree.Long(clan, "updatedAt") + 1);
         }
     }
 }

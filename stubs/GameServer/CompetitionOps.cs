@@ -253,15 +253,6 @@ namespace GameServer
             return competition;
         }
 
-        /// <summary>
-        /// Marks the clan changed: its "updatedAt" (seconds) goes up with every change, even in the same second, as the
-        /// game keeps a clan it gets only when it is newer than the one it has (ClientClanManager.CacheClan).
-        /// </summary>
-        private static void Touch(Dictionary<string, object> clan)
-        {
-            clan["updatedAt"] = Math.Max(GameData.NowSeconds, Tree.Long(clan, "updatedAt") + 1);
-        }
-
         private static Dictionary<string, object> Bucket(Dictionary<string, object> task, long index)
         {
             List<object> buckets = task.ContainsKey("buckets") ? task["buckets"] as List<object> : null;
