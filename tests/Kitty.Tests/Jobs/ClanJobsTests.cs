@@ -37,11 +37,11 @@ namespace Kitty.Tests.Jobs
                 "tree invalidActionManager/instancesParent", "wait 2", "state currencies.soft.balance",
                 "type NameInput Whiskers", "click CreateButton", "wait 5",
                 "state currencies.soft.balance", "tree ClanInfo");
-            long before = First(output.After("state currencies.soft.balance"));
+            long before = output.State<long>("currencies.soft.balance", true);
             Assert.Contains("\"That clan name can't be used\"", output.After("tree invalidActionManager/instancesParent"));
-            Assert.Equal(before, First(output.All("state currencies.soft.balance")[1]));
+            Assert.Equal(before, output.States<long>("currencies.soft.balance")[1]);
             // The clan costs what ClanSettings says (100 soft in the config); the server keeps it with its leader.
-            Assert.Equal(before - 100, First(output.All("state currencies.soft.balance")[2]));
+            Assert.Equal(before - 100, output.States<long>("currencies.soft.balance")[2]);
             Dictionary<string, object> clan = server.Data.Clans.Values.Cast<Dictionary<string, object>>().Single();
             Assert.Equal("Whiskers", clan["displayName"]);
             Assert.Equal("We farm together", clan["description"]);
@@ -130,11 +130,11 @@ namespace Kitty.Tests.Jobs
                 "tree Crates", "state inventory.goods-apple.count");
             Assert.Contains("pointsLabel [TextMeshPro] \"20\"", started.After("tree Select/Task1"));
             Assert.Equal(2, Regex.Matches(started.After("tree Crates"), @"UIButton\(off\)").Count);
-            Assert.Equal(2, First(started.After("state inventory.goods-apple.count")));
-            string competitionId = (string)Tree(clan, "data.competitions.current");
+            Assert.Equal(2, started.State<long>("inventory.goods-apple.count", true));
+            string competitionId = (string)GameServer.Tree.Get(clan, "data.competitions.current");
             string task = "data.competitions.instances." + competitionId + ".players." + leaderId + ".task";
-            Assert.Equal("task-apples", Tree(clan, task + ".defid"));
-            Assert.Equal(2L, Tree(clan, task + ".helpbucket"));
+            Assert.Equal("task-apples", GameServer.Tree.Get(clan, task + ".defid"));
+            Assert.Equal(2L, GameServer.Tree.Get(clan, task + ".helpbucket"));
 
             // The member sees on the hub's leaderboard tab that the leader asks for help, finds the request in the help
             // tab, visits the leader's town and fills the crate at its racetrack with two apples.
@@ -144,9 +144,9 @@ namespace Kitty.Tests.Jobs
                 "tap racetrack(Clone)", "wait 3", "click SocialCompetitionHelpUI(Clone)/Crates/Crate3", "wait 1", "click FillButton",
                 "wait 4", "state inventory.goods-apple.count");
             Assert.Contains("helpRequestedGO", helped.After("tree SocialCompetition_MyClubsPanel(Clone)/Layout"));
-            Assert.Equal(4, First(helped.After("state inventory.goods-apple.count")));
-            List<object> buckets = (List<object>)Tree(clan, task + ".buckets");
-            Assert.Equal(memberId, Tree(buckets[2], "filledby"));
+            Assert.Equal(4, helped.State<long>("inventory.goods-apple.count", true));
+            List<object> buckets = (List<object>)GameServer.Tree.Get(clan, task + ".buckets");
+            Assert.Equal(memberId, GameServer.Tree.Get(buckets[2], "filledby"));
 
             // The leader sees the help, acknowledges it and the task is done: its 20 points go to the clan and a cooldown
             // follows; premium currency skips it, and the next task (catching fish) is trashed: a cooldown again.
@@ -158,16 +158,16 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("newTaskTimerLabel", trashed.After("tree Cooldown"));
             Assert.Contains("\"clan-comp-task-fishing\"", trashed.After("tree Progress/NonTurnInTaskRenderer"));
             Assert.Contains("newTaskTimerLabel", trashed.All("tree Cooldown")[1]);
-            Dictionary<string, object> player = (Dictionary<string, object>)Tree(clan, "data.competitions.instances." + competitionId + ".players." + leaderId);
+            Dictionary<string, object> player = (Dictionary<string, object>)GameServer.Tree.Get(clan, "data.competitions.instances." + competitionId + ".players." + leaderId);
             Assert.Equal(20L, player["points"]);
             Assert.Equal(1L, player["tasks"]);
             Assert.False(player.ContainsKey("task"));
-            Assert.Equal(20L, Tree(server.Data.Competitions, competitionId + ".clans." + clan["id"] + ".points.p"));
+            Assert.Equal(20L, GameServer.Tree.Get(server.Data.Competitions, competitionId + ".clans." + clan["id"] + ".points.p"));
 
             // The competition ends: the leader's clan is first of its league (the top one) and gets its league rewards
             // (loot table lt-level-2: 50 coins, 5 premium); its 20 points reached the first checkpoint, whose chosen
             // reward (50 coins) is claimed too.
-            long end = (long)Tree(server.Data.Competitions, competitionId + ".endtime");
+            long end = (long)GameServer.Tree.Get(server.Data.Competitions, competitionId + ".endtime");
             System.Threading.Thread.Sleep((int)Math.Max(0, end - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 1000));
             PlayerOutput ended = RunPlayer(leader,
                 "wait 3", "state currencies", "click CompetitionButton", "wait 5",
@@ -181,8 +181,8 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(premium + 5, Currency(ended.All("state currencies")[1], "premium"));
             Assert.Equal(soft + 100, Currency(ended.All("state currencies")[2], "soft"));
             Assert.Equal("true", ended.After("state CompetitionState.collectedcheckpointrewards").Trim());
-            Assert.Equal(0L, Tree(clan, "data.competitions.instances." + competitionId + ".finalization.rank"));
-            Assert.Equal("league-1", Tree(clan, "data.competitions.instances." + competitionId + ".finalization.newleague"));
+            Assert.Equal(0L, GameServer.Tree.Get(clan, "data.competitions.instances." + competitionId + ".finalization.rank"));
+            Assert.Equal("league-1", GameServer.Tree.Get(clan, "data.competitions.instances." + competitionId + ".finalization.newleague"));
         }
 
         // The leader founds the clan Whiskers from the clan hub, the member finds it by name and joins; returns the
@@ -199,34 +199,16 @@ namespace Kitty.Tests.Jobs
             return clan;
         }
 
-        private static object Tree(object data, string path)
-        {
-            foreach (string key in path.Split('.'))
-            {
-                Dictionary<string, object> map = data as Dictionary<string, object>;
-                if (map == null || !map.TryGetValue(key, out data))
-                {
-                    return null;
-                }
-            }
-            return data;
-        }
-
         // A currency's balance in the JSON that "state currencies" printed.
         private static long Currency(string currencies, string currency)
         {
-            return (long)Tree(GameServer.Json.Parse(currencies), currency + ".balance");
+            return (long)GameServer.Tree.Get(GameServer.Json.Parse(currencies), currency + ".balance");
         }
 
         // Runs the player program online against the server, as the user of that data folder.
         private PlayerOutput RunPlayer(string data, params string[] commands)
         {
             return Play(new[] { "--data", data, "--server", server.Url }, commands);
-        }
-
-        private static long First(string value)
-        {
-            return long.Parse(value.Split('\n')[0].Trim());
         }
     }
 }

@@ -110,8 +110,8 @@ namespace Kitty.Tests.Jobs
                 "click loadButton", "wait 5", "click ExitButton", "wait 5",
                 "state inventory.goods-wheat.count", "state currencies.soft.balance");
             Assert.Contains("loadButton", output.After("tree NewOrderSystemLoadingPanel(Clone)"));
-            Assert.Equal(First(output.After("state inventory.goods-wheat.count")) - 2, First(output.All("state inventory.goods-wheat.count")[1]));
-            Assert.True(First(output.All("state currencies.soft.balance")[1]) > First(output.After("state currencies.soft.balance")));
+            Assert.Equal(output.State<long>("inventory.goods-wheat.count", true) - 2, output.States<long>("inventory.goods-wheat.count")[1]);
+            Assert.True(output.States<long>("currencies.soft.balance")[1] > output.State<long>("currencies.soft.balance", true));
             string helperId = server.Data.Players.Keys.Single(id => id != askerId);
             Assert.Equal(helperId, request["completedBy"]);
 
@@ -180,11 +180,6 @@ namespace Kitty.Tests.Jobs
         private PlayerOutput RunPlayer(string data, params string[] commands)
         {
             return Play(new[] { "--data", data, "--server", server.Url }, commands);
-        }
-
-        private static long First(string value)
-        {
-            return long.Parse(value.Split('\n')[0].Trim());
         }
     }
 }
