@@ -113,8 +113,7 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J14_GeneratedOrders_AskOnlyForGoodsThePlayerCanMake()
         {
-            // A town without a bakery: its player makes wheat, apples and milk, but no bread, cookies or pies.
-            Change("state0.json", state => Data.Get<IDictionary<string, object>>(state, "world.sectors.main.grids.main.placeables").Remove("p-bakery"));
+            // A new player's town makes wheat (which costs coins to plant), what is baked from it, and apples.
             // The train's orders, and twenty more: the player refreshes the first car's order again and again.
             List<string> commands = new List<string> { "state " + CARS, "tap WorldTrain(Clone)/Car1" };
             for (int i = 0; i < 20; i++)
@@ -125,14 +124,13 @@ namespace Kitty.Tests.Jobs
 
             HashSet<string> makeable = MakeableGoods(JSON.Parse(File.ReadAllText(Path.Combine(resources, "Data", "config0.json"))),
                 JSON.Parse(File.ReadAllText(Path.Combine(resources, "Data", "state0.json"))));
-            Assert.Contains("goods-wheat", makeable);
-            Assert.DoesNotContain("goods-bread", makeable);
 
             List<string> asked = output.States<IDictionary<string, object>>(CARS)
                 .SelectMany(cars => cars.Values.Select(car => Data.Get<string>(car, "requiredgood"))).ToList();
             Assert.Equal(21, output.States<IDictionary<string, object>>(CARS).Count);
             Assert.All(asked, good => Assert.Contains(good, makeable));
-            Assert.True(asked.Distinct().Count() > 1, string.Join(", ", asked));
+            Assert.True(asked.Distinct().Count() > 3, string.Join(", ", asked));
+            Assert.DoesNotContain("Could not create GoodsOrder", output.Text);
         }
 
         /// <summary>

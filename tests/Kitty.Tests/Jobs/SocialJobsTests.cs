@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using gs.data;
 using Xunit;
 
 namespace Kitty.Tests.Jobs
@@ -17,6 +18,14 @@ namespace Kitty.Tests.Jobs
         {
             server = new GameServer.Server(FreePort(), null);
             server.Start();
+            // Each new player has a few of every good, so that a friend can load what a train car asks for.
+            Change("state0.json", state =>
+            {
+                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple" })
+                {
+                    Data.Set(state, "inventory." + good + ".count", 6L);
+                }
+            });
         }
 
         public override void Dispose()
@@ -62,7 +71,7 @@ namespace Kitty.Tests.Jobs
         {
             // The first player asks for help on a train car; the server keeps the request.
             string first = NewFolder();
-            string firstId = AskForHelpOnTheWheatCar(first);
+            string firstId = AskForHelpOnTheFirstCar(first);
 
             // The second player finds the first among the help requests of other players and visits its world.
             string second = NewFolder();
@@ -95,22 +104,23 @@ namespace Kitty.Tests.Jobs
         public void J25_AFriendFillsTheTrainCarAPlayerAskedHelpFor_AndThePlayerIsToldAndAcknowledges()
         {
             string asker = NewFolder();
-            string askerId = AskForHelpOnTheWheatCar(asker);
-            string car = wheatCar;
+            string askerId = AskForHelpOnTheFirstCar(asker);
+            string car = "Car1";
+            string count = "inventory." + askedGood + ".count";
             Dictionary<string, object> request = server.Data.Help.Values.Cast<Dictionary<string, object>>()
                 .Single(r => (string)r["createdBy"] == askerId);
             Assert.Equal("untimed-order", request["type"]);
 
-            // The helper sees the request in the help tab, visits, taps the car and loads it with its own wheat.
+            // The helper sees the request in the help tab, visits, taps the car and loads it with its own goods.
             string helper = NewFolder();
             PlayerOutput output = RunPlayer(helper,
-                "state inventory.goods-wheat.count", "state currencies.soft.balance",
+                "state " + count, "state currencies.soft.balance",
                 "click SocialButton", "wait 2", "click HelpTab", "wait 6",
                 "click " + askerId + "/VisitButton", "wait 8", "tap " + car, "wait 3", "tree NewOrderSystemLoadingPanel(Clone)",
                 "click loadButton", "wait 5", "click ExitButton", "wait 5",
-                "state inventory.goods-wheat.count", "state currencies.soft.balance");
+                "state " + count, "state currencies.soft.balance");
             Assert.Contains("loadButton", output.After("tree NewOrderSystemLoadingPanel(Clone)"));
-            Assert.Equal(output.State<long>("inventory.goods-wheat.count", true) - 2, output.States<long>("inventory.goods-wheat.count")[1]);
+            Assert.Equal(output.State<long>(count, true) - askedCount, output.States<long>(count)[1]);
             Assert.True(output.States<long>("currencies.soft.balance")[1] > output.State<long>("currencies.soft.balance", true));
             string helperId = server.Data.Players.Keys.Single(id => id != askerId);
             Assert.Equal(helperId, request["completedBy"]);
@@ -158,18 +168,20 @@ namespace Kitty.Tests.Jobs
             Assert.Empty((List<object>)server.Data.Inbox[id]);
         }
 
-        private string wheatCar;
+        private string askedGood;
+        private long askedCount;
 
-        // A first start: once the world's intro is over, the player taps the train car that wants wheat and asks for
-        // help on it. Returns the player's id on the server; wheatCar names the car.
-        private string AskForHelpOnTheWheatCar(string player)
+        // A first start: once the world's intro is over, the player taps the train's first car and asks for help on it.
+        // Returns the player's id on the server; askedGood and askedCount are what the car wants.
+        private string AskForHelpOnTheFirstCar(string player)
         {
             PlayerOutput trains = RunPlayer(player, "state world.trains.train_1.traincars");
-            Match wheat = Regex.Match(trains.After("state world.trains.train_1.traincars"),
-                "\"requiredgood\": \"goods-wheat\"[^}]*\"displayIndex\": ([0-9]+)");
-            Assert.True(wheat.Success, trains.Text);
-            wheatCar = "Car" + (int.Parse(wheat.Groups[1].Value) + 1);
-            PlayerOutput output = RunPlayer(player, "wait 10", "tap " + wheatCar, "wait 3", "click helpButton", "wait 4",
+            Match first = Regex.Match(trains.After("state world.trains.train_1.traincars"),
+                "\"requiredgood\": \"([^\"]+)\",\\s*\"requiredgoodcount\": ([0-9]+)[^}]*\"displayIndex\": 0,");
+            Assert.True(first.Success, trains.Text);
+            askedGood = first.Groups[1].Value;
+            askedCount = long.Parse(first.Groups[2].Value);
+            PlayerOutput output = RunPlayer(player, "wait 10", "tap Car1", "wait 3", "click helpButton", "wait 4",
                 "state world.trains.train_1.traincars");
             Assert.Contains("\"helprequested\": true", output.After("state world.trains.train_1.traincars"));
             return server.Data.Players.Keys.Single(id => server.Data.Help.Values.Cast<Dictionary<string, object>>()

@@ -147,7 +147,7 @@ namespace Kitty.Orders
                     Graph<GoodsDef, long>.Node vertex;
                     if (goodToNodeMapping.TryGetValue(ingredientDependency.Key, out vertex))
                         node.Add(ingredientDependency.Value, goodToNodeMapping[ingredientDependency.Key]);
-                    else
+                    else if (GoodsManager.GetGoodsDef(ingredientDependency.Key) != null)
                     {
                         logger.Info("Found graph inconsistency: good {0} relies on un-producable good {1}", node.Value.Id, ingredientDependency.Key);
                         invalidNodes.Enqueue(node);
