@@ -4,7 +4,8 @@
 //     "languages": [ { "name": "English", "code": "en" }, { "name": "French", "code": "fr" } ],
 //     "terms": { "some-term": { "en": "Some text", "fr": "Du texte" }, ... }
 //   }
-// The first language is the starting one. A term that is missing, or has no text for the current language, translates to null
+// The first language is the starting one, until one is chosen: the chosen language is kept in the player prefs (key "I2 Language")
+// for the next start, as I2 keeps it. A term that is missing, or has no text for the current language, translates to null
 // (as I2's GetTranslation does); the game's LocalizationUtils then shows the term itself.
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,9 @@ namespace I2.Loc
 
         /// <summary>The Resources path of the translations.</summary>
         public const string LANGUAGES_ASSET = "I2Languages";
+
+        /// <summary>The player prefs key of the chosen language.</summary>
+        public const string LANGUAGE_PREF = "I2 Language";
 
         private static readonly List<KeyValuePair<string, string>> languages = new List<KeyValuePair<string, string>>();
         private static readonly Dictionary<string, Dictionary<string, string>> terms = new Dictionary<string, Dictionary<string, string>>();
@@ -144,6 +148,7 @@ namespace I2.Loc
             bool changed = currentLanguageCode != languages[index].Value;
             currentLanguage = languages[index].Key;
             currentLanguageCode = languages[index].Value;
+            PlayerPrefs.SetString(LANGUAGE_PREF, currentLanguage);
             if (changed && OnLocalizeEvent != null)
             {
                 OnLocalizeEvent();
@@ -179,8 +184,10 @@ namespace I2.Loc
             }
             if (languages.Count > 0)
             {
-                currentLanguage = languages[0].Key;
-                currentLanguageCode = languages[0].Value;
+                string chosen = PlayerPrefs.GetString(LANGUAGE_PREF, string.Empty);
+                KeyValuePair<string, string> language = languages.FirstOrDefault(l => l.Key == chosen);
+                currentLanguage = language.Key ?? languages[0].Key;
+                currentLanguageCode = language.Value ?? languages[0].Value;
             }
         }
     }

@@ -165,7 +165,8 @@ namespace Kitty.Tests.Jobs
                 "click StorageBuildingUI(Clone)/IncreaseStorageButton", "wait 1",
                 "tree IncreaseStorageUI(Clone)/Resources",
                 "click IncreaseStorageUI(Clone)/PurchaseButton", "wait 1",
-                "click GenericPopup(Clone)/Button1", "wait 1",
+                "tree SpendToContinuePopup(Clone)",
+                "click SpendToContinuePopup(Clone)/SpendButton", "wait 1",
                 "state account", "state currencies", "state inventory.bum-bolt");
 
             string shop = output.After("tree IAPShopMenu(Clone)");
