@@ -84,7 +84,7 @@ namespace Kitty.Tests.Jobs
                 "sleep 6", "wait 1", "state " + Placeables + "well.buildingstate",
                 "tap Placeables/well(Clone)", "wait 3", "state " + Placeables + "well.buildingstate", "state account.xp");
 
-            Assert.Contains("itemLabel [TextMeshPro] \"Building constructing\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
+            Assert.Contains("itemLabel [TextMeshPro] \"Under construction\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
             Assert.Equal("Constructing", output.State<string>(Placeables + "well.buildingstate", true));
             Assert.Equal(new[] { "Constructing", "Constructed", "Idling" }, output.States<string>(Placeables + "well.buildingstate"));
             Assert.Equal(5L, output.State<long>("account.xp"));
@@ -107,7 +107,7 @@ namespace Kitty.Tests.Jobs
                 "state " + Placeables + "p-hut.buildingstate", "tree BuildingSwipeMenu(Clone)");
 
             // 59 minutes and more left: nine premium.
-            Assert.Contains("itemLabel [TextMeshPro] \"Building repairing\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
+            Assert.Contains("itemLabel [TextMeshPro] \"Under repair\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
             Assert.Equal(16L, output.State<long>("currencies.premium.balance"));
             Assert.Equal("null", output.After("state " + Placeables + "p-shed-broken"));
             Assert.Equal(new[] { "Repaired", "Idling" }, output.States<string>(Placeables + "shed.buildingstate"));
@@ -171,7 +171,9 @@ namespace Kitty.Tests.Jobs
             // Under a minute left: the rush curve's first entry, one premium.
             Assert.Equal(24L, output.State<long>("currencies.premium.balance", true));
             Assert.Equal("Constructed", output.State<string>(Placeables + "well.buildingstate"));
-            Assert.Contains("Title [TextMeshPro] \"Not enough premium currency title\"", output.After("tree GenericPopup(Clone)"));
+            string popup = output.After("tree GenericPopup(Clone)");
+            Assert.Contains("Title [TextMeshPro] \"Not enough gems\"", popup);
+            Assert.Matches("Body \\[TextMeshPro\\] \"You need [1-9][0-9]* more gems.\"", popup);
             Assert.Equal(24L, output.State<long>("currencies.premium.balance"));
             Assert.Equal("Constructing", output.State<string>(Placeables + "tower.buildingstate"));
         }

@@ -67,7 +67,7 @@ namespace Kitty.Tests.Jobs
                 "wait 3", "tap clubhouse(Clone)", "wait 3", "click MembersTab", "wait 4", "click ManageButton", "wait 2",
                 "click PromoteButton", "wait 2", "click Button1", "wait 2", "click ClosePromotionButton", "wait 4", "tree LongList",
                 "click ManageButton", "wait 2", "click KickButton", "wait 2", "click Button1", "wait 4", "tree LongList");
-            Assert.Contains("clanRankLabel [TextMeshPro] \"clan-role-elder\"", manage.After("tree LongList"));
+            Assert.Contains("clanRankLabel [TextMeshPro] \"Elder\"", manage.After("tree LongList"));
             Assert.DoesNotContain("clan-role-elder", manage.All("tree LongList")[1]);
             Assert.Equal(new[] { leaderId }, ((Dictionary<string, object>)clan["players"]).Keys.ToArray());
         }
@@ -156,7 +156,7 @@ namespace Kitty.Tests.Jobs
                 "tree Progress/NonTurnInTaskRenderer", "click Progress/TrashButton", "wait 2", "click Button2", "wait 3", "tree Cooldown");
             Assert.Contains("acknowledgeHelpFX", trashed.After("tree Crates/Crate3"));
             Assert.Contains("newTaskTimerLabel", trashed.After("tree Cooldown"));
-            Assert.Contains("\"clan-comp-task-fishing\"", trashed.After("tree Progress/NonTurnInTaskRenderer"));
+            Assert.Contains("\"Fishing\"", trashed.After("tree Progress/NonTurnInTaskRenderer"));
             Assert.Contains("newTaskTimerLabel", trashed.All("tree Cooldown")[1]);
             Dictionary<string, object> player = (Dictionary<string, object>)GameServer.Tree.Get(clan, "data.competitions.instances." + competitionId + ".players." + leaderId);
             Assert.Equal(20L, player["points"]);

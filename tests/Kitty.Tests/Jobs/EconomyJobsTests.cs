@@ -133,6 +133,7 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("AmountLabel [TextMeshPro] \"50 <sprite name=\\\"icon-soft\\\">\"", popup);
             Assert.Contains("AmountLabel [TextMeshPro] \"5 <sprite name=\\\"icon-premium\\\">\"", popup);
             Assert.Contains("NameLabel [TextMeshPro] \"Apple Jam\"", popup);
+            Assert.Contains("CoinCapIncreasedLabel [TextMeshPro, Localize] \"Your coin limit went up!\"", popup);
 
             Assert.Contains("levelLabel [TextMeshPro] \"2\"", output.After("tree levelProgressWidget"));
             Dictionary<string, object> currencies = output.State<Dictionary<string, object>>("currencies");
@@ -143,7 +144,8 @@ namespace Kitty.Tests.Jobs
         // J32: the premium shop lists its packs (the popular tab first, then all); buying one goes to the platform store,
         // which takes no payment: the code's failure dialog shows, no gems or items are granted, and closing it closes
         // the shop. The wallet's premium currency buys what an upgrade lacks: with the bolt spent on the goods storage,
-        // the building materials storage's upgrade offers the missing bolt for its premium price (5 gems).
+        // the building materials storage's upgrade offers the missing bolt for its premium price (5 gems) in the
+        // missing-resources popup.
         [Fact]
         public void J32_PremiumShop_ListsPacks_AnUnpaidPurchaseFails_AndGemsBuyWhatIsMissing()
         {
@@ -189,6 +191,10 @@ namespace Kitty.Tests.Jobs
             Assert.DoesNotContain("IAPShopConfirmationMenu", hud);
 
             Assert.Contains("AmountLabel [TextMeshPro] \"0/1\"", output.After("tree IncreaseStorageUI(Clone)/Resources"));
+            string missing = output.After("tree SpendToContinuePopup(Clone)");
+            Assert.Contains("Header [TextMeshPro] \"Missing resources\"", missing);
+            Assert.Contains("AmountLabel [TextMeshPro] \"0/1\"", missing);
+            Assert.Contains("Label [TextMeshPro] \"Buy 5 <sprite name=\\\"hard-currency-icon\\\">\"", missing);
             Dictionary<string, object> account = output.State<Dictionary<string, object>>("account");
             Assert.Equal(2L, Data.Opt<long>(account, "storagetiers.build-mat", 0L));
             Assert.Equal(50L, Data.Opt<long>(account, "attributes.buildingmaterialsstoragecapacity", 0L));

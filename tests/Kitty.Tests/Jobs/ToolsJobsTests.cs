@@ -15,8 +15,8 @@ namespace Kitty.Tests.Jobs
     {
         // J36: the HUD's settings button opens the settings menu; its toggles turn sound and music off (the player's audio
         // settings), the language button opens the selector whose French button makes French the language (the settings
-        // menu shows it), and the additional settings turn the premium spend confirmation off (offline, with no club, the
-        // club competition opt-out is not shown).
+        // menu shows it, and so do the next start's screens), and the additional settings turn the premium spend
+        // confirmation off (offline, with no club, the club competition opt-out is not shown).
         [Fact]
         public void J36_Settings_SoundMusicLanguageAndPremiumConfirmation()
         {
@@ -39,6 +39,12 @@ namespace Kitty.Tests.Jobs
             Assert.DoesNotContain("OptOutOfClubCompetitionsToggle", output.After("tree SettingsUI_Additional(Clone)"));
             Assert.False(output.State<bool>("account.confirmgemspend"));
             Assert.DoesNotContain("SettingsUI", output.After("tree UI Root/WorldUI(Clone)"));
+
+            // At the next start French is still the language, and the game's screens show their French texts.
+            PlayerOutput next = Play("click SettingsRegion", "wait 1", "tree SettingsUI(Clone)/LanguageButton",
+                "click SettingsUI(Clone)/CloseButton", "wait 1", "tap goodswarehouse(Clone)", "wait 1", "tree StorageBuildingUI(Clone)");
+            Assert.Contains("Label [TextMeshPro] \"French\"", next.After("tree SettingsUI(Clone)/LanguageButton"));
+            Assert.Contains("TitleLabel [TextMeshPro] \"Entrepôt de marchandises\"", next.After("tree StorageBuildingUI(Clone)"));
         }
 
         // J36 online: a player in a club (founded from the debug console's Clan tab) sees the club competition opt-out in

@@ -85,7 +85,7 @@ namespace Kitty.Tests.Jobs
                 Assert.StartsWith("tap ", player.Run("tap owl-perch"));
                 string bark = player.Run("tree BarkTechToolTip(Clone)");
                 Assert.Contains("MainLabel [TextMeshPro] \"Hoo! Keep the town busy and the kittens happy.\"", bark);
-                Assert.Contains("SubLabel [TextMeshPro] \"Complete more quests to unlock Char owl\"", bark);
+                Assert.Contains("SubLabel [TextMeshPro] \"Complete more quests to unlock Owl\"", bark);
                 player.Run("wait 4");
                 Assert.DoesNotContain("BarkTechToolTip", player.Run("tree UI Root"));
                 player.AssertNoExceptions();
