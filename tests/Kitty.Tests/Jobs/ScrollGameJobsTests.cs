@@ -41,15 +41,28 @@ namespace Kitty.Tests.Jobs
         // J11: the game's definition lays out chunks of catchables and obstacles in its 3D scene; with no fish in the game
         // camera's view it scrolls on by its no-target distance (10 units); the rod dragged onto a fish catches it (score 1)
         // and moves the game on by the rod's 10 units; closing the game shows the end popup with the one catch.
+        // The Christmas event's game (its dates set around now) moves on one cocoa at a time: with none, the out of energy
+        // popup sells 3 for 3 premium currency, and the purchase moves the game on once (2 cocoa left); the moves over, a
+        // mouse is caught with the net and counted.
         [Fact]
         public void J11_ScrollGame_ScrollsChunksCatchesWithToolsAndCountsTheCatches()
         {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Change("config0.json", config => Data.Set(config, "shindigs.e.christmas2017.t", new Dictionary<string, object>
+            {
+                { "p", now - 7 * 86400 }, { "s", now - 86400 }, { "e", now + 30 * 86400 }, { "c", now + 37 * 86400 },
+            }));
             PlayerOutput output = Play(
                 "tap pond(Clone)", "wait 2", "tree FishingScene",
                 "click StartButton", "wait 3", "state fishing.distance",
                 "drag RodIcon Chunk0/sg-fish(Clone)", "wait 3",
                 "state fishing", "tree ScoreLabel", "tree Chunk0",
-                "click CloseButton", "wait 1", "tree EndPopup");
+                "click CloseButton", "wait 1", "tree EndPopup", "click OkButton", "wait 2",
+                "scroll townhall(Clone) 0.5", "wait 1", "tap OrdersTouchPoint", "wait 1", "click MiniGameTab", "wait 1",
+                "click PlayButton", "wait 2", "click ChristmasUI(Clone)/StartPopup/StartButton", "wait 1",
+                "click OutOfEnergyPopup/BuyButton", "click HCSpendConfirmationTooltip(Clone)/confirmButton",
+                "state currencies.premium.balance", "state inventory.xmas17-cocoa.count", "wait 4",
+                "drag \"NetIcon\" \"ChristmasScene/Chunks/Chunk0/sg-mouse(Clone)\"", "wait 3", "state christmas");
 
             string scene = output.After("tree FishingScene");
             Assert.Contains("Chunk0 [ChunkView]", scene);
@@ -64,6 +77,9 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("ScoreLabel [TextMeshPro] \"1\"", output.After("tree ScoreLabel"));
             Assert.Single(output.After("tree Chunk0").Split('\n').Where(line => line.Contains("[CatchableView")));
             Assert.Contains("Points [TextMeshPro] \"x1\"", output.After("tree EndPopup"));
+            Assert.Equal(22L, output.State<long>("currencies.premium.balance"));
+            Assert.Equal(2L, output.State<long>("inventory.xmas17-cocoa.count"));
+            Assert.Equal(1L, Data.Opt<long>(output.State<Dictionary<string, object>>("christmas"), "numcatches", 0L));
         }
     }
 }

@@ -37,6 +37,7 @@ namespace Kitty.ScrollGame
             game.Resume();
             hasMoved = false;
             TryMove();
+            hasMoved = true;
         }
 
         public override void Update(float dt)
