@@ -58,8 +58,9 @@ namespace Kitty.Tests.Jobs
         // J31: the ad station (brought on screen by zooming out) shows the ad offers; the rewarded video (the stand-in's blank
         // one, ending at once) grants its loot (25 coins, 30 experience) in the reward menu, whose button watches another
         // (levels 2 and 3 are reached, with 50 coins and 5 gems; then a customer message greets the idle player); the
-        // placement allows two views a day, so then the video panel has no offer, while the offerwall still opens. The HUD's
-        // ad button offers its own placement's video (one a day): watched, it grants the loot and the button goes away.
+        // placement allows two views a day, so then the video panel offers no video to watch, while the offerwall still opens.
+        // The HUD's ad button offers its own placement's video (one a day): its menu closes without watching it (the button
+        // stays); watched, it grants the loot and the button goes away.
         [Fact]
         public void J31_AdStation_RewardedVideosGrantLootUpToTheDailyLimit()
         {
@@ -72,6 +73,7 @@ namespace Kitty.Tests.Jobs
                 "click CMWelcome(Clone)/CloseButton", "wait 1",
                 "tap adstation(Clone)", "wait 1", "tree AdOptions(Clone)/VideoPanel",
                 "click AdOptions(Clone)/OfferwallPanel/ShowButton", "wait 1", "click AdOptions(Clone)/CloseButton", "wait 1",
+                "click AdButton", "wait 2", "click RewardedVideo(Clone)/CloseButton", "wait 2", "state ads.rv",
                 "click AdButton", "wait 2", "tree UI Root/WorldUI(Clone)/RewardedVideo(Clone)", "click UI Root/WorldUI(Clone)/RewardedVideo(Clone)/MainButton", "wait 2",
                 "tree UI Root/WorldUI(Clone)/HUD/AdsRegion",
                 "state currencies.soft.balance", "state account.level", "state ads.rv.rv-station.w", "state ads.rv.rv-hud.w");
@@ -84,7 +86,8 @@ namespace Kitty.Tests.Jobs
             Assert.DoesNotContain("AdButton", output.After("tree UI Root/WorldUI(Clone)/HUD/AdsRegion"));
             Assert.Equal(3L, output.State<long>("account.level"));
             Assert.Equal(2, output.State<List<object>>("ads.rv.rv-station.w").Count);
-            Assert.Contains("badgeText [TextMeshPro] \"\"", output.After("tree AdOptions(Clone)/VideoPanel"));
+            Assert.DoesNotContain("WatchButton", output.After("tree AdOptions(Clone)/VideoPanel"));
+            Assert.Null(Data.Opt<object>(output.State<Dictionary<string, object>>("ads.rv"), "rv-hud", null));
         }
 
         // J34: CRM and customer messages start at level 3, reached here by two rewarded videos. Back in the idle world, the
