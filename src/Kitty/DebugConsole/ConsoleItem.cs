@@ -8,7 +8,8 @@ namespace Kitty.DebugConsole
 	/// One item of a debug console tab, made from its config in Data/DebugConsole: "name" (shown in its NameText),
 	/// "type" ("method": a button running a console method; "bool", "string", "int", "float": a console property;
 	/// "currency": a currency balance) and the keys its editor reads. The item's editor is the child editor named as
-	/// the type (the other editors are switched off); without one, the editor for the type is added.
+	/// the type (the other editors are switched off); without one, the editor for the type is added (a currency editor
+	/// hears the end of its input field's editing).
 	/// </summary>
 	public class ConsoleItem : MonoBehaviour
 	{
@@ -66,7 +67,9 @@ namespace Kitty.DebugConsole
 			switch (type)
 			{
 				case "currency":
-					return gameObject.AddComponent<CurrencyEditor>();
+					CurrencyEditor currencyEditor = gameObject.AddComponent<CurrencyEditor>();
+					GetComponentInChildren<InputField>(true).onEndEdit.AddListener(text => currencyEditor.OnUpdateValue());
+					return currencyEditor;
 				case "bool":
 				case "string":
 				case "int":

@@ -67,8 +67,9 @@ namespace Kitty.Tests.Jobs
 
         // J41: the debug menu in the world opens the console with the tabs of Data/DebugConsole; its items run their
         // commands (the sound off, a kitten added, goods for the inventory, French as the language), a bool item on the
-        // Camera tab is kept in DebugConsole/ConsoleProperties.json, the Currency tab shows the balances, the close button
-        // brings the world's UI back, and the Quests tab completes the quests (then the game saves and restarts).
+        // Camera tab is kept in DebugConsole/ConsoleProperties.json, the Currency tab shows the balances and sets one to the
+        // value typed in, the close button brings the world's UI back, and the Quests tab completes the quests (then the
+        // game saves and restarts).
         [Fact]
         public void J41_DebugConsole_RunsCommandsOfSeveralAreasAndKeepsProperties()
         {
@@ -77,8 +78,8 @@ namespace Kitty.Tests.Jobs
                 "click Item-Toggle sound", "click Item-Add kitten",
                 "click Tab-Inventory", "click Item-Add one of each good", "click Tab-Language", "click Item-Language French",
                 "click Tab-Camera", "click Item-Orthographic camera",
-                "click Tab-Currency", "tree DebugConsole(Clone)/Items",
-                "click DebugConsole(Clone)/CloseButton", "wait 1",
+                "click Tab-Currency", "tree DebugConsole(Clone)/Items", "type \"Item-Gems/InputField\" 40", "tree Item-Gems/InputField",
+                "state currencies.premium.balance", "click DebugConsole(Clone)/CloseButton", "wait 1",
                 "state inventory.goods-cookie.count", "state audiosettings.soundon", "state world.kittens.kitten-ginger.level",
                 "click SettingsRegion", "wait 1", "tree SettingsUI(Clone)/LanguageButton", "click SettingsUI(Clone)/CloseButton",
                 "wait 1", "click DebugMenu", "click Tab-Quests", "click Item-Auto-complete quests", "wait 3",
@@ -95,6 +96,8 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(5L, output.State<long>("quests.q-bake-bread.state"));
             Assert.Contains("Label [TextMeshPro] \"French\"", output.After("tree SettingsUI(Clone)/LanguageButton"));
             Assert.Contains("Placeholder [Text] \"500\"", output.After("tree DebugConsole(Clone)/Items"));
+            Assert.Contains("Text [Text] \"40\"", output.After("tree Item-Gems/InputField"));
+            Assert.Equal(40L, output.State<long>("currencies.premium.balance"));
             Dictionary<string, object> properties = JSON.Parse<Dictionary<string, object>>(
                 File.ReadAllText(Path.Combine(data, "DebugConsole", "ConsoleProperties.json")));
             Assert.True(Data.Opt<bool>(properties, "cameraUseOrtho", false));
