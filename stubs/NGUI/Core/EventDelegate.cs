@@ -1,6 +1,8 @@
-// Stand-in for NGUI's EventDelegate: a callback, or a method named on a target MonoBehaviour, kept in lists that widgets execute.
+// Stand-in for NGUI's EventDelegate: a callback, or a method named on a target MonoBehaviour (with its arguments read from
+// other objects' members), kept in lists that widgets execute.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -10,9 +12,42 @@ public class EventDelegate
 {
     public delegate void Callback();
 
+    /// <summary>An argument of the method: the value of the field or property named "field" of "obj" (a view names an
+    /// object, "#path": then of the first of its components that has that member), read when the delegate runs.</summary>
+    [Serializable]
+    public class Parameter
+    {
+        public Object obj;
+        public string field;
+
+        public object value
+        {
+            get
+            {
+                GameObject go = obj as GameObject;
+                foreach (Object source in go != null ? go.GetComponents<Component>() : new[] { obj })
+                {
+                    const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                    PropertyInfo property = source != null ? source.GetType().GetProperty(field, flags) : null;
+                    if (property != null)
+                    {
+                        return property.GetValue(source);
+                    }
+                    FieldInfo member = source != null ? source.GetType().GetField(field, flags) : null;
+                    if (member != null)
+                    {
+                        return member.GetValue(source);
+                    }
+                }
+                return null;
+            }
+        }
+    }
+
     // A MonoBehaviour, or (as a view file names it, "#path") the object whose script declares the method.
     [SerializeField] private Object mTarget;
     [SerializeField] private string mMethodName;
+    [SerializeField] private Parameter[] mParameters;
 
     /// <summary>Removed from its list after it has run once.</summary>
     public bool oneShot;
@@ -53,7 +88,7 @@ public class EventDelegate
             }
             foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>())
             {
-                if (FindMethod(script.GetType(), mMethodName) != null)
+                if (FindMethod(script.GetType(), mMethodName, ParameterCount) != null)
                 {
                     return script;
                 }
@@ -77,6 +112,8 @@ public class EventDelegate
         }
     }
 
+    private int ParameterCount => mParameters != null ? mParameters.Length : 0;
+
     /// <summary>A callback, or a live target with a method name.</summary>
     public bool isValid => mCallback != null || target != null;
 
@@ -94,7 +131,8 @@ public class EventDelegate
         mMethodName = methodName;
     }
 
-    /// <summary>Runs the callback, or the target's parameterless method of that name (any visibility); false when nothing ran.</summary>
+    /// <summary>Runs the callback, or the target's method of that name (any visibility) taking as many arguments as the
+    /// delegate has parameters, with their values; false when nothing ran.</summary>
     public bool Execute()
     {
         if (mCallback != null)
@@ -103,25 +141,26 @@ public class EventDelegate
             return true;
         }
         MonoBehaviour script = target;
-        MethodInfo method = script != null ? FindMethod(script.GetType(), mMethodName) : null;
+        MethodInfo method = script != null ? FindMethod(script.GetType(), mMethodName, ParameterCount) : null;
         if (method == null)
         {
             if (mTarget != null && !string.IsNullOrEmpty(mMethodName))
             {
-                Debug.LogError("EventDelegate: " + mTarget.name + " has no script with a parameterless method " + mMethodName);
+                Debug.LogError("EventDelegate: " + mTarget.name + " has no script with a method " + mMethodName + " of "
+                    + ParameterCount + " parameters");
             }
             return false;
         }
-        method.Invoke(script, null);
+        method.Invoke(script, ParameterCount == 0 ? null : mParameters.Select(p => p.value).ToArray());
         return true;
     }
 
-    private static MethodInfo FindMethod(Type type, string name)
+    private static MethodInfo FindMethod(Type type, string name, int parameterCount)
     {
         for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
         {
-            MethodInfo method = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                null, Type.EmptyTypes, null);
+            MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameterCount);
             if (method != null)
             {
                 return method;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using gs.data;
 using Xunit;
 
@@ -106,7 +107,8 @@ namespace Kitty.Tests.Jobs
 
         // J42: the debug console's Debug tab turns the profiler display on (its OnGUI draws the stats box with the frame
         // rate) and switches to the free debug camera (the world camera off, the debug camera's UI shown with its field of
-        // view); its exit button brings the world camera back.
+        // view); its world camera button shows the town hall where the world camera shows it, a press on the middle of its
+        // field of view slider widens the view to 90 degrees; its exit button brings the world camera back.
         // The crash methods throw in the crasher's next frame (the engine logs the exception and the game goes on), and
         // DALVEROConsole's button shows the console commands logged to it, and hides them again.
         [Fact]
@@ -114,8 +116,10 @@ namespace Kitty.Tests.Jobs
         {
             GameMayThrow = true;
             PlayerOutput output = Play(
+                "scroll townhall(Clone) 0",
                 "click DebugMenu", "click Tab-Debug", "click Item-Profiler", "click Item-Debug camera", "wait 1",
                 "tree DebugCamera", "tree WorldCamera", "tree UI Root/DebugMenu/DebugCameraUI",
+                "click WorldCameraButton", "wait 1", "tap townhall(Clone)", "tap FOVSlider", "tree FOVSlider",
                 "click RotateToggle", "click ResetButton", "click ExitButton", "wait 1",
                 "tree WorldCamera/Camera", "tree UI Root/DebugMenu", "tree UI Root/WorldUI(Clone)/HUD/SettingsRegion",
                 "click DebugMenu", "click Tab-Debug", "click Item-Crash NullPointer", "wait 1",
@@ -127,6 +131,9 @@ namespace Kitty.Tests.Jobs
             Assert.DoesNotContain("(inactive)", output.After("tree DebugCamera"));
             Assert.Contains("WorldCamera [WorldCamera] (inactive)", output.After("tree WorldCamera"));
             Assert.Contains("ValueLabel [UILabel] \"30\"", output.After("tree UI Root/DebugMenu/DebugCameraUI"));
+            Regex point = new Regex(@"\(\d+, \d+\)");
+            Assert.Equal(point.Match(output.After("scroll townhall(Clone) 0")).Value, point.Match(output.After("tap townhall(Clone)")).Value);
+            Assert.Contains("ValueLabel [UILabel] \"90\"", output.After("tree FOVSlider"));
             Assert.StartsWith("Camera [Camera", output.After("tree WorldCamera/Camera"));
             Assert.DoesNotContain("(inactive)", output.After("tree WorldCamera/Camera"));
             Assert.DoesNotContain("DebugCameraUI", output.After("tree UI Root/DebugMenu"));

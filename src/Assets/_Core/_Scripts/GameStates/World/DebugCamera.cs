@@ -103,8 +103,8 @@ namespace Kitty.GameStates.World
 
         public void SetToWorldCamera()
         {
-            cachedTransform.position = WorldCamera.ActiveInstance.CachedTransform.position;
-            cachedTransform.rotation = WorldCamera.ActiveInstance.CachedTransform.rotation;
+            cachedTransform.position = WorldCamera.ActiveInstance.Camera.transform.position;
+            cachedTransform.rotation = WorldCamera.ActiveInstance.Camera.transform.rotation;
             Camera.fieldOfView = WorldCamera.ActiveInstance.Camera.fieldOfView;
             Init();
         }
