@@ -18,7 +18,9 @@ namespace Kitty.Tests.Jobs
         // first, whose complete button brings its cocoa into the inventory and a new order into the slot. The cocoa is
         // the energy of the MiniGame tab's scroll game "christmas": played, it is used up at once, a toy mouse is
         // caught with the net, and the out of energy popup shows. The prize track's first checkpoint (1 toy mouse) is
-        // then claimed as its tab opens: its reward menu shows 2 fishing nets, collected.
+        // then claimed as its tab opens: its reward menu shows 2 fishing nets, collected. Back on the Orders tab, the first
+        // order trashed, its slot cools down (10 minutes), and its rush button skips the cooldown for its cost (2 premium
+        // currency): a new order fills the slot.
         [Fact]
         public void J30_Christmas2017_OrdersGiveCocoaForTheMiniGameWhoseMiceClaimThePrizeTrack()
         {
@@ -37,7 +39,10 @@ namespace Kitty.Tests.Jobs
                 "click MiniGameTab", "wait 1", "click PlayButton", "wait 2", "tree ChristmasUI(Clone)/Tools", "click StartButton", "wait 1",
                 "drag NetIcon Chunk0/sg-mouse(Clone)", "wait 3", "tree OutOfEnergyPopup", "click OutOfEnergyPopup/OkButton", "wait 2",
                 "tap PrizeTrackTouchPoint", "wait 3", "tree RewardMenu", "click RewardMenu/CollectButton", "wait 3",
-                "state inventory", "state world.shindigs.christmas2017.prizetrack.cci");
+                "state inventory", "state world.shindigs.christmas2017.prizetrack.cci",
+                "click OrdersTab", "wait 1", "click Slot(Clone)/TrashButton", "wait 1", "click GenericPopup(Clone)/Button2", "wait 2",
+                "tree Slot(Clone)/Cooldown", "click Slot(Clone)/Cooldown/RushButton", "click HCSpendConfirmationTooltip(Clone)/confirmButton",
+                "wait 2", "state currencies.premium.balance", "state world.shindigs.christmas2017.orders.os.0");
 
             string slots = output.After("tree Slots");
             Assert.Contains("ProgressLabel [TextMeshPro] \"0 of 1\"", slots);
@@ -53,6 +58,11 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(1L, Data.Opt<long>(inventory, "xmas17-mouse.count", 0L));
             Assert.Equal(2L, Data.Opt<long>(inventory, "fishing-net.count", 0L));
             Assert.Equal(1L, output.State<long>("world.shindigs.christmas2017.prizetrack.cci"));
+            Assert.Contains("RushLabel [TextMeshPro] \"Get it now 2 <sprite", output.After("tree Slot(Clone)/Cooldown"));
+            Assert.Equal(23L, output.State<long>("currencies.premium.balance"));
+            Dictionary<string, object> slot = output.State<Dictionary<string, object>>("world.shindigs.christmas2017.orders.os.0");
+            Assert.NotEqual("", Data.Opt<string>(slot, "o", ""));
+            Assert.Equal(0L, Data.Opt<long>(slot, "cdt", -1L));
         }
 
         // J31: the ad station (brought on screen by zooming out) shows the ad offers; the rewarded video (the stand-in's blank
