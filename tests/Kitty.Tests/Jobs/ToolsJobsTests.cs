@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using gs.data;
 using Xunit;
 
@@ -73,8 +74,9 @@ namespace Kitty.Tests.Jobs
 
         // J41: the debug menu in the world opens the console with the tabs of Data/DebugConsole; its items run their
         // commands (the sound off, a kitten added, goods for the inventory, French as the language), a bool item on the
-        // Camera tab is kept in DebugConsole/ConsoleProperties.json, the Currency tab shows the balances, the close button
-        // brings the world's UI back, and the Quests tab completes the quests (then the game saves and restarts).
+        // Camera tab is kept in DebugConsole/ConsoleProperties.json, the Currency tab shows the balances and sets one to the
+        // value typed in, the close button brings the world's UI back, and the Quests tab completes the quests (then the
+        // game saves and restarts).
         [Fact]
         public void J41_DebugConsole_RunsCommandsOfSeveralAreasAndKeepsProperties()
         {
@@ -83,8 +85,8 @@ namespace Kitty.Tests.Jobs
                 "click Item-Toggle sound", "click Item-Add kitten",
                 "click Tab-Inventory", "click Item-Add one of each good", "click Tab-Language", "click Item-Language French",
                 "click Tab-Camera", "click Item-Orthographic camera",
-                "click Tab-Currency", "tree DebugConsole(Clone)/Items",
-                "click DebugConsole(Clone)/CloseButton", "wait 1",
+                "click Tab-Currency", "tree DebugConsole(Clone)/Items", "type \"Item-Gems/InputField\" 40", "tree Item-Gems/InputField",
+                "state currencies.premium.balance", "click DebugConsole(Clone)/CloseButton", "wait 1",
                 "state inventory.goods-cookie.count", "state audiosettings.soundon", "state world.kittens.kitten-ginger.level",
                 "click SettingsRegion", "wait 1", "tree SettingsUI(Clone)/LanguageButton", "click SettingsUI(Clone)/CloseButton",
                 "wait 1", "click DebugMenu", "click Tab-Quests", "click Item-Auto-complete quests", "wait 3",
@@ -101,6 +103,8 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(5L, output.State<long>("quests.q-bake-bread.state"));
             Assert.Contains("Label [TextMeshPro] \"French\"", output.After("tree SettingsUI(Clone)/LanguageButton"));
             Assert.Contains("Placeholder [Text] \"500\"", output.After("tree DebugConsole(Clone)/Items"));
+            Assert.Contains("Text [Text] \"40\"", output.After("tree Item-Gems/InputField"));
+            Assert.Equal(40L, output.State<long>("currencies.premium.balance"));
             Dictionary<string, object> properties = JSON.Parse<Dictionary<string, object>>(
                 File.ReadAllText(Path.Combine(data, "DebugConsole", "ConsoleProperties.json")));
             Assert.True(Data.Opt<bool>(properties, "cameraUseOrtho", false));
@@ -109,7 +113,8 @@ namespace Kitty.Tests.Jobs
 
         // J42: the debug console's Debug tab turns the profiler display on (its OnGUI draws the stats box with the frame
         // rate) and switches to the free debug camera (the world camera off, the debug camera's UI shown with its field of
-        // view); its exit button brings the world camera back.
+        // view); its world camera button shows the town hall where the world camera shows it, a press on the middle of its
+        // field of view slider widens the view to 90 degrees; its exit button brings the world camera back.
         // The crash methods throw in the crasher's next frame (the engine logs the exception and the game goes on), and
         // DALVEROConsole's button shows the console commands logged to it, and hides them again.
         [Fact]
@@ -117,8 +122,10 @@ namespace Kitty.Tests.Jobs
         {
             GameMayThrow = true;
             PlayerOutput output = Play(
+                "scroll townhall(Clone) 0",
                 "click DebugMenu", "click Tab-Debug", "click Item-Profiler", "click Item-Debug camera", "wait 1",
                 "tree DebugCamera", "tree WorldCamera", "tree UI Root/DebugMenu/DebugCameraUI",
+                "click WorldCameraButton", "wait 1", "tap townhall(Clone)", "tap FOVSlider", "tree FOVSlider",
                 "click RotateToggle", "click ResetButton", "click ExitButton", "wait 1",
                 "tree WorldCamera/Camera", "tree UI Root/DebugMenu", "tree UI Root/WorldUI(Clone)/HUD/SettingsRegion",
                 "click DebugMenu", "click Tab-Debug", "click Item-Crash NullPointer", "wait 1",
@@ -130,6 +137,9 @@ namespace Kitty.Tests.Jobs
             Assert.DoesNotContain("(inactive)", output.After("tree DebugCamera"));
             Assert.Contains("WorldCamera [WorldCamera] (inactive)", output.After("tree WorldCamera"));
             Assert.Contains("ValueLabel [UILabel] \"30\"", output.After("tree UI Root/DebugMenu/DebugCameraUI"));
+            Regex point = new Regex(@"\(\d+, \d+\)");
+            Assert.Equal(point.Match(output.After("scroll townhall(Clone) 0")).Value, point.Match(output.After("tap townhall(Clone)")).Value);
+            Assert.Contains("ValueLabel [UILabel] \"90\"", output.After("tree FOVSlider"));
             Assert.StartsWith("Camera [Camera", output.After("tree WorldCamera/Camera"));
             Assert.DoesNotContain("(inactive)", output.After("tree WorldCamera/Camera"));
             Assert.DoesNotContain("DebugCameraUI", output.After("tree UI Root/DebugMenu"));
