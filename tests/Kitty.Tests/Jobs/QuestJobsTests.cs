@@ -155,11 +155,13 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(premium + systemReward, collected);
             string menu = output.After("tree DailyQuestBuildingMenu(Clone)");
             Assert.Matches(new Regex("Orders \\[.*\\n\\s*Progress \\[TextMeshPro\\] \"1/1\""), menu);
+            Assert.Matches("TimeRemaining \\[TextMeshPro\\] \"[0-9]+[dhm] [0-9]+[hms] left\"", menu);
 
             string offer = output.After("tree DailyQuestBuildingMenu(Clone)/Offer");
             Assert.Contains("Description [TextMeshPro] \"Planks, ", offer);
             Assert.Contains("FullPrice [TextMeshPro] \"3\"", offer);
             Assert.Contains("DiscountPrice [TextMeshPro] \"2\"", offer);
+            Assert.Matches("TimeToNext \\[TextMeshPro\\] \"New tasks in [0-9]+[dhm] [0-9]+[hms]\"", offer);
             Assert.Equal(collected - 2, output.State<long>("currencies.premium.balance"));
             Assert.Equal(4L, output.State<long>("inventory.bm-plank.count"));
             Assert.False(output.State<Dictionary<string, object>>("world.dailyquest").ContainsKey("dq_o_id"));
