@@ -56,6 +56,15 @@ namespace Kitty.Tests.Boot
                 Assert.Empty(Exceptions(session));
                 Assert.True(session.IsInWorld());
 
+                // The HUD's exit button leaves the world for the landing screen, whose Play enters it again.
+                session.Run("click ExitWorldButton");
+                session.Run("wait 5");
+                Assert.Equal("Kitty.GameStates.Landing.LandingState", session.CurrentStateName());
+                session.Run("click PlayButton");
+                session.Run("wait 10");
+                Assert.True(session.IsInWorld(), session.CurrentStateName());
+                Assert.Empty(Exceptions(session));
+
                 EndTheGame(session);
                 Assert.Empty(Exceptions(session));
             }

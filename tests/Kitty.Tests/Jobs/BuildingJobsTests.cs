@@ -19,8 +19,10 @@ namespace Kitty.Tests.Jobs
 
         protected override string FirstWait { get { return "wait 2"; } }
 
-        // J1: the shop's well first stands where the camera looks, on a taken spot: a tap there is refused (nothing paid,
-        // the shop opens again); dragged to a free spot it is placed and paid for, and starts its construction.
+        // J1: the shop's well first stands where the camera looks (the camera stays put, in the middle of the screen), on a
+        // taken spot: a tap there is refused (nothing paid, the shop opens again); dragged to a free spot it is placed and
+        // paid for, and starts its construction. A road from the shop, dragged to a free cell, is one tile; a tap on another
+        // free cell adds the next.
         [Fact]
         public void J1_BuildFromTheShop_PaysOnAFreeSpot_RefusesATakenOne()
         {
@@ -28,8 +30,11 @@ namespace Kitty.Tests.Jobs
                 "click ShopButton", "click shop-well", "tap well(Clone)", "wait 1",
                 "state currencies.soft.balance", "state " + Placeables + "well", "tree PlaceableShop(Clone)",
                 "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
-                "state currencies.soft.balance", "state " + Placeables + "well", "tree Placeables");
+                "state currencies.soft.balance", "state " + Placeables + "well", "tree Placeables",
+                "click ShopButton", "click shop-road-dirt", "wait 1", "drag road-dirt(Clone) build-spot-2", "wait 1",
+                "tap baker-home", "wait 1", "state " + Placeables.TrimEnd('.'));
 
+            Assert.StartsWith("tap well(Clone) at (640, ", output.After("tap well(Clone)"));
             Assert.Equal(500L, output.State<long>("currencies.soft.balance", true));
             Assert.Equal("null", output.After("state " + Placeables + "well"));
             Assert.Contains("shop-well [PlaceableShopItem", output.After("tree PlaceableShop(Clone)"));
@@ -38,17 +43,22 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(52L, Data.Opt<long>(well, "anchorcellindex", -1L));
             Assert.Equal("Constructing", Data.Opt<string>(well, "buildingstate", null));
             Assert.Contains("well(Clone) [Placeable, BoxCollider, StaticBuilding]", output.After("tree Placeables"));
+            Dictionary<string, object> placeables = output.State<Dictionary<string, object>>(Placeables.TrimEnd('.'));
+            Assert.Equal(4, placeables.Values.Count(placeable => Data.Opt<string>(placeable, "placeableid", null) == "road-dirt"));
         }
 
-        // J1: a long press on a building opens its edit menu. A new well, long-pressed while it constructs (a tap first closes
-        // its construction timer), is stored: its construction is rushed first, for one premium, then it leaves the grid and
-        // waits in the inventory. The bakery is dragged next to its baker, turned and confirmed there; dragged again onto the
-        // town hall (only cancel is offered) and the edit cancelled, it stays where it was.
+        // J1: a long press on a building opens its edit menu. The town's flowers, stored, are offered free in the shop. A new
+        // well, long-pressed while it constructs (a tap first closes its construction timer), is stored: its construction is
+        // rushed first, for one premium, then it leaves the grid and waits in the inventory. The bakery is dragged next to
+        // its baker, turned and confirmed there; dragged again onto the town hall (only cancel is offered) and the edit
+        // cancelled, it stays where it was.
         [Fact]
         public void J1_LongPressABuilding_StoresIt_OrMovesAndTurnsIt_OrCancels()
         {
             PlayerOutput output = Play(
-                "click ShopButton", "click shop-well", "wait 1", "drag well(Clone) build-spot", "tap well(Clone)",
+                "drag Placeables/pond(Clone) Placeables/feedingstation(Clone)", "wait 1", "hold deco-flowers(Clone) 1.5",
+                "click StoreButton", "wait 1", "click ShopButton", "tree shop-deco-flowers",
+                "click shop-well", "wait 1", "drag well(Clone) build-spot", "tap well(Clone)",
                 "hold well(Clone) 1.5", "tree editplaceablemenu(Clone)", "click StoreButton",
                 "tree SpendToContinuePopup(Clone)", "click SpendToContinuePopup(Clone)/SpendButton", "wait 1",
                 "state " + Placeables + "well", "state inventory.well.count", "state currencies.premium.balance",
@@ -57,6 +67,7 @@ namespace Kitty.Tests.Jobs
                 "hold bakery(Clone) 2", "drag bakery(Clone) townhall(Clone)", "tree editplaceablemenu(Clone)/Buttons", "click CancelButton",
                 "wait 1", "state " + Placeables + "p-bakery", "tap bakery(Clone)");
 
+            Assert.Contains("Cost [TextMeshPro] \"Free\"", output.After("tree shop-deco-flowers"));
             Assert.Contains("StoreButton", output.After("tree editplaceablemenu(Clone)"));
             Assert.Contains("Label [TextMeshPro] \"Finish now 1 <sprite name=\\\"hard-currency-icon\\\">\"", output.After("tree SpendToContinuePopup(Clone)"));
             Assert.Equal("null", output.After("state " + Placeables + "well"));
@@ -74,7 +85,8 @@ namespace Kitty.Tests.Jobs
         }
 
         // J2: a new well constructs over its five seconds; meanwhile the instant-complete widget shows; once built, a tap
-        // reveals it (it idles, and its construction experience is granted).
+        // reveals it (it idles, and its construction experience is granted; the present and the scaffold are gone) and the
+        // next tap works: on the sign of the east land, unlocked. A new farm placed there constructs too, and is rushed.
         [Fact]
         public void J2_ANewBuildingConstructsOverTime_ThenATapRevealsIt()
         {
@@ -82,12 +94,20 @@ namespace Kitty.Tests.Jobs
                 "click ShopButton", "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
                 "tree InstantCompleteTimerWidget(Clone)", "state " + Placeables + "well.buildingstate",
                 "sleep 6", "wait 1", "state " + Placeables + "well.buildingstate",
-                "tap Placeables/well(Clone)", "wait 3", "state " + Placeables + "well.buildingstate", "state account.xp");
+                "tap Placeables/well(Clone)", "wait 3", "state " + Placeables + "well.buildingstate", "state account.xp",
+                "tree Placeables/well(Clone)", "tap RegionSign(Clone)", "click RegionUnlockUI(Clone)/UnlockButton", "wait 5",
+                "click ShopButton", "click shop-farm", "wait 1", "tap farm(Clone)", "wait 1", "tree InstantCompleteTimerWidget(Clone)",
+                "click InstantCompleteButton", "wait 1", "click HCSpendConfirmationTooltip(Clone)/confirmButton", "wait 1",
+                "state " + Placeables + "farm.buildingstate", "state currencies.premium.balance");
 
             Assert.Contains("itemLabel [TextMeshPro] \"Building constructing\"", output.After("tree InstantCompleteTimerWidget(Clone)"));
             Assert.Equal("Constructing", output.State<string>(Placeables + "well.buildingstate", true));
             Assert.Equal(new[] { "Constructing", "Constructed", "Idling" }, output.States<string>(Placeables + "well.buildingstate"));
             Assert.Equal(5L, output.State<long>("account.xp"));
+            Assert.DoesNotContain("BuildingConstruct", output.After("tree Placeables/well(Clone)"));
+            Assert.Contains("rushCostLabel [TextMeshPro] \"1 <sprite name=\\\"hard-currency-icon\\\">\"", output.After("tree InstantCompleteTimerWidget(Clone)", true));
+            Assert.Equal("Constructed", output.State<string>(Placeables + "farm.buildingstate"));
+            Assert.Equal(24L, output.State<long>("currencies.premium.balance"));
         }
 
         // J2: the broken shed is under repair for an hour; a tap shows its repair timer, rushed for its premium cost. The
@@ -116,15 +136,22 @@ namespace Kitty.Tests.Jobs
         }
 
         // J3: a tap on the rock shows its debris menu; using the axe clears the rock, and its loot (coins and experience)
-        // flies to the inventory.
+        // flies to the inventory. Cleared debris leaves the scene. A tap clears a bush, and the spawner's bush (its time to
+        // live made a minute here) is counted as collected when cleared.
         [Fact]
         public void J3_ClearDebris_ItsLootReachesTheInventory()
         {
+            Change("config0.json", config =>
+            {
+                Data.Set(config, "placeablespawners.spawner-bushes.itemttlmin", "60s");
+                Data.Set(config, "placeablespawners.spawner-bushes.itemttlmax", "60s");
+            });
             PlayerOutput output = Play(
                 "drag Placeables/pond(Clone) Placeables/feedingstation(Clone)", "wait 1", "tap debris-rock(Clone)", "wait 1",
                 "tree debrisbuildingmenu(Clone)", "click ClearerItem", "wait 10",
                 "state inventory.axe", "state " + Placeables + "p-debris-rock", "state currencies.soft.balance", "state account.xp",
-                "tree Placeables");
+                "tree Placeables", "sleep 3", "wait 1", "tap debris-bush(Clone)", "wait 3", "tap debris-bush(Clone)", "wait 3",
+                "state placeablespawners.bushes.totalitemscollected", "tree");
 
             Assert.Contains("CountLabel [TextMeshPro] \"1\"", output.After("tree debrisbuildingmenu(Clone)"));
             Assert.Equal("null", output.After("state inventory.axe"));
@@ -132,6 +159,8 @@ namespace Kitty.Tests.Jobs
             Assert.InRange(output.State<long>("currencies.soft.balance"), 505L, 510L);
             Assert.Equal(2L, output.State<long>("account.xp"));
             Assert.DoesNotContain("debris-rock(Clone)", output.After("tree Placeables"));
+            Assert.Equal(1L, output.State<long>("placeablespawners.bushes.totalitemscollected"));
+            Assert.DoesNotContain("debris-", output.After("tree"));
         }
 
         // J4: the bush spawner puts a bush (with its loot) near its marker after its spawn delay, and takes it away when its
