@@ -52,7 +52,8 @@ namespace Kitty.DataModel
         protected virtual void CacheGSData()
         {
             configData = ReadConfig(fullConfigPath);
-            if (configData == null && fullConfigPath != null)
+            // A definition whose config is a list (a curve) reads the list itself.
+            if (configData == null && fullConfigPath != null && (GS.Api == null || !Data.Has(GS.Api.Config, fullConfigPath)))
             {
                 logger.Error("{0} {1}: no config at {2}", GetType().Name, id, fullConfigPath);
             }
