@@ -16,7 +16,9 @@ namespace Kitty.Tests.Jobs
 
         // J5: the bakery's menu queues bread (two wheat taken) in the first of its two free slots, sells a third slot for
         // coins, queues a second bread, rushes both for premium currency, and taps on the bakery collect the breads (with
-        // experience). (Baking takes the bread's minute of wall-clock time: the game's timers read the system clock.)
+        // experience). (Baking takes the bread's minute of wall-clock time: the game's timers read the system clock.) At the
+        // next start, the cowpasture's animal production menu is fed wheat (a click on the feed queues milk), its slot in
+        // production rushes the milk, and taps on the cowpasture collect it.
         [Fact]
         public void J5_Bakery_QueuesSellsASlotRushesAndCollects()
         {
@@ -40,6 +42,16 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(2, Data.Opt<List<object>>(bakery, "completedgoodids", null).Count);
             Assert.Equal(3L, output.State<long>("inventory.goods-bread.count"));
             Assert.Equal(6L, output.State<long>("account.xp"));
+
+            PlayerOutput pasture = Play(
+                "tap cowpasture(Clone)", "click animalproductionbuildingmenu(Clone)/goods-milk",
+                "state " + Placeables + "cowpasture.queuedgoodids", "state inventory.goods-wheat.count",
+                "click animalproductionbuildingmenu(Clone)/Slots/Slot1", "tap cowpasture(Clone)", "tap cowpasture(Clone)", "wait 2",
+                "state inventory.goods-milk.count");
+
+            Assert.Equal(new object[] { "goods-milk" }, pasture.State<List<object>>(Placeables + "cowpasture.queuedgoodids"));
+            Assert.Equal(1L, pasture.State<long>("inventory.goods-wheat.count"));
+            Assert.Equal(1L, pasture.State<long>("inventory.goods-milk.count"));
         }
 
         // J6: a crop dragged from the farm menu over the plots is planted on each empty one it passes (five coins a plot),

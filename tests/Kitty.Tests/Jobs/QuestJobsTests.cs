@@ -167,11 +167,13 @@ namespace Kitty.Tests.Jobs
 
         // J44: the config's state fixers run at their run locations on the first start (the region migration before the
         // world's init, with the world's model; the building tracking fix after it, tracking the working train station as
-        // repaired) and are recorded in the world's state, where the next start finds them done, the repair kept.
+        // repaired and the town's cowpasture, a shop building, as constructed) and are recorded in the world's state, where
+        // the next start finds them done, the repair kept.
         [Fact]
         public void J44_StatePatrol_FixesRunOnceAtTheirRunLocations()
         {
-            PlayerOutput first = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
+            PlayerOutput first = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count",
+                "state tracking.buildings.constructed.count");
             PlayerOutput second = Play("state world.statepatrol", "state tracking.buildings.trainstation.repaired.count");
 
             Dictionary<string, object> done = first.State<Dictionary<string, object>>("world.statepatrol");
@@ -179,6 +181,7 @@ namespace Kitty.Tests.Jobs
             Assert.True(Data.Opt<bool>(done, "fix-building-tracking", false));
             long repaired = first.State<long>("tracking.buildings.trainstation.repaired.count");
             Assert.True(repaired > 0);
+            Assert.Equal(1L, first.State<long>("tracking.buildings.constructed.count"));
 
             Assert.Equal(2, second.State<Dictionary<string, object>>("world.statepatrol").Count);
             Assert.Equal(repaired, second.State<long>("tracking.buildings.trainstation.repaired.count"));
