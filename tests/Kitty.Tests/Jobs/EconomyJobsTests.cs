@@ -102,7 +102,8 @@ namespace Kitty.Tests.Jobs
 
         // J35: upgrading the goods storage completes the town hall's "Bigger Barns" achievement; its 25 XP reward, claimed
         // there, raises the player to level 2: the level's rewards (50 coins, 5 gems) are granted and, once the town hall is
-        // closed, the level up popup lists them with the good the level unlocks.
+        // closed, the level up popup lists them with the good the level unlocks. The town hall, opened again, shows the
+        // achievement's next tier (two upgrades).
         [Fact]
         public void J35_EnoughXp_RaisesTheLevel_ThePopupListsRewardsAndUnlocks()
         {
@@ -118,7 +119,8 @@ namespace Kitty.Tests.Jobs
                 "click townhallbuildingmenu(Clone)/CloseButton", "wait 1",
                 "tree LevelUpPopup(Clone)",
                 "click LevelUpPopup(Clone)/DoneButton", "wait 2",
-                "tree levelProgressWidget", "state currencies");
+                "tree levelProgressWidget", "state currencies",
+                "tap townhall(Clone)", "wait 1", "tree townhallbuildingmenu(Clone)/Achievements/Grid");
 
             Assert.Contains("MeterLabel [TextMeshPro] \"1 of 1\"", output.After("tree townhallbuildingmenu(Clone)/Achievements"));
             Dictionary<string, object> account = output.State<Dictionary<string, object>>("account");
@@ -138,6 +140,8 @@ namespace Kitty.Tests.Jobs
             Dictionary<string, object> currencies = output.State<Dictionary<string, object>>("currencies");
             Assert.Equal(450L, Data.Opt<long>(currencies, "soft.balance", 0L));
             Assert.Equal(30L, Data.Opt<long>(currencies, "premium.balance", 0L));
+
+            Assert.Contains("MeterLabel [TextMeshPro] \"1 of 2\"", output.After("tree townhallbuildingmenu(Clone)/Achievements/Grid"));
         }
 
         // J32: the premium shop lists its packs (the popular tab first, then all); buying one goes to the platform store,
