@@ -20,15 +20,18 @@ namespace Kitty.Tests.Jobs
             "tap bakery(Clone)", "tap bakery(Clone)", "tap bakery(Clone)", "wait 2",
         };
 
-        // The sub quest turned in from the quest log: its chip opens its details, whose button completes it.
+        // The sub quest turned in from the quest log: its chip opens its details, whose button completes it; the baker's
+        // dialog that its completion shows is clicked through.
         private static readonly string[] TurnInBreadQuest =
         {
             "click q-bake-bread", "click QuestDetailsView(Clone)/completeButton", "wait 3",
+            "click CharacterDialog(Clone)", "wait 1", "click CharacterDialog(Clone)", "wait 1",
         };
 
         // J18: the epic quest and its chain (bake bread, then grow wheat) are in the quest log from the start; baked bread
         // makes the first sub quest ready, its details show the requirement met, and turning it in takes the two breads,
-        // grants its coins and experience and unlocks the next sub quest of the chain.
+        // grants its coins and experience and, once the baker's dialog is clicked through, unlocks the next sub quest of the
+        // chain.
         [Fact]
         public void J18_StoryQuests_ProgressFromBaking_TurnInGrantsRewards_AndUnlocksTheNext()
         {
@@ -36,6 +39,7 @@ namespace Kitty.Tests.Jobs
                 new[] { "state quests", "tree QuestLogView(Clone)" }, BakeBread,
                 new[] { "state quests.q-bake-bread.state", "state account.xp", "click q-bake-bread", "tree QuestDetailsView(Clone)",
                     "click QuestDetailsView(Clone)/completeButton", "wait 3",
+                    "click CharacterDialog(Clone)", "wait 1", "click CharacterDialog(Clone)", "wait 1",
                     "state quests", "state inventory.goods-bread.count", "state currencies.soft.balance", "state account.xp",
                     "tree Chains" }));
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using gs.data;
 using Xunit;
 
 namespace Kitty.Tests.Jobs
@@ -74,10 +75,12 @@ namespace Kitty.Tests.Jobs
         }
 
         // J37: the owl, on its perch with no building of its own, barks when tapped: the bark tooltip shows its line and
-        // closes by itself. The baker stands at its marker by the bakery.
+        // closes by itself. The baker stands at its marker by the bakery. Turning in the bread quest (the player has the two
+        // breads) runs its chain: the baker's dialog shows its two lines, a click on it going to the next, then it closes.
         [Fact]
         public void J37_TappingTheOwl_ShowsItsBark()
         {
+            Change("state0.json", state => Data.Set(state, "inventory.goods-bread.count", 2L));
             using (PlayerProcess player = new PlayerProcess(resources, data))
             {
                 Assert.Contains("baker [Animator", player.Run("tree baker-home"));
@@ -88,6 +91,18 @@ namespace Kitty.Tests.Jobs
                 Assert.Contains("SubLabel [TextMeshPro] \"Complete more quests to unlock Char owl\"", bark);
                 player.Run("wait 4");
                 Assert.DoesNotContain("BarkTechToolTip", player.Run("tree UI Root"));
+
+                player.Run("click q-bake-bread");
+                player.Run("click QuestDetailsView(Clone)/completeButton");
+                player.Run("wait 3");
+                string dialog = player.Run("tree CharacterDialog(Clone)");
+                Assert.Contains("DialogLabel [TextMeshPro] \"Fresh bread, just in time! Thank you for baking for the town.\"", dialog);
+                player.Run("click CharacterDialog(Clone)");
+                player.Run("wait 1");
+                Assert.Contains("\"But my flour is running low. Could you grow some wheat on the farm?\"", player.Run("tree CharacterDialog(Clone)"));
+                player.Run("click CharacterDialog(Clone)");
+                player.Run("wait 1");
+                Assert.DoesNotContain("CharacterDialog", player.Run("tree UI Root"));
                 player.AssertNoExceptions();
             }
         }
