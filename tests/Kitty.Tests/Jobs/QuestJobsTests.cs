@@ -95,7 +95,7 @@ namespace Kitty.Tests.Jobs
 
         // J17: the quests achievement (a platform one too, reported while the game services are signed out) is ready once
         // a quest is completed; the town hall lists it first with its progress, and its claim button grants the tier's
-        // reward and hides the tier.
+        // reward and hides the tier, and the board goes on to the next tier.
         [Fact]
         public void J17_Achievements_ProgressFromQuests_TheCompletedTiersRewardIsCollected()
         {
@@ -104,7 +104,7 @@ namespace Kitty.Tests.Jobs
                 "click NarrativeSpeechBubble(Clone)/TapToDismiss", "wait 1", "click TapToDismiss", "wait 1",
                 "state quests.ach-quests-1", "state currencies.premium.balance",
                 "tap townhall(Clone)", "wait 2", "tree Achievements",
-                "click AchievementTemplate(Clone)/ClaimButton", "wait 2",
+                "click AchievementTemplate(Clone)/ClaimButton", "wait 2", "tree Achievements",
                 "state quests.ach-quests-1.state", "state currencies.premium.balance", "tree townhallbuildingmenu(Clone)/Header",
             }));
 
@@ -117,6 +117,8 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(5L, output.State<long>("quests.ach-quests-1.state"));
             Assert.Equal(output.State<long>("currencies.premium.balance", first: true) + 2, output.State<long>("currencies.premium.balance"));
             Assert.Contains("CountLabel [TextMeshPro] \"1 of", output.After("tree townhallbuildingmenu(Clone)/Header"));
+            // Once the claimed tier's star has gone out, the board shows the next tier.
+            Assert.Contains("MeterLabel [TextMeshPro] \"1 of 2\"", output.All("tree Achievements")[1]);
         }
 
         // J19: the day's three tasks (plant, make, orders) are set from the start with the system reward and the rollover
