@@ -22,10 +22,13 @@ namespace gs.connection
     /// on the thread that runs the frame updates (at once for Post, on the next frame update for PostAsync).
     /// A reply that never comes (no server, timeout, not JSON) is an APIError.
     /// Signed requests sent with PostAsync before the credentials are set wait until Ready() is called.
+    /// Dispose lets the requests on their way reach the server (waiting at most SENDING_WAIT ms), as a device does
+    /// with what a game sent as it was left; their replies are not handled.
     /// </summary>
     public class ServerLink : IDisposable
     {
         private const int DEFAULT_TIMEOUT = 60000;
+        private const int SENDING_WAIT = 5000;
 
         private static readonly Logger logger = LoggerFactory.GetLogger<ServerLink>();
 
@@ -37,6 +40,7 @@ namespace gs.connection
         private readonly int defaultTimeout;
         private readonly List<Action> mainThread = new List<Action>();
         private readonly List<Action> waitingForReady = new List<Action>();
+        private readonly List<Task> sending = new List<Task>();
         private bool ready;
         private bool disposed;
 
@@ -122,6 +126,19 @@ namespace gs.connection
 
         public void Dispose()
         {
+            Task[] onTheirWay;
+            lock (sending)
+            {
+                onTheirWay = sending.ToArray();
+            }
+            try
+            {
+                Task.WaitAll(onTheirWay, SENDING_WAIT);
+            }
+            catch (AggregateException)
+            {
+                // a request whose handling threw has ended too
+            }
             disposed = true;
             sys.OnUpdate -= Tick;
             lock (mainThread)
@@ -148,7 +165,7 @@ namespace gs.connection
                 Answer(() => onFail(new APIError("Cannot send {0}: {1}", path, e.Message)), onMainThread);
                 return;
             }
-            Task.Run(async () =>
+            Task post = Task.Run(async () =>
             {
                 IDictionary<string, object> reply;
                 try
@@ -178,6 +195,11 @@ namespace gs.connection
                 });
                 Answer(() => onReply(reply), onMainThread);
             });
+            lock (sending)
+            {
+                sending.RemoveAll(task => task.IsCompleted);
+                sending.Add(post);
+            }
         }
 
         private HttpRequestMessage BuildRequest(string path, IDictionary<string, object> body, bool signed)

@@ -20,11 +20,18 @@ namespace gs.state
     /// ({"error": {"error": 422}}) it wants the whole state: OnStateFullUpdateRequested is raised and the whole
     /// state is sent. When the server cannot be reached the changes are sent with the next request.
     /// Without a server (not bootstrapped) a request only commits the state on the device.
+    /// The device keeps with its state the server's version that state goes on from (under VERSION_KEY, {"v": ...}:
+    /// the version a sync makes, from the moment it is sent), so that at the next start the device's state is kept,
+    /// and what changed in it sent, unless the server's copy is newer: changes the server did not get before the game
+    /// was left, or made while it could not be reached, are not lost.
     /// </summary>
     public class BootstrappableDeviceStateManager : DeviceStateManager
     {
         public const int STATE_BRANCHING = 409;
         public const int FULL_UPDATE_REQUIRED = 422;
+
+        /// <summary>The persistence key of the server's version that the device's saved state goes on from.</summary>
+        public const string VERSION_KEY = "gs.state.BootstrappableDeviceStateManager";
 
         private static readonly Logger logger = LoggerFactory.GetLogger<BootstrappableDeviceStateManager>();
 
@@ -67,7 +74,8 @@ namespace gs.state
 
         /// <summary>
         /// Takes the user's state from bsParams "u" (a map): it replaces the state, is saved, and OnStateChange is
-        /// raised. Without a map under "u" (a new user) the device's state is kept and all of it is sent to the server.
+        /// raised. Without a map under "u" (a new user) the device's state is kept and all of it is sent to the server;
+        /// when the device's state goes on from the server's version (or a later one) it is kept and what changed is sent.
         /// </summary>
         public virtual void Bootstrap(IDictionary<string, object> bsParams)
         {
@@ -79,24 +87,36 @@ namespace gs.state
                 ScheduleRequest(0);
                 return;
             }
+            if (State != null && Data.Opt<long>(pers.Load(VERSION_KEY), "v", -1L) >= syncedVersion)
+            {
+                logger.Info("The device's state goes on from the server's version {0}; what changed goes to the server", syncedVersion);
+                syncedState = Data.Clone(userState);
+                ScheduleRequest(0);
+                return;
+            }
             State = userState;
             if (!sendFullUpdate)
             {
                 syncedState = Data.Clone(userState);
             }
             PersistenceFlush(true);
+            SaveVersion(syncedVersion);
             ScheduleRequest(0);
             RaiseStateChange();
         }
 
-        /// <summary>Commits the state on the device and, when attached to a server, sends it what changed.</summary>
+        /// <summary>Sends the server what changed, when attached to one, and commits the state on the device.</summary>
         protected override void SendRequest()
         {
-            base.SendRequest();
-            if (server == null || State == null)
+            if (server != null && State != null)
             {
-                return;
+                Sync();
             }
+            base.SendRequest();
+        }
+
+        private void Sync()
+        {
             if (syncing)
             {
                 syncAgain = true;
@@ -110,6 +130,8 @@ namespace gs.state
             IDictionary<string, object> sent = Data.Clone(State);
             bool full = sendFullUpdate;
             syncing = true;
+            PersistenceFlush(false);
+            SaveVersion(syncedVersion + 1);
             server.PostAsync("sync", Data.Obj("v", syncedVersion, "delta", delta), true, 0,
                 reply => OnSynced(reply, sent, full),
                 error =>
@@ -154,6 +176,12 @@ namespace gs.state
                 syncAgain = false;
                 ScheduleRequest(0);
             }
+        }
+
+        /// <summary>Keeps with the device's state (committed with it) the server's version it goes on from.</summary>
+        private void SaveVersion(long version)
+        {
+            pers.Save(VERSION_KEY, new SavedVersion(version), "version");
         }
 
         /// <summary>What changed since the state the server last took.</summary>
@@ -207,6 +235,22 @@ namespace gs.state
                 {
                     delta.Add(Data.Arr(path + kvp.Key, Data.Clone(kvp.Value)));
                 }
+            }
+        }
+
+        /// <summary>The saved form of a version: {"v": version}.</summary>
+        private class SavedVersion : Persistable
+        {
+            private readonly long version;
+
+            public SavedVersion(long version)
+            {
+                this.version = version;
+            }
+
+            public object persist(string reason)
+            {
+                return Data.Obj("v", version);
             }
         }
     }

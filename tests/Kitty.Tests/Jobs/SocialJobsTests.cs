@@ -126,12 +126,23 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(helperId, request["completedBy"]);
 
             // The asker is told at its next start (the toaster, tracked as seen) and acknowledges by tapping the car.
+            Dictionary<string, object> asked = server.Data.Player(askerId);
+            object keptState = GameServer.Json.Clone(asked["state"]);
+            object keptVersion = asked["v"];
             PlayerOutput back = RunPlayer(asker, "wait 10", "state tracking", "tap " + car, "wait 4", "state world.trains");
             Assert.Contains("social-help-completed-request-seen", back.After("state tracking"));
             string trains = back.After("state world.trains");
-            Assert.Contains("\"helperuserid\": \"" + helperId + "\"", trains);
+            string acknowledged = "\"helperuserid\": \"" + helperId + "\"";
+            Assert.Contains(acknowledged, trains);
             Assert.Contains("\"filled\": true", trains);
             Assert.DoesNotContain((string)request["id"], server.Data.Help.Keys);
+
+            // Had the server not got what the asker did before quitting, the next start keeps it (the device's state goes
+            // on from the server's copy) and sends it to the server.
+            asked["state"] = keptState;
+            asked["v"] = keptVersion;
+            Assert.Contains(acknowledged, RunPlayer(asker, "wait 2", "state world.trains").After("state world.trains"));
+            Assert.Contains(helperId, GameServer.Json.Write(GameServer.Tree.Get(asked, "state.world.trains")));
         }
 
         [Fact]
