@@ -28,9 +28,9 @@ namespace Kitty.Tests.Jobs
             Change("state0.json", state => Goods(state, "goods-wheat", 15, "goods-bread", 9, "goods-milk", 9));
             List<string> commands = new List<string> { "state " + TIMED_ORDER, "tap orderboard(Clone)", "tree TimedOrdersWorldUI(Clone)",
                 "click TimedOrdersWorldUI(Clone)/StartButton", "state " + TIMED_ORDER + ".timedorderstate", "wait 2",
-                // Friends are asked for help on the first crate; a tap on the board brings its panel back.
+                // Friends are asked for help on the first crate; a tap on the second crate brings its panel back.
                 "click NewOrderSystemLoadingPanel(Clone)/helpButton", "wait 2", "state " + TIMED_ORDER + ".ordersets.order_set_1.cargos",
-                "tap orderboard(Clone)", "wait 2" };
+                "tap orderboard(Clone)/Orders/Order1/Crate2/WorldTimedOrderCrate(Clone)", "wait 2" };
             // Three order sets of three crates: each crate's panel opens in turn and the player loads it; a filled set's
             // lockbox is revealed and collected, and its crates fly off by balloon.
             for (int orderSet = 1; orderSet <= 3; orderSet++)

@@ -101,8 +101,17 @@ namespace Kitty.Tests.Jobs
         }
 
         [Fact]
-        public void J25_AFriendFillsTheTrainCarAPlayerAskedHelpFor_AndThePlayerIsToldAndAcknowledges()
+        public void J25_AFriendFillsTheTrainCarAndTheOrderCratesAPlayerAskedHelpFor_AndThePlayerIsToldAndAcknowledges()
         {
+            // A player may ask help on two crates of a timed order set; players have the goods crates may ask for.
+            Change("config0.json", config => Data.Set(config, "socialhelp.timed-order.maxrequestsperorderset", 2L));
+            Change("state0.json", state =>
+            {
+                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-milk" })
+                {
+                    Data.Set(state, "inventory." + good + ".count", 8L);
+                }
+            });
             string asker = NewFolder();
             string askerId = AskForHelpOnTheFirstCar(asker);
             string car = "Car1";
@@ -143,6 +152,21 @@ namespace Kitty.Tests.Jobs
             asked["v"] = keptVersion;
             Assert.Contains(acknowledged, RunPlayer(asker, "wait 2", "state world.trains").After("state world.trains"));
             Assert.Contains(helperId, GameServer.Json.Write(GameServer.Tree.Get(asked, "state.world.trains")));
+
+            // The asker starts a timed order and asks help on its crates 2 and 3; another player visits and taps crate 2,
+            // then crate 3: each opens its panel and is loaded.
+            string crate = "orderboard(Clone)/Orders/Order1/Crate{0}/WorldTimedOrderCrate(Clone)";
+            RunPlayer(asker, "wait 3", "tap orderboard(Clone)", "wait 1", "click TimedOrdersWorldUI(Clone)/StartButton", "wait 3",
+                "tap " + string.Format(crate, 2), "wait 2", "click NewOrderSystemLoadingPanel(Clone)/helpButton", "wait 2",
+                "tap " + string.Format(crate, 3), "wait 2", "click NewOrderSystemLoadingPanel(Clone)/helpButton", "wait 2");
+            List<Dictionary<string, object>> crates = server.Data.Help.Values.Cast<Dictionary<string, object>>()
+                .Where(r => (string)r["type"] == "timed-order").ToList();
+            Assert.Equal(new[] { "cargo_2", "cargo_3" }, crates.Select(r => GameServer.Tree.Str(r, "data.minorEntry")).OrderBy(c => c));
+            RunPlayer(NewFolder(), "click SocialButton", "wait 2", "click HelpTab", "wait 6", "click " + askerId + "/VisitButton", "wait 8",
+                "tap " + string.Format(crate, 2), "wait 3", "click loadButton", "wait 5",
+                "tap " + string.Format(crate, 3), "wait 3", "click loadButton", "wait 5", "click ExitButton", "wait 5");
+            string crateHelperId = server.Data.Players.Keys.Single(id => id != askerId && id != helperId);
+            Assert.All(crates, r => Assert.Equal(crateHelperId, r["completedBy"]));
         }
 
         [Fact]
