@@ -242,8 +242,9 @@ namespace GameServer
 
         /// <summary>
         /// The filters are the game's query strings: clan ids ("meta().id LIKE '%clan:ID'", "ANY id IN [...] ...")
-        /// pick those clans; any other quoted pattern ('%text%') must be in the clan's name. Closed clans are only
-        /// found by id. Ordered by name, then paged.
+        /// pick those clans, "meta().id not like '%:ID'" leaves one out, and the name typed in the search
+        /// (lower(d.name) like "%text%", % any run of characters, _ any one) must match the clan's name. Closed
+        /// clans are only found by id. Ordered by name, then paged.
         /// </summary>
         private object ClanSearch(Dictionary<string, object> me, Dictionary<string, object> args)
         {
@@ -253,6 +254,8 @@ namespace GameServer
             {
                 Match single = Regex.Match(filter, @"meta\(\)\.id LIKE '%clan:([^']*)'");
                 Match many = Regex.Match(filter, @"ANY id IN (\[.*?\]) SATISFIES");
+                Match other = Regex.Match(filter, @"meta\(\)\.id not like '%:([^']*)'");
+                Match name = Regex.Match(filter, @"lower\(d\.name\) like ""((?:[^""\\]|\\.)*)""");
                 if (single.Success)
                 {
                     string id = single.Groups[1].Value;
@@ -265,13 +268,15 @@ namespace GameServer
                     clans = clans.Where(c => ids.Contains((string)c["id"]));
                     byId = true;
                 }
-                else
+                if (other.Success)
                 {
-                    foreach (Match quoted in Regex.Matches(filter, @"'%?([^'%]*)%?'"))
-                    {
-                        string text = quoted.Groups[1].Value.ToLowerInvariant();
-                        clans = clans.Where(c => Tree.Str(c, "displayName", "").ToLowerInvariant().Contains(text));
-                    }
+                    clans = clans.Where(c => (string)c["id"] != other.Groups[1].Value);
+                }
+                if (name.Success)
+                {
+                    string like = Regex.Replace(name.Groups[1].Value, @"\\(.)", "$1");
+                    Regex pattern = new Regex("^" + string.Join(".*", like.Split('%').Select(part => Regex.Escape(part).Replace("_", "."))) + "$", RegexOptions.Singleline);
+                    clans = clans.Where(c => pattern.IsMatch(Tree.Str(c, "displayName", "").ToLowerInvariant()));
                 }
             }
             if (!byId)

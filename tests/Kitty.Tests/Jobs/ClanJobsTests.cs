@@ -27,39 +27,51 @@ namespace Kitty.Tests.Jobs
         }
 
         [Fact]
-        public void J27_APlayerCreatesAClanForItsCost_ARejectedNameIsRefused_AnotherFindsItAndJoins_TheLeaderPromotesAndKicks()
+        public void J27_APlayerCreatesAClanForItsCost_AnEmptyOrRejectedNameIsRefused_TheClanIsEdited_AnotherFindsItAndJoins_TheLeaderPromotesAndKicks()
         {
-            // The leader opens the clan hub from the HUD and creates a clan; a name with a bad word is refused first.
+            // The leader opens the clan hub from the HUD and creates a clan; the untouched name and a name with a bad word
+            // are refused first. The leader then edits the clan's description (the name is not edited).
             string leader = NewFolder();
             PlayerOutput output = RunPlayer(leader,
                 "wait 2", "state currencies.soft.balance", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
-                "type NameInput stupid cats", "type DescInput We farm together", "click CreateButton", "wait 0.2",
+                "type DescInput We farm together", "click CreateButton", "wait 0.2", "tree invalidActionManager/instancesParent", "wait 2",
+                "type NameInput stupid cats", "click CreateButton", "wait 0.2",
                 "tree invalidActionManager/instancesParent", "wait 2", "state currencies.soft.balance",
                 "type NameInput Whiskers", "click CreateButton", "wait 5",
-                "state currencies.soft.balance", "tree ClanInfo");
+                "state currencies.soft.balance", "tree ClanInfo",
+                "click EditClanButton", "wait 2", "tree CreateEditClanUI(Clone)", "type DescInput Cats only", "click SaveButton", "wait 4");
             long before = output.State<long>("currencies.soft.balance", true);
-            Assert.Contains("\"That clan name can't be used\"", output.After("tree invalidActionManager/instancesParent"));
+            Assert.All(output.All("tree invalidActionManager/instancesParent"), tree => Assert.Contains("\"That clan name can't be used\"", tree));
             Assert.Equal(before, output.States<long>("currencies.soft.balance")[1]);
             // The clan costs what ClanSettings says (100 soft in the config); the server keeps it with its leader.
             Assert.Equal(before - 100, output.States<long>("currencies.soft.balance")[2]);
             Dictionary<string, object> clan = server.Data.Clans.Values.Cast<Dictionary<string, object>>().Single();
             Assert.Equal("Whiskers", clan["displayName"]);
-            Assert.Equal("We farm together", clan["description"]);
             string leaderId = ((Dictionary<string, object>)clan["players"]).Keys.Single();
             Assert.Contains("clanNameLabel [TextMeshPro] \"Whiskers\"", output.After("tree ClanInfo"));
+            Assert.Contains("We farm together\"", output.After("tree ClanInfo"));
+            string edit = output.After("tree CreateEditClanUI(Clone)");
+            Assert.DoesNotContain("NameInput", edit);
+            Assert.Contains("permissionLabel [TextMeshPro] \"Anyone can join\"", edit);
+            Assert.Equal("Cats only", clan["description"]);
 
-            // Another player searches for it by name, opens its info and joins (the clan lets anyone in).
+            // Another player's search for a name no clan has finds none; by the clan's name it finds it, opens its info and
+            // joins (the clan lets anyone in).
             string member = NewFolder();
             PlayerOutput join = RunPlayer(member,
-                "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2", "type SearchInput Whiskers",
+                "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2", "type SearchInput zzzz",
+                "click SearchButton", "wait 4", "tree ClanVH(Clone)", "type SearchInput Whiskers",
                 "click SearchButton", "wait 4", "tree ShortList", "click MoreInfoButton", "wait 4",
                 "click JoinClanButton", "wait 4", "click ClanButton", "wait 4", "tree ClanInfo");
+            Assert.DoesNotContain("Whiskers", join.After("tree ClanVH(Clone)"));
             Assert.Contains("nameLabel [TextMeshPro] \"Whiskers\"", join.After("tree ShortList"));
             string memberId = server.Data.Players.Keys.Single(id => id != leaderId);
             Assert.Contains(memberId, ((Dictionary<string, object>)clan["players"]).Keys);
             string info = join.After("tree ClanInfo");
             Assert.Contains("clanNameLabel [TextMeshPro] \"Whiskers\"", info);
             Assert.Contains("clanMemberCountLabel [TextMeshPro] \"2 of 30\"", info);
+            Assert.Contains("clanLanguageLabel [TextMeshPro] \"Language: English\"", info);
+            Assert.Contains("clanMinLevelLabel [TextMeshPro] \"Minimum level: 1\"", info);
 
             // The leader opens the clan hub from the clubhouse and manages the member from the members tab: promotes it
             // to elder, then kicks it out.
