@@ -52,9 +52,20 @@ namespace Kitty.Managers
             get { return messages; }
         }
 
+        /// <summary>
+        /// Whether the chat of the player's clan is connected. The HUD asks as the player founds or joins a clan, before
+        /// OnClanChange is told of it, so the clan's channel is joined first.
+        /// </summary>
         public bool IsConnected
         {
-            get { return chat != null && chat.Connected; }
+            get
+            {
+                if (chat != null)
+                {
+                    JoinClanChannel();
+                }
+                return chat != null && chat.Connected;
+            }
         }
 
         public int UnreadMessageCount

@@ -8,8 +8,9 @@ namespace gs.chat
 {
     /// <summary>
     /// The ChatManager that talks to the chat server at the descriptor's "chat.url" through a ChatTransport.
-    /// With no url, or no transport, it never connects: Join only remembers the channel and Send fails with an
-    /// APIError saying the chat is offline. Reports from the transport are handled on frame updates
+    /// Join opens the link to the channel: connected from then on, until the transport reports it down (a poll that
+    /// fails) or up again. With no url, or no transport, it never connects: Join only remembers the channel and Send
+    /// fails with an APIError saying the chat is offline. Reports from the transport are handled on frame updates
     /// (SystemServices.OnUpdate), so OnMessages and OnConnectionChange are raised on the main thread.
     /// </summary>
     public class DefaultChatManager : ChatManager, IDisposable
@@ -59,6 +60,7 @@ namespace gs.chat
             }
             link = new ChatLink();
             transport.Open(url, channel, link);
+            SetConnected(true);
         }
 
         public void Leave()

@@ -197,17 +197,19 @@ namespace Kitty.Tests.Jobs
             Assert.Equal("league-1", GameServer.Tree.Get(clan, "data.competitions.instances." + competitionId + ".finalization.newleague"));
         }
 
-        // The leader founds the clan Whiskers from the clan hub, the member finds it by name and joins; returns the
-        // clan as the server keeps it.
+        // The leader founds the clan Whiskers from the clan hub, the member finds it by name and joins; each has the
+        // chat button at once. Returns the clan as the server keeps it.
         private Dictionary<string, object> FoundClanAndJoin(string leader, string member)
         {
-            RunPlayer(leader, "wait 2", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
-                "type NameInput Whiskers", "type DescInput We farm together", "click CreateButton", "wait 5");
-            RunPlayer(member, "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2",
+            PlayerOutput founded = RunPlayer(leader, "wait 2", "click ClanButton", "wait 3", "click CreateClanButton", "wait 2",
+                "type NameInput Whiskers", "type DescInput We farm together", "click CreateButton", "wait 5", "tree SocialRegion");
+            PlayerOutput joined = RunPlayer(member, "wait 2", "click ClanButton", "wait 3", "click FindClanButton", "wait 2",
                 "type SearchInput Whiskers", "click SearchButton", "wait 4", "click MoreInfoButton", "wait 4",
-                "click JoinClanButton", "wait 4");
+                "click JoinClanButton", "wait 4", "tree SocialRegion");
             Dictionary<string, object> clan = server.Data.Clans.Values.Cast<Dictionary<string, object>>().Single();
             Assert.Equal(2, ((Dictionary<string, object>)clan["players"]).Count);
+            Assert.Contains("ChatButton [", founded.After("tree SocialRegion"));
+            Assert.Contains("ChatButton [", joined.After("tree SocialRegion"));
             return clan;
         }
 
