@@ -202,7 +202,8 @@ public class AstarPath : MonoBehaviour
         AddWorkItem(new AstarWorkItem(callback));
     }
 
-    /// <summary>Runs the queued work items now; an item whose update returns false is kept for the next Update.</summary>
+    /// <summary>Runs the queued work items now; an item whose update returns false is kept for the next Update, one that
+    /// throws is dropped (its exception goes on).</summary>
     public void FlushWorkItems()
     {
         foreach (QueuedWork work in workItems.ToArray())
@@ -215,7 +216,17 @@ public class AstarPath : MonoBehaviour
                     work.item.init();
                 }
             }
-            if (work.item.update == null || work.item.update(false))
+            bool done;
+            try
+            {
+                done = work.item.update == null || work.item.update(false);
+            }
+            catch
+            {
+                workItems.Remove(work);
+                throw;
+            }
+            if (done)
             {
                 workItems.Remove(work);
             }
@@ -320,6 +331,11 @@ namespace Pathfinding
             if (index < 0)
             {
                 return false;
+            }
+            // the work queued so far (a walkability update of this graph's grid) is done while the graph is there
+            if (AstarPath.active != null)
+            {
+                AstarPath.active.FlushWorkItems();
             }
             graphs[index] = null;
             graph.OnDestroy();

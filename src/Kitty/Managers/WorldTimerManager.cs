@@ -10,7 +10,9 @@ namespace Kitty.Managers
     /// <summary>
     /// The world's timers. LocalStateProvider keeps them in the player's state at "timers"; Provider is the one
     /// the current world uses (the world state sets it to LocalStateProvider while the player's world is
-    /// shown). Timers complete on the frame after their time has passed: the providers are updated from
+    /// shown). A visited world has none (the world state clears it as it exits, and the visit shows its host's
+    /// world without the host's timers): there the calls find no timer and make none, as the visit's buildings
+    /// expect. Timers complete on the frame after their time has passed: the providers are updated from
     /// MonoBehaviourProxy's Update.
     /// </summary>
     public static class WorldTimerManager
@@ -89,7 +91,7 @@ namespace Kitty.Managers
         {
             if (Provider == null)
             {
-                logger.Error("Cannot {0}: no timer provider is set", what);
+                logger.Debug("Cannot {0}: no timer provider is set", what);
             }
             return Provider;
         }

@@ -69,20 +69,34 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J24_APlayerFindsAnotherThroughTheHelpTab_VisitsTheirWorld_AddsAndRemovesThemAsFriend_AndGoesHome()
         {
-            // The first player asks for help on a train car; the server keeps the request.
+            // The bushes of the towns spawn and expire all the time (the pathfinding's walkability updates go on).
+            Change("config0.json", config =>
+            {
+                foreach (string delay in new[] { "itemttlmin", "itemttlmax", "spawndelaymin", "spawndelaymax", "respawndelaymin", "respawndelaymax" })
+                {
+                    Data.Set(config, "placeablespawners.spawner-bushes." + delay, "0s");
+                }
+                Data.Set(config, "placeablespawners.spawner-bushes.totalcount", 1000L);
+            });
+            // The first player picks its apples (the tree grows again) and asks for help on a train car; the server keeps
+            // the request.
             string first = NewFolder();
+            RunPlayer(first, "tap appletree(Clone)", "click HarvestTool", "wait 2");
             string firstId = AskForHelpOnTheFirstCar(first);
 
-            // The second player finds the first among the help requests of other players and visits its world.
+            // The second player bakes bread (its quest goes on), finds the first among the help requests of other players
+            // and visits its world (growing tree and all) and back.
             string second = NewFolder();
             PlayerOutput output = RunPlayer(second,
-                "click SocialButton", "wait 2", "click HelpTab", "wait 6", "tree HelpList",
+                "tap bakery(Clone)", "click GoodsGrid/goods-bread", "click RushButton", "tap bakery(Clone)", "tap bakery(Clone)",
+                "tap bakery(Clone)", "click SocialButton", "wait 2", "click HelpTab", "wait 6", "tree HelpList",
                 "click " + firstId + "/VisitButton", "wait 10", "tree VisitUI(Clone)", "tree WorldContainer",
                 "click AddFriendButton", "wait 5", "tree VisitUI(Clone)",
                 "click RemoveFriendButton", "wait 5", "tree VisitUI(Clone)",
                 "click AddFriendButton", "wait 5",
                 "click ExitButton", "wait 6", "click SocialButton", "wait 4", "tree FriendsList");
             Assert.Contains(firstId + " [HelpEntryUIController]", output.After("tree HelpList"));
+            Assert.DoesNotContain("no timer provider", output.Text);
             string secondId = server.Data.Players.Keys.Single(id => id != firstId);
 
             // The visit shows the first player's town as the server keeps it, and offers to add it as a friend.

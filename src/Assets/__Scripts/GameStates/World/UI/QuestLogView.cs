@@ -122,6 +122,7 @@ namespace Kitty.GameStates.World
 				questDetailsView = null;
 			}
 
+			updateQuestChainViews = false;
 			StopAllCoroutines();
 		}
 
