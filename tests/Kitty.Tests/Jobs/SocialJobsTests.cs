@@ -69,20 +69,34 @@ namespace Kitty.Tests.Jobs
         [Fact]
         public void J24_APlayerFindsAnotherThroughTheHelpTab_VisitsTheirWorld_AddsAndRemovesThemAsFriend_AndGoesHome()
         {
-            // The first player asks for help on a train car; the server keeps the request.
+            // The bushes of the towns spawn and expire all the time (the pathfinding's walkability updates go on).
+            Change("config0.json", config =>
+            {
+                foreach (string delay in new[] { "itemttlmin", "itemttlmax", "spawndelaymin", "spawndelaymax", "respawndelaymin", "respawndelaymax" })
+                {
+                    Data.Set(config, "placeablespawners.spawner-bushes." + delay, "0s");
+                }
+                Data.Set(config, "placeablespawners.spawner-bushes.totalcount", 1000L);
+            });
+            // The first player picks its apples (the tree grows again) and asks for help on a train car; the server keeps
+            // the request.
             string first = NewFolder();
+            RunPlayer(first, "tap appletree(Clone)", "click HarvestTool", "wait 2");
             string firstId = AskForHelpOnTheFirstCar(first);
 
-            // The second player finds the first among the help requests of other players and visits its world.
+            // The second player bakes bread (its quest goes on), finds the first among the help requests of other players
+            // and visits its world (growing tree and all) and back.
             string second = NewFolder();
             PlayerOutput output = RunPlayer(second,
-                "click SocialButton", "wait 2", "click HelpTab", "wait 6", "tree HelpList",
+                "tap bakery(Clone)", "click GoodsGrid/goods-bread", "click RushButton", "tap bakery(Clone)", "tap bakery(Clone)",
+                "tap bakery(Clone)", "click SocialButton", "wait 2", "click HelpTab", "wait 6", "tree HelpList",
                 "click " + firstId + "/VisitButton", "wait 10", "tree VisitUI(Clone)", "tree WorldContainer",
                 "click AddFriendButton", "wait 5", "tree VisitUI(Clone)",
                 "click RemoveFriendButton", "wait 5", "tree VisitUI(Clone)",
                 "click AddFriendButton", "wait 5",
                 "click ExitButton", "wait 6", "click SocialButton", "wait 4", "tree FriendsList");
             Assert.Contains(firstId + " [HelpEntryUIController]", output.After("tree HelpList"));
+            Assert.DoesNotContain("no timer provider", output.Text);
             string secondId = server.Data.Players.Keys.Single(id => id != firstId);
 
             // The visit shows the first player's town as the server keeps it, and offers to add it as a friend.
@@ -101,8 +115,17 @@ namespace Kitty.Tests.Jobs
         }
 
         [Fact]
-        public void J25_AFriendFillsTheTrainCarAPlayerAskedHelpFor_AndThePlayerIsToldAndAcknowledges()
+        public void J25_AFriendFillsTheTrainCarAndTheOrderCratesAPlayerAskedHelpFor_AndThePlayerIsToldAndAcknowledges()
         {
+            // A player may ask help on two crates of a timed order set; players have the goods crates may ask for.
+            Change("config0.json", config => Data.Set(config, "socialhelp.timed-order.maxrequestsperorderset", 2L));
+            Change("state0.json", state =>
+            {
+                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-milk" })
+                {
+                    Data.Set(state, "inventory." + good + ".count", 8L);
+                }
+            });
             string asker = NewFolder();
             string askerId = AskForHelpOnTheFirstCar(asker);
             string car = "Car1";
@@ -126,12 +149,38 @@ namespace Kitty.Tests.Jobs
             Assert.Equal(helperId, request["completedBy"]);
 
             // The asker is told at its next start (the toaster, tracked as seen) and acknowledges by tapping the car.
+            Dictionary<string, object> asked = server.Data.Player(askerId);
+            object keptState = GameServer.Json.Clone(asked["state"]);
+            object keptVersion = asked["v"];
             PlayerOutput back = RunPlayer(asker, "wait 10", "state tracking", "tap " + car, "wait 4", "state world.trains");
             Assert.Contains("social-help-completed-request-seen", back.After("state tracking"));
             string trains = back.After("state world.trains");
-            Assert.Contains("\"helperuserid\": \"" + helperId + "\"", trains);
+            string acknowledged = "\"helperuserid\": \"" + helperId + "\"";
+            Assert.Contains(acknowledged, trains);
             Assert.Contains("\"filled\": true", trains);
             Assert.DoesNotContain((string)request["id"], server.Data.Help.Keys);
+
+            // Had the server not got what the asker did before quitting, the next start keeps it (the device's state goes
+            // on from the server's copy) and sends it to the server.
+            asked["state"] = keptState;
+            asked["v"] = keptVersion;
+            Assert.Contains(acknowledged, RunPlayer(asker, "wait 2", "state world.trains").After("state world.trains"));
+            Assert.Contains(helperId, GameServer.Json.Write(GameServer.Tree.Get(asked, "state.world.trains")));
+
+            // The asker starts a timed order and asks help on its crates 2 and 3; another player visits and taps crate 2,
+            // then crate 3: each opens its panel and is loaded.
+            string crate = "orderboard(Clone)/Orders/Order1/Crate{0}/WorldTimedOrderCrate(Clone)";
+            RunPlayer(asker, "wait 3", "tap orderboard(Clone)", "wait 1", "click TimedOrdersWorldUI(Clone)/StartButton", "wait 3",
+                "tap " + string.Format(crate, 2), "wait 2", "click NewOrderSystemLoadingPanel(Clone)/helpButton", "wait 2",
+                "tap " + string.Format(crate, 3), "wait 2", "click NewOrderSystemLoadingPanel(Clone)/helpButton", "wait 2");
+            List<Dictionary<string, object>> crates = server.Data.Help.Values.Cast<Dictionary<string, object>>()
+                .Where(r => (string)r["type"] == "timed-order").ToList();
+            Assert.Equal(new[] { "cargo_2", "cargo_3" }, crates.Select(r => GameServer.Tree.Str(r, "data.minorEntry")).OrderBy(c => c));
+            RunPlayer(NewFolder(), "click SocialButton", "wait 2", "click HelpTab", "wait 6", "click " + askerId + "/VisitButton", "wait 8",
+                "tap " + string.Format(crate, 2), "wait 3", "click loadButton", "wait 5",
+                "tap " + string.Format(crate, 3), "wait 3", "click loadButton", "wait 5", "click ExitButton", "wait 5");
+            string crateHelperId = server.Data.Players.Keys.Single(id => id != askerId && id != helperId);
+            Assert.All(crates, r => Assert.Equal(crateHelperId, r["completedBy"]));
         }
 
         [Fact]
