@@ -175,6 +175,8 @@ namespace Kitty.GameStates.World
 				if (item != null)
 				{
 					item.Dispose();
+					// Detached, so that the grid lays out only the new items before this one is destroyed at the frame's end.
+					item.transform.SetParent(null);
 					Destroy(item.gameObject);
 				}
 			}
