@@ -70,7 +70,7 @@ namespace Kitty.Tests.Jobs
         public void J13_ATrainsCarsAreFilled_AnOrderTrashedAndRefreshed_AndTheTrainLeavesAndComesBack()
         {
             // The player has the goods the cars may ask for, and a fill token (the game's fill tokens are on).
-            Change("state0.json", state => Goods(state, "goods-wheat", 6, "goods-bread", 6, "goods-cookie", 6, "goods-pie", 6, "goods-apple", 6, "token-fill", 1));
+            Change("state0.json", state => Goods(state, "goods-wheat", 6, "goods-bread", 6, "goods-cookie", 6, "goods-pie", 6, "goods-apple", 6, "goods-milk", 6, "token-fill", 1));
             Change("config0.json", config => Data.Set(config, "globals.ft-system-enabled.value", true));
             List<string> commands = new List<string> { "state " + CARS, "tap WorldTrain(Clone)/Car1", "tree NewOrderSystemLoadingPanel(Clone)",
                 "click NewOrderSystemLoadingPanel(Clone)/trashButton", "state " + CARS,

@@ -130,7 +130,7 @@ namespace Kitty.Tests.Jobs
         {
             Change("state0.json", state =>
             {
-                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple" })
+                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple", "goods-milk" })
                 {
                     Data.Set(state, "inventory." + good + ".count", 6L);
                 }

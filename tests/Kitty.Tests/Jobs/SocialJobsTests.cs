@@ -21,7 +21,7 @@ namespace Kitty.Tests.Jobs
             // Each new player has a few of every good, so that a friend can load what a train car asks for.
             Change("state0.json", state =>
             {
-                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple" })
+                foreach (string good in new[] { "goods-wheat", "goods-bread", "goods-cookie", "goods-pie", "goods-apple", "goods-milk" })
                 {
                     Data.Set(state, "inventory." + good + ".count", 6L);
                 }
