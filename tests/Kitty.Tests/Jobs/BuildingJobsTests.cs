@@ -21,8 +21,8 @@ namespace Kitty.Tests.Jobs
 
         // J1: the shop's well first stands where the camera looks (the camera stays put, in the middle of the screen), on a
         // taken spot: a tap there is refused (nothing paid, the shop opens again); dragged to a free spot it is placed and
-        // paid for, and starts its construction. A road from the shop, dragged to a free cell, is one tile; a tap on another
-        // free cell adds the next.
+        // paid for, and starts its construction. A road from the shop (free), dragged to a free cell, is one tile; a tap on
+        // another free cell adds the next; the coins stay as they were.
         [Fact]
         public void J1_BuildFromTheShop_PaysOnAFreeSpot_RefusesATakenOne()
         {
@@ -31,8 +31,8 @@ namespace Kitty.Tests.Jobs
                 "state currencies.soft.balance", "state " + Placeables + "well", "tree PlaceableShop(Clone)",
                 "click shop-well", "wait 1", "drag well(Clone) build-spot", "wait 1",
                 "state currencies.soft.balance", "state " + Placeables + "well", "tree Placeables",
-                "click ShopButton", "click shop-road-dirt", "wait 1", "drag road-dirt(Clone) build-spot-2", "wait 1",
-                "tap baker-home", "wait 1", "state " + Placeables.TrimEnd('.'));
+                "click ShopButton", "tree shop-road-dirt", "click shop-road-dirt", "wait 1", "drag road-dirt(Clone) build-spot-2", "wait 1",
+                "tap baker-home", "wait 1", "state " + Placeables.TrimEnd('.'), "state currencies.soft.balance");
 
             Assert.StartsWith("tap well(Clone) at (640, ", output.After("tap well(Clone)"));
             Assert.Equal(500L, output.State<long>("currencies.soft.balance", true));
@@ -45,6 +45,7 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("well(Clone) [Placeable, BoxCollider, StaticBuilding]", output.After("tree Placeables"));
             Dictionary<string, object> placeables = output.State<Dictionary<string, object>>(Placeables.TrimEnd('.'));
             Assert.Equal(4, placeables.Values.Count(placeable => Data.Opt<string>(placeable, "placeableid", null) == "road-dirt"));
+            Assert.Contains("Cost [TextMeshPro] \"Free\"", output.After("tree shop-road-dirt"));
         }
 
         // J1: a long press on a building opens its edit menu. The town's flowers, stored, are offered free in the shop. A new

@@ -18,7 +18,8 @@ namespace Kitty.Tests.Jobs
         // coins, queues a second bread, rushes both for premium currency, and taps on the bakery collect the breads (with
         // experience). (Baking takes the bread's minute of wall-clock time: the game's timers read the system clock.) At the
         // next start, the cowpasture's animal production menu is fed wheat (a click on the feed queues milk), its slot in
-        // production rushes the milk, and taps on the cowpasture collect it.
+        // production (its timer and rush cost shown, the locked slots' prices with their icon) rushes the milk, which leaves
+        // the slot without them, and taps on the cowpasture collect it.
         [Fact]
         public void J5_Bakery_QueuesSellsASlotRushesAndCollects()
         {
@@ -46,10 +47,19 @@ namespace Kitty.Tests.Jobs
             PlayerOutput pasture = Play(
                 "tap cowpasture(Clone)", "click animalproductionbuildingmenu(Clone)/goods-milk",
                 "state " + Placeables + "cowpasture.queuedgoodids", "state inventory.goods-wheat.count",
-                "click animalproductionbuildingmenu(Clone)/Slots/Slot1", "tap cowpasture(Clone)", "tap cowpasture(Clone)", "wait 2",
-                "state inventory.goods-milk.count");
+                "tree animalproductionbuildingmenu(Clone)/Slots",
+                "click animalproductionbuildingmenu(Clone)/Slots/Slot1", "tree animalproductionbuildingmenu(Clone)/Slots",
+                "tap cowpasture(Clone)", "tap cowpasture(Clone)", "wait 2", "state inventory.goods-milk.count");
 
             Assert.Equal(new object[] { "goods-milk" }, pasture.State<List<object>>(Placeables + "cowpasture.queuedgoodids"));
+            string inProduction = pasture.After("tree animalproductionbuildingmenu(Clone)/Slots");
+            Assert.Contains("Timer [", inProduction);
+            Assert.Contains("RushCost [", inProduction);
+            Assert.Contains("UnlockCost [TextMeshPro, UIStateElement] \"50 <sprite name=\\\"soft-currency-icon\\\">\"", inProduction);
+            Assert.Contains("UnlockCost [TextMeshPro, UIStateElement] \"100 <sprite name=\\\"soft-currency-icon\\\">\"", inProduction);
+            string rushed = pasture.After("tree animalproductionbuildingmenu(Clone)/Slots", true);
+            Assert.DoesNotContain("Timer", rushed);
+            Assert.DoesNotContain("RushCost", rushed);
             Assert.Equal(1L, pasture.State<long>("inventory.goods-wheat.count"));
             Assert.Equal(1L, pasture.State<long>("inventory.goods-milk.count"));
         }

@@ -211,10 +211,7 @@ namespace Kitty.GameStates.World
 				else
 				{
 					slot.SetState(AnimalProductionBuildingMenuSlot.UI_STATE_LOCKED);
-					if (i == model.QueueSize)
-					{
-						slot.SetUnlockData(model.SlotUnlockSoftCurrencyAmount, model.SlotUnlockPremiumCurrencyAmount);
-					}
+					slot.SetUnlockData(BuildingManager.GetNextSlotUnlockSoftCurrencyAmount(model.BuildingDefId, i), BuildingManager.GetNextSlotUnlockPremiumCurrencyAmount(model.BuildingDefId, i));
 				}
 			}
 			if (ingredientCountLabel != null && goodsDef != null)
