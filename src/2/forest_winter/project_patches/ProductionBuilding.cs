@@ -395,10 +395,12 @@ namespace Kitty.GameStates.World.Buildings
             List<string> collectedGoodIds = new List<string>();
             for (int i = 0; i < Model.CompletedGoodIds.Count; i++)
             {
-                ActionTracker.Track(ActionTracker.ConstructPath(Model.CompletedGoodIds[i], "goodsproducedcollected"), 1);
-                ActionTracker.Track("totalgoodscollected", 1);
+                GoodsDef goodsDef = GoodsManager.GetGoodsDef(Model.CompletedGoodIds[i]);
+                int quantity = goodsDef != null ? goodsDef.ProducedItemsGranted : 1;
+                ActionTracker.Track(ActionTracker.ConstructPath(Model.CompletedGoodIds[i], "goodsproducedcollected"), quantity);
+                ActionTracker.Track("totalgoodscollected", quantity);
 
-                IDeltaContext context = InventoryManager.AddCollectedInventoryItem(Model.CompletedGoodIds[i], 1, Model.BuildingDef);
+                IDeltaContext context = InventoryManager.AddCollectedInventoryItem(Model.CompletedGoodIds[i], quantity, Model.BuildingDef);
 
                 if (context != null)
                 {
