@@ -132,7 +132,10 @@ namespace Kitty.GameStates.World {
             int fakeGridWidth = ((int)gridSpaceBounds.width * 2) + 1;
             int fakeGridHeight = ((int)gridSpaceBounds.height * 2) + 1;
             for (int i = 0; i < nodesToRecalculateAfterUpdate.Count; i++) {
-                Vector2 coordsInGrid = MathUtils.CoordsFromIndex(i, fakeGridWidth);
+                GridNode borderNode = nodesToRecalculateAfterUpdate[i] as GridNode;
+                Vector2 coordsInGrid = new Vector2(
+                    (borderNode.NodeInGridIndex % gridGraph.Width) - ((int)gridSpaceBounds.x * 2),
+                    (borderNode.NodeInGridIndex / gridGraph.Width) - ((int)gridSpaceBounds.y * 2));
                 if (coordsInGrid.y == 0 || coordsInGrid.y == fakeGridHeight - 1) {
                     // Top and bottom column
                     nodesToRecalculateAfterUpdate[i].Walkable = true;
