@@ -44,7 +44,7 @@ namespace Kitty.GameStates.World {
 
         public int TotalStoredNotPlaced {
             get {
-                return TotalOwned - BuildingManager.GetPlacedBuildingCountByDefId(BuildingDef.Id);
+                return BuildingDef == null ? 0 : TotalOwned - BuildingManager.GetPlacedBuildingCountByDefId(BuildingDef.Id);
             }
         }
 
@@ -66,7 +66,7 @@ namespace Kitty.GameStates.World {
                 if (shopItemDef.PurchaseToUnlock) {
                     result = Unlocked;
                 } else {
-                    if (!CanOwnInfinite && BuildingManager.GetPlacedBuildingCountByDefId(BuildingDef.Id) >= shopItemDef.MaxCap) {
+                    if (!CanOwnInfinite && BuildingDef != null && BuildingManager.GetPlacedBuildingCountByDefId(BuildingDef.Id) >= shopItemDef.MaxCap) {
                         return false;
                     }
                     result = Unlocked && (!OwnMax || TotalStoredNotPlaced > 0);
