@@ -328,6 +328,7 @@ namespace Kitty.GameStates.World.Buildings
 				UpdateOrderFillability();
 				if (sprite != null && sprite.texture != null && sprite.texture.name == itemDef.IconAssetId)
 				{
+					SetRequiredItemQuantity(timedOrderCargoModel.RequiredGoodCount);
 					requiredItemSpriteRenderer.sprite = sprite;
 					return;
 				}
