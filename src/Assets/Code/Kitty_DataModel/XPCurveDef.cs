@@ -85,7 +85,7 @@ namespace Kitty.DataModel {
 
             XPCurveEntry newUpdatedCurveEntry = new XPCurveEntry (currentLevel, updatedCurveEntry.MinXp, newMaxCurveEntry.MaxXp);
 
-            int levelDiff = currentLevel - updatedCurveEntry.Level;
+            int levelDiff = newMaxCurveEntry.Level - updatedCurveEntry.Level;
 
             int currentSize = xpCurve.Length - levelDiff;
 
