@@ -1521,7 +1521,7 @@ public static class KittyQuestManager
 			epicQuestModels.Add(new EpicQuestModel(def));
 
 			// stop at the current active epic quest
-			if (def.Id == active.Id)
+			if (active != null && def.Id == active.Id)
 			{
 				break;
 			}
@@ -1566,6 +1566,7 @@ public static class KittyQuestManager
 				{
 					completeCallback();
 				}
+				runCommandChains = true;
 			}
 		});
 	}
@@ -1652,6 +1653,10 @@ public static class KittyQuestManager
 					{
 						logger.Error("Could not complete quest with id '{0}'!",
 							questDef.Id);
+						if (completeCallback != null)
+						{
+							completeCallback(false);
+						}
 					}
 				}
 				else
@@ -1916,6 +1921,10 @@ public static class KittyQuestManager
 						PlayerModel.Instance.AddXp(cargoModel.XpReward).Apply();
 					}
 					// Pull the reward from the set of orders
+					if (delta != null)
+					{
+						delta.Apply();
+					}
 					delta = InventoryManager.AddInventoryItem(orderSetModel.RewardId, orderSetModel.RewardCount);
 				}
 				ActionTracker.Track(ActionTracker.ConstructPath(req.ItemId, "timed-order-filled"), req.ItemValue, true);
@@ -1932,6 +1941,10 @@ public static class KittyQuestManager
 						PlayerModel.Instance.CurrencyAdd("soft", trainCarModel.CoinReward, "soft", false, null).Apply();
 						PlayerModel.Instance.AddXp(trainCarModel.XpReward).Apply();
 						trainCarModel.CreateGoodsRewardData();
+						if (delta != null)
+						{
+							delta.Apply();
+						}
 						delta = InventoryManager.AddInventoryItem(trainCarModel.RewardId, 1);
 					}
 				}
