@@ -68,6 +68,9 @@ namespace Kitty.Shindigs.Custom.Christmas2017.UI
 
 		public void UpdateView()
 		{
+			if (this.miniGameContentVH == null)
+				return;
+
 			if (string.IsNullOrEmpty(gameEnergyItemId) || InventoryManager.InventoryItemCount(gameEnergyItemId) > 0) {
 				this.miniGameContentVH.SetReadyToPlay();
 			} else {
