@@ -145,7 +145,7 @@ namespace Kitty.Orders {
             }
 
             public object TransformJson(object source, object config = null) {
-                if (Data.Has<IDictionary<string, object>>(source, TASKS_PATH)) {
+                if (Data.Has<IList<object>>(source, TASKS_PATH)) {
                     return source;
                 }
 
