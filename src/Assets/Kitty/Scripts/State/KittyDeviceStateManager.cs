@@ -73,7 +73,7 @@ namespace Kitty.State
             {
                 // check the state for "not-empty client" case
                 // because client state of the relaunched in background app can be broken
-                foreach (string key in state0.Keys)
+                foreach (string key in (state0 ?? new Dictionary<string, object>()).Keys)
                 {
                     if (!fixedState.ContainsKey(key))
                     {
