@@ -183,7 +183,7 @@ namespace Kitty.DataModel
 								var timeElapsed = timer.TimeElapsed;
 								var timerInterval = timer.Interval;
 
-								do
+								while(timeElapsed >= timerInterval)
 								{
 									timeElapsed -= timerInterval;
 
@@ -198,8 +198,7 @@ namespace Kitty.DataModel
 										timerInterval = GetRandomTime(Def.TriggerDelay);
 									}
 								}
-								while(timeElapsed > 0);
-								timer.Interval = timerInterval + timeElapsed;
+								timer.Interval = timer.TimeElapsed - timeElapsed + timerInterval;
 							}
 							timer.Start(false);
 						}
