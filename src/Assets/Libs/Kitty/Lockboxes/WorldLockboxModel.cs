@@ -315,7 +315,7 @@ namespace Kitty.DataModel
 			var questEvent = (QuestEventArgs)e;
 			
 			if(questEvent.Id == Def.CompletedQuestId
-				&& KittyQuestManager.GetQuestState(questEvent.Id) >= (int)QuestState.QuestStarted
+				&& KittyQuestManager.IsQuestCompleted(questEvent.Id)
 			)
 			{
 				KittyQuestManager.OnQuestStateChanged -= OnQuestStateChanged;
