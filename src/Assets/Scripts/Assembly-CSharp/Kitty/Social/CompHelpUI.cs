@@ -101,6 +101,8 @@ namespace Kitty.Social
 			competitionTooltip.Hide();
 			string argument = task.Def.Bucket.Argument;
 			long size = task.BucketStates[task.HelpBucket].Size;
+			int helpBucket = task.HelpBucket;
+			var taskId = task.Id;
 			InventoryManager.RemoveInventoryItem(argument, size, null);
 			FillBucketOp fillBucketOp = new FillBucketOp(this.task.Id, this.task.HelpBucket, this.hostClientId);
 			fillBucketOp.OperationSucceeded += delegate(IDictionary<string, object> x)
@@ -109,11 +111,11 @@ namespace Kitty.Social
                 {
                     this.destroySocialAlert();
 				}
-				TaskCrateVH taskCrateVH = this.taskCrates[this.task.HelpBucket];
+				TaskCrateVH taskCrateVH = this.taskCrates[helpBucket];
 				taskCrateVH.PlayFillAnimation(taskCrateVH.FillCrateAnim, delegate
 				{
                     AnalyticsManager.TrackEvent(new InventoryItemUseTracking(argument, (int)size, null, "Guild event", "Help", null));
-                    AnalyticsManager.TrackEvent(new SocialSendGiftTracking("Guild event", argument, (int)size, this.task.Id, this.hostClientId, "AM"));
+                    AnalyticsManager.TrackEvent(new SocialSendGiftTracking("Guild event", argument, (int)size, taskId, this.hostClientId, "AM"));
 					UpdateTask();
 					UpdateView();
 				});
