@@ -230,6 +230,14 @@ namespace Kitty.Command
                         action.WhitelistCollidersByBuildingId(new string[] { buildingId });
                     }
                     break;
+
+                case "BUILDING_CONSTRUCTED":
+                    string constructedBuildingId = eventData as string;
+                    if (constructedBuildingId == this.buildingId)
+                    {
+                        Complete();
+                    }
+                    break;
             }
         }
 
