@@ -122,6 +122,7 @@ namespace Core
 				case StateChangeTypes.Pop:
 					newState = stateStack.Pop();
 					newStateDef = newState.StateDef;
+					stateData = newState.StateData;
 					break;
 			}
 
@@ -150,7 +151,7 @@ namespace Core
 				lastStateName = currentState.StateDef.Name;
 
 				this.newTransition = newTransition;
-				this.newTransition.SetData(this, transitionDef, currentState, this.newState);
+				this.newTransition.SetData(this, transitionDef, currentState, newState);
 				if (this.newTransition != null)
 				{
 					this.newTransition.OnInit();
