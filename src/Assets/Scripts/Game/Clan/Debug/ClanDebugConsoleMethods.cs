@@ -208,7 +208,7 @@ namespace Kitty.DebugConsole {
 
 		private static void DoStringEnumClanFunc<T>(Func<Action<string, T, Action<IDictionary<string, object>>, Action<APIError>>> func) {
 			CheckCurrentClan();
-			func()(GetClanValueInput(), GetEnumInput<T>(), LogApiResult, UnityEngine.Debug.LogException);
+			func()(GetClanValueInput(), GetEnumInput<T>(DebugConsole.Instance.GetPropertyValue("clan-rank-input")), LogApiResult, UnityEngine.Debug.LogException);
 		}
 
 		private static void LogApiResult(object result) {
@@ -224,7 +224,10 @@ namespace Kitty.DebugConsole {
 		}
 
 		private static T GetEnumInput<T>() {
-			string enumValue = GetClanValueInput();
+			return GetEnumInput<T>(GetClanValueInput());
+		}
+
+		private static T GetEnumInput<T>(string enumValue) {
 			var names = Enum.GetNames(typeof(T));
 			if(names.All(x => x != enumValue)) {
 				throw new APIError(enumValue + " is not a valid value; accepted values:\n" + string.Join("\n", names));
