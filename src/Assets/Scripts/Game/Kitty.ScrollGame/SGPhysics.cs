@@ -133,11 +133,20 @@ namespace Kitty.ScrollGame
 					ChunkObjectView chunkObject;
 					if (CanBeTargeted(collider, interaction, out chunkObject))
 					{
-						chunkObjects.Add(chunkObject);
+						if (!chunkObjects.Contains(chunkObject))
+						{
+							chunkObjects.Add(chunkObject);
+						}
 
 						if (IncludeObstructions(interaction))
 						{
-							chunkObjects.AddRange(getObstructionsFunc.Invoke(chunkObject));
+							foreach (ChunkObjectView obstruction in getObstructionsFunc.Invoke(chunkObject))
+							{
+								if (!chunkObjects.Contains(obstruction))
+								{
+									chunkObjects.Add(obstruction);
+								}
+							}
 						}
 
 						foreach (ChunkObjectView obj in chunkObjects)
