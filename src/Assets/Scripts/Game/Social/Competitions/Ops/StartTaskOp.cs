@@ -23,6 +23,7 @@ namespace Kitty.Social.Competitions.Ops
 			catch (Exception exception)
 			{
 				OnFailedResponse(new APIError(exception.Message));
+				return;
 			}
 			
 			base.OnSuccessfulResponse(response);
