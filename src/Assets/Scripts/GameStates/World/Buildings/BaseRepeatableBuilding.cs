@@ -119,6 +119,7 @@ namespace Kitty.GameStates.World.Buildings
             Vector2 pos = MathUtils.CoordsFromIndex(anchorCellIdx, grid.Width);
             for (int i = 0; i < MAX_NEIGHBORS; ++i)
             {
+                if (pos.x + NeighborOffsets[i].x < 0 || pos.x + NeighborOffsets[i].x >= grid.Width) continue;
                 int neighborIdx = MathUtils.IndexFromCoords((int)(pos.x + NeighborOffsets[i].x), (int)(pos.y + NeighborOffsets[i].y), grid.Width);
                 if (neighborIdx < 0 || neighborIdx >= grid.Cells.Count) continue;
 
