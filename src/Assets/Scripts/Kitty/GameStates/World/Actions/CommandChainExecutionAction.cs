@@ -121,6 +121,11 @@ namespace Kitty.GameStates.World.Actions
 
 		private void OnLoadAssetsFailure(AssetLoadError error)
 		{
+			if (loadingPanelHandle != null)
+			{
+				loadingPanelHandle.Dispose();
+				loadingPanelHandle = null;
+			}
 			commandChain.Start();
 		}
 
