@@ -286,7 +286,10 @@ namespace Kitty.ScrollGame
         {
             while (NewChunkNeeded())
             {
+                int chunkCount = gameModel.Chunks.Count;
                 CreateNewChunk();
+                if (gameModel.Chunks.Count == chunkCount)
+                    break;
             }
         }
 
