@@ -50,7 +50,7 @@ namespace Kitty.ScrollGame
 			}
 
 			// Display the overflow energy.
-			int overflowEnergy = Mathf.FloorToInt(energy - numSprites);
+			int overflowEnergy = Mathf.CeilToInt(energy - numSprites);
 
 			if (overflowEnergyGO != default(GameObject))
 			{
