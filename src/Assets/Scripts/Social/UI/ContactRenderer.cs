@@ -138,7 +138,7 @@ namespace Kitty.Social.UI {
         }
 
         private void OnProxyUpdate() {
-            if (contactClanProxy.Clan == null || !contactClanProxy.Clan.players.ContainsKey(contact.UserId)) {
+            if (contactClanProxy.Clan == null || (!contactClanProxy.Clan.players.ContainsKey(contact.UserId) && !contactClanProxy.Clan.players.ContainsKey(contact.SanitizedUserId))) {
                 contactClanProxy.OnUpdate -= OnProxyUpdate;
                 contactClanProxy = null;
             }
