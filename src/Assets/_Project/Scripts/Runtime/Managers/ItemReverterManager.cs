@@ -112,6 +112,7 @@ namespace Kitty.Managers
 
             // Clear state
             KittyDataManager.State.Del( STATE_PATH );
+            stateData = null;
         }
 
         private static void CreateStateData()
