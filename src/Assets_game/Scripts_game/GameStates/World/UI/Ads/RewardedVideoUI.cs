@@ -110,7 +110,7 @@ namespace Kitty.GameStates.World.UI.Ads
 
 				this.stateController.ChangeState(UI_STATE_INITIAL);
 	
-				RenderPreviewReward(this.nextAdTask.Reward);
+				RenderPreviewReward(this.nextAdTask != null ? this.nextAdTask.Reward : null);
 			}
 			else
 			{
