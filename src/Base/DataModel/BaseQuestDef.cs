@@ -293,7 +293,7 @@ namespace Kitty.DataModel
                         return 1;
                     }
 
-                    string substr = cachedEval.Substring(levelIndex + LevelRequirementSearchPattern.Length);
+                    string substr = Regex.Match(cachedEval.Substring(levelIndex + LevelRequirementSearchPattern.Length), @"^-?\d+").Value;
                     int firstBlankSpaceIndex = substr.IndexOf(' ');
                     if (firstBlankSpaceIndex != -1)
                     {
