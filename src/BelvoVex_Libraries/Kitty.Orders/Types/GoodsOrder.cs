@@ -141,7 +141,7 @@ namespace Kitty.Orders.Types
 
             private void OnRewardsChanged(object sender, System.EventArgs e)
             {
-                this.SetStateProperty(REWARDS_PATH, rewards.State, x => !x.Any());
+                this.SetStateProperty(REWARDS_PATH, rewards != null ? rewards.State : Data.Obj(), x => !x.Any());
             }
         }
 
