@@ -153,6 +153,19 @@ namespace Kitty.GameStates.World
                 Destroy(characterPrefabGO);
                 characterPrefabGO = null;
             }
+
+            if (characterCameraContainer != null)
+            {
+                Destroy(characterCameraContainer);
+                characterCameraContainer = null;
+            }
+
+            if (characterRenderTexture != null)
+            {
+                characterRenderTexture.Release();
+                Destroy(characterRenderTexture);
+                characterRenderTexture = null;
+            }
         }
 
         private void OnCharacterLoaded(Core.AssetManager.AssetLoadProxy assetLoadProxy)
