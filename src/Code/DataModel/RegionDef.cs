@@ -194,7 +194,7 @@ namespace Kitty.DataModel
 
             Dictionary<string, object> requirementData;
             this.TryGetConfigProperty(ITEM_REQUIREMENTS_KEY, out requirementData);
-            if (requirementData.Count > 0)
+            if (requirementData != null && requirementData.Count > 0)
             {
                 this.cachedItemRequirements = new Dictionary<string, long>(requirementData.Count);
                 foreach (string s in requirementData.Keys)
