@@ -29,6 +29,7 @@ namespace Kitty.Audio
 
 		public void Play(AudioClip audioClip, AudioManager.MusicTransition transitionType)
 		{
+			LeanTween.cancel(gameObject);
 			switch (transitionType)
 			{
 				case AudioManager.MusicTransition.IMMEDIATE:
@@ -85,6 +86,7 @@ namespace Kitty.Audio
 				}
 			}
 
+			LeanTween.cancel(gameObject);
 			LeanTween.value(gameObject, audioSource.volume, 1.0f, fadeTime).setOnUpdate(UpdateVolume);
 		}
 
@@ -110,6 +112,7 @@ namespace Kitty.Audio
 				}
 			}
 
+			LeanTween.cancel(gameObject);
 			LeanTween.value(gameObject, audioSource.volume, 0.0f, fadeTime).setOnUpdate(UpdateVolume);
 		}
 
