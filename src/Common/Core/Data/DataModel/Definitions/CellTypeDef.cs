@@ -53,6 +53,17 @@ namespace Kitty.DataModel
 				foreach(var cellTypePrefabId in cellTypePrefabMap.Keys)
 				{
 					cachedCellTypePrefabIds.Add(cellTypePrefabId);
+
+					var prefabData = cellTypePrefabMap[cellTypePrefabId] as Dictionary<string, object>;
+					if (prefabData != null)
+					{
+						var prefabStrings = new Dictionary<string, string>();
+						foreach (var pair in prefabData)
+						{
+							prefabStrings[pair.Key] = pair.Value != null ? pair.Value.ToString() : null;
+						}
+						cachedCellTypePrefabsMap[cellTypePrefabId] = prefabStrings;
+					}
 				}
 			}
 
