@@ -1217,7 +1217,10 @@ namespace Core.AssetManager
         
         private void CompleteAssetLoadRequests(AssetVO assetVO, UnityEngine.Object asset)
         {
-            CreateAsset(assetVO, asset);
+            if (asset != null)
+            {
+                CreateAsset(assetVO, asset);
+            }
             List<AssetLoadRequest> requests;
             if (assetLoadRequests.TryGetValue(assetVO.Id, out requests))
             {
