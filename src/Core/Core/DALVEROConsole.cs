@@ -34,6 +34,7 @@ namespace Core
 			Transform baseItem = GameObjectUtils.FindChildComponent<Transform>(transform, "Content/Item");
 			RectTransform contentTransform = GameObjectUtils.FindChildComponent<RectTransform>(transform, "Content/ScrollList/Content");
 
+			textItems.Clear();
 			// create textItems
 			for (int i = 0; i < numItems; i++)
 			{
