@@ -84,6 +84,7 @@ namespace Core
 
 		public static long ToTimestampMS(this DateTime dt)
 		{
+			dt = dt.ToUniversalTime();
 			var span = dt - UnixEpoch;
 			return (long)span.TotalMilliseconds;
 		}
