@@ -51,7 +51,7 @@ namespace Core
 					incrementCount += 1;
 				}
 
-				for (var i = incrementCount; i >= 0; i--)
+				for (var i = Math.Min(incrementCount, size - 1); i >= 0; i--)
 				{
 					randomSources[i] = source.Randomize(rng).ToArray();
 				}
