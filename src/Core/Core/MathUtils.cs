@@ -68,7 +68,7 @@ namespace Core
 		/// </summary>
 		public static Vector2 ConvertStringVector2(string stringVector)
 		{
-			string xValue = stringVector.Split("s".ToCharArray())[0];
+			string xValue = stringVector.Split("x".ToCharArray())[0];
 
 			xValue = System.Text.RegularExpressions.Regex.Replace(xValue, "x", string.Empty);
 			float tempX;
@@ -76,7 +76,7 @@ namespace Core
 				return Vector2.zero;
 
 
-			string yValue = stringVector.Split("s".ToCharArray())[1];
+			string yValue = stringVector.Split("x".ToCharArray())[1];
 			yValue = System.Text.RegularExpressions.Regex.Replace(yValue, "y", string.Empty);
 
 			float tempY;
