@@ -541,23 +541,27 @@ namespace Kitty.Managers
                 return;
             }
 
-            usersCompletedRequestEntries = null;
+            if (string.IsNullOrEmpty(userId))
+            {
+                usersCompletedRequestEntries = null;
+            }
             retrievingUsersCompletedRequests = true;
 
             GetUsersCompletedHelpRequestsOp requestRetrievalOp = new GetUsersCompletedHelpRequestsOp(userId);
             requestRetrievalOp.OperationSucceeded += (responseData) =>
             {
                 retrievingUsersCompletedRequests = false;
+                List<SocialHelpRequestEntry> retrievedEntries = CreateRequestEntriesListFromData(responseData);
 				
                 if (string.IsNullOrEmpty(userId))
                 {
-                    usersCompletedRequestEntries = CreateRequestEntriesListFromData(responseData);
+                    usersCompletedRequestEntries = retrievedEntries;
 					PruneCompletedRequests();
                 }
 
                 if (UsersCompletedRequestsRetrievedEvent != null)
                 {
-                    UsersCompletedRequestsRetrievedEvent(usersCompletedRequestEntries);
+                    UsersCompletedRequestsRetrievedEvent(retrievedEntries);
                 }
             };
 
@@ -1023,6 +1027,7 @@ namespace Kitty.Managers
 		private static void DeleteAllUserRequestsFailure()
 		{
 			UsersActiveRequestRetrievalFailedEvent -= DeleteAllUserRequestsFailure;
+			UsersActiveRequestsRetrievedEvent -= DeleteAllUserRequestsInternal;
 
 			UnityEngine.Debug.LogError("Failed to retrieve user's active help requests and delete them.");
 		}
