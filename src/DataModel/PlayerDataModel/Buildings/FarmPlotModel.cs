@@ -212,7 +212,7 @@ namespace Kitty.DataModel.Buildings
 		{
 			get
 			{
-				return HasGood && !String.IsNullOrEmpty(this.TimerId) ? Math.Max(this.GoodsDef.BaseTimeToBuild - this.ElapsedTime, 0) : 0;
+				return HasGood && !String.IsNullOrEmpty(this.TimerId) ? Math.Max(GetModifiedBuildTime(this.GoodsDef.BaseTimeToBuild) - this.ElapsedTime, 0) : 0;
 			}
 		}
 
