@@ -63,6 +63,8 @@ namespace Kitty.Managers
 
 		private static List<PanelVO> panelHierarchy = new List<PanelVO>();
 
+		private static Dictionary<UIPanel, int> nestedPanelOffsets = new Dictionary<UIPanel, int>();
+
 		private static bool initialized = false;
 
 
@@ -104,6 +106,8 @@ namespace Kitty.Managers
 				logger.Warn("Attempted to add an excluded panel to PanelManager.");
 				return;
 			}	
+
+			PruneHierarchy();
 
 			foreach (PanelVO panelVO in panelHierarchy)
 			{
@@ -201,8 +205,12 @@ namespace Kitty.Managers
 		private static void SetDepth(Transform transform, int depth)
 		{
 		    UIPanel panel = transform.GetComponent<UIPanel>();
-		    if (panel && !ContainsPanel(panel) && panel.depth < depth)
-		        panel.depth = depth + panel.depth;
+		    if (panel && !ContainsPanel(panel) && (nestedPanelOffsets.ContainsKey(panel) || panel.depth < depth))
+		    {
+		        if (!nestedPanelOffsets.ContainsKey(panel))
+		            nestedPanelOffsets[panel] = panel.depth;
+		        panel.depth = depth + nestedPanelOffsets[panel];
+		    }
 
 		    foreach (Transform childTransform in transform)
 		        SetDepth(childTransform, depth);
@@ -211,6 +219,7 @@ namespace Kitty.Managers
 		private static void UpdateHierarchy()
 		{
 			bool veilShown = false;
+			bool foregroundShown = false;
 			int count = panelHierarchy.Count;
 			for(int i = count - 1; i >= 0; --i)
 			{
@@ -224,12 +233,12 @@ namespace Kitty.Managers
 					veil.depth = panelVo.Panel.depth - 2;
 					veilShown = true;
 				}
-				if (panelVo.ShowForeground)
+				if (!foregroundShown && panelVo.ShowForeground)
 				{
 					foreground.depth = panelVo.Panel.depth - 1;
-
+					foregroundShown = true;
 				}
-				else
+				else if (!foregroundShown)
 				{
 					foreground.depth = panelVo.Panel.depth - 3;
 				}
@@ -265,6 +274,7 @@ namespace Kitty.Managers
 		public static void Dispose()
 		{
 			panelHierarchy.Clear();
+			nestedPanelOffsets.Clear();
 			initialized = false;
 		}
 	}
