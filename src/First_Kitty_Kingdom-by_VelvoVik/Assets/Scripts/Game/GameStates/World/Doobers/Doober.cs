@@ -263,7 +263,8 @@ namespace Kitty.GameStates.World.Doobers {
                 TweenPositionInternal(from, targetWorldPosition, destroyOnComplete, basicTweenPosition);
                 break;
                 case WorldTweenType.Curve:
-                BeginCollectionTween(from, targetWorldPosition, destroyOnComplete);
+                TweenPosition(NGUIMath.WorldToLocalPoint(
+                    targetWorldPosition, CameraManager.ActiveCamera.Camera, UICamera.mainCamera, this.transform), destroyOnComplete);
                 break;
                 case WorldTweenType.Shoot:
 
