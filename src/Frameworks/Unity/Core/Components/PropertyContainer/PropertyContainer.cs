@@ -176,7 +176,7 @@ namespace Core
 				return false;
 			}
 
-			value = (T)(p);
+			value = p as T;
 			if (value == null)
 			{
 				return false;
