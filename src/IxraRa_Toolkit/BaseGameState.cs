@@ -41,6 +41,7 @@ namespace Core
     public virtual void OnLoad()
     {
       var assets = this.AssetKeysToLoad;
+      ++loadCount;
       if( assets.Count > 0 )
       {
         ++loadCount;
@@ -68,6 +69,7 @@ namespace Core
           else
           {
             Debug.LogError( string.Format( "GameState Container load failure (id {0}): {1}", stateDef.AssetKey ?? "null", loadResult.AssetLoadError.Message ) );
+            --loadCount;
           }
         }
       }
@@ -77,6 +79,7 @@ namespace Core
       {
         this.extraAssetLoadProxy = AssetManager.AssetManager.Instance.LoadAssetsAsync( assets, OnExtraAssetsLoaded, null, true );
       }
+      TryCompleteLoad();
     }
 
     public virtual bool HandleBackButton()
