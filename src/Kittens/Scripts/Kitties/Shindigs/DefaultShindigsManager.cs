@@ -53,8 +53,8 @@ namespace Kitty.Shindigs
 				this.updateProvider.Update -= OnUpdate;
 			}
 			this.shindigsByPhase = null;
-			this.controllerStore.Dispose();
 			UnloadView();
+			this.controllerStore.Dispose();
 			def.SafeDispose();
 			def = null;
 			model.SafeDispose();
@@ -191,9 +191,11 @@ namespace Kitty.Shindigs
 								var loadedId = id;
 								loadTask.TaskCompleted += _ => {
 									this.OnControllerLoaded(loadedId, defEntry, loadTask.Controller, newPhase);
-									logger.Debug("Shindig [{0}]: Loading world view at phase {1}", loadedId, newPhase);
-									loadTask.Controller.LoadView(new WorldViewParams(this.currentWorld, this.currentWorldIsLocal ? null : GetNonLocalState(this.currentWorld.Model, loadedId), newPhase));
-									this.shindigsWithLoadedViews.Add(loadedId);
+									if (this.currentWorld != null) {
+										logger.Debug("Shindig [{0}]: Loading world view at phase {1}", loadedId, newPhase);
+										loadTask.Controller.LoadView(new WorldViewParams(this.currentWorld, this.currentWorldIsLocal ? null : GetNonLocalState(this.currentWorld.Model, loadedId), newPhase));
+										this.shindigsWithLoadedViews.Add(loadedId);
+									}
 								};
 								loadTask.TaskError += _ => this.OnControllerLoadFailed(loadedId, loadTask.AsyncTaskError);
 								loadTask.StartTask();
