@@ -58,6 +58,8 @@ namespace Kitty.Shindigs
 			if(this.entries.TryGetValue(id, out entry)) {
 				entry.Controller.SafeDispose();
 				entry.LoadHandle.SafeDispose();
+				entry.Controller = null;
+				entry.LoadHandle = null;
 			}
 			else {
 				throw new KeyNotFoundException("id");
