@@ -173,7 +173,10 @@ namespace Kitty.GameStates.Visit
 			}
 
 			base.OnExit();
-			actionStateMachine.Dispose();
+			if (actionStateMachine != null)
+			{
+				actionStateMachine.Dispose();
+			}
 			SocialHelpManager.RequestCompletedEvent -= OnSocialHelpRequestCompleted;
 		}
 
@@ -225,7 +228,7 @@ namespace Kitty.GameStates.Visit
 		protected override void OnLoaded()
 		{
 			Container.Contact = contact;
-			Container.ContactFriendability = GetFriendabilityState(contact, friends);
+			Container.ContactFriendability = contact != null ? GetFriendabilityState(contact, friends) : VisitUI.Friendability.None;
 
 			base.OnLoaded();
 
