@@ -46,7 +46,14 @@ namespace Kitty.GameStates.World
 		{
 			if (followGameObject != null)
 			{
-				SetGoal(followGameObject.transform.position, followPositionOffset, followRotationOffset, followFov, 0f);
+				if (moving)
+				{
+					toPivot = followGameObject.transform.position;
+				}
+				else
+				{
+					SetGoal(followGameObject.transform.position, followPositionOffset, followRotationOffset, followFov, 0f);
+				}
 			}
 
 			if (!moving || cam == null)
