@@ -51,6 +51,7 @@ namespace Kitty.GameStates.World.UI
 		public void SetXp(long xp)
 		{
 			displayedXp = xp;
+			targetXp = xp;
 			Refresh();
 		}
 
