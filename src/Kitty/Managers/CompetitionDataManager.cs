@@ -259,6 +259,7 @@ namespace Kitty.Managers
                 else
                 {
                     StartNewCompetitionState();
+                    State.CachedData = null;
                 }
             }
 
