@@ -130,6 +130,7 @@ namespace Kitty.Managers
 			var spawner = placeableSpawnerMap[spawnerId];
 			
 			placeableSpawnerMap.Remove(spawnerId);
+			placeableSpawnerModelMap.Remove(spawnerId);
 			
 			spawner.DestroyActivePlaceables();
 			spawner.Dispose();
