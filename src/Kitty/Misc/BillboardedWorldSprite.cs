@@ -37,7 +37,7 @@ namespace Kitty.Misc
                 }
             }
 
-            if (force || offscreenCount < renderers.Length &&
+            if ((force || offscreenCount < renderers.Length) &&
                 CameraManager.ActiveCamera != null && CameraManager.ActiveCamera.Camera != null)
             {
                 CachedTransform.forward = -CameraManager.ActiveCamera.Camera.transform.forward;
