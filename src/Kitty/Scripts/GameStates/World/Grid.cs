@@ -105,7 +105,7 @@ namespace Kitty.GameStates.World
 			markersContainer = cachedTransform.Find("Markers");
 			CacheMarkers();
 
-			bounds = new Bounds(cachedTransform.position, new Vector3(Width / 2f, 100f, Height / 2f));
+			bounds = new Bounds(cachedTransform.position, new Vector3(Width, 100f, Height));
 
 			if (gridModel != null)
 			{
@@ -1085,7 +1085,7 @@ namespace Kitty.GameStates.World
 		/// </summary>
 		public bool ContainsWorldSpacePosition(Vector3 position)
 		{
-			return RectTransformUtils.ContainsInclusive(GetWorldSpaceBounds(), (Vector2)position, true);
+			return RectTransformUtils.ContainsInclusive(GetWorldSpaceBounds(), new Vector2(position.x, position.z), true);
 		}
 
 		/// <summary>
@@ -1647,7 +1647,7 @@ namespace Kitty.GameStates.World
 		/// </summary>
 		private void InitTerrain()
 		{
-			if (terrain != null && gridModel.TerrainGridModel != null)
+			if (terrain != null && gridModel != null && gridModel.TerrainGridModel != null)
 			{
 				terrain.Init(gridModel.TerrainGridModel);
 			}
