@@ -38,7 +38,7 @@ namespace Kitty.Command
 			{
 				racetrack = Create(racetrackBuildingId, parentGrid);
 			}
-			else if (racetrack.Model.Id != racetrackBuildingId)
+			else if (racetrack.Model.BuildingDefId != racetrackBuildingId)
 			{
 				PlaceableManager.DestroyPlaceable(racetrack.Placeable.Id);
 				racetrack = Create(racetrackBuildingId, parentGrid);
