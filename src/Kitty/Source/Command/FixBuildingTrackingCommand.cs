@@ -69,7 +69,7 @@ namespace Kitty.Command
 					if (ActionTracker.TrackIfNotTracked(ActionTracker.ConstructPath("buildings", building.Model.BuildingDef.Id, "repaired"), false))
 					{
 						ActionTracker.Track(ActionTracker.ConstructPath("buildings", building.Model.BuildingDef.GroupId, "repaired"), 1, true);
-						ActionTracker.Track(ActionTracker.ConstructPath("buildings", building.Model.BuildingDef.Id, "repaired"), 1, true);
+						ActionTracker.Track(ActionTracker.ConstructPath("buildings", "repaired"), 1, true);
 					}
 				}
 			}
