@@ -170,7 +170,7 @@ namespace Kitty.Utils
         /// </summary>
         public static ICell GetCellAtCoords(IGrid grid, int x, int y)
         {
-            if (grid == null)
+            if (grid == null || !IsCoordInGrid(grid, x, y))
             {
                 return null;
             }
