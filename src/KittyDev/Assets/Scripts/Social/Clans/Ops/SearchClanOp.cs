@@ -121,7 +121,7 @@ namespace Kitty.Social.Clans.Ops
             // This is excluding clans with higher level requirements than ours.
             filterBuilder.Append($@"[d.data.minLevel is MISSING or d.data.minLevel<={PlayerModel.Instance.Level}] AND ");
             filterBuilder.Append($"d.language='{I2.Loc.LocalizationManager.CurrentLanguageCode}' AND ");
-            filterBuilder.Append($"d.updatedAt >= {settingsDef.SuggestActivityThreshold.TotalSeconds} AND ");
+            filterBuilder.Append($"d.updatedAt >= (NOW_MILLIS() / 1000 - {settingsDef.SuggestActivityThreshold.TotalSeconds}) AND ");
             filterBuilder.Append($"OBJECT_LENGTH(d.pending) <= {settingsDef.SuggestMaxPendingRequests}");
 
             if (friendIds != null)
