@@ -146,6 +146,7 @@ namespace Kitty.Ads
                 if(receivedClosedEvent && !receivedRewardedEvent)
                 {
                     // We received the closed event before we received reward: ad did not finish
+                    AsyncTaskError = new AsyncTaskError("Ad closed before reward", AdsErrorCodes.SHOW_FAILURE);
                     Dispose();
 
                     DelayedCallController.WaitForNextFrame(Error);
