@@ -29,7 +29,8 @@ namespace Kitty.DataModel
                 if (buildingId != value)
                 {
                     buildingId = value;
-                    Building = null;
+                    building = null;
+                    character = null;
                 }
             }
         }
