@@ -35,7 +35,7 @@ namespace Kitty.GameStates.World.Actions
 				feedingView2D.Completed -= OnCompleted;
 				feedingView2D.FishingOpened -= OnFishingOpened;
 				feedingView2D.Dispose();
-				GameObject.Destroy(feedingView2D);
+				GameObject.Destroy(feedingView2D.gameObject);
 				feedingView2D = null;
 			}
 
