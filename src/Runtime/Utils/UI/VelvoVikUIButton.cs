@@ -39,6 +39,10 @@ namespace Kitty.UI
         protected override void OnDisable()
         {
             LeanTween.cancel(gameObject);
+            if (UIButton.current == this)
+            {
+                UIButton.current = null;
+            }
             base.OnDisable();
         }
 
