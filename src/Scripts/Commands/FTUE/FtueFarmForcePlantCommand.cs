@@ -90,6 +90,12 @@ namespace Kitty.Command
             
             CacheFarmBuildingMenu();
             CacheMenuGoodItem();
+
+            if (menuGoodItem == null)
+            {
+                return;
+            }
+
             farmBuildingMenu.WhitelistMenuItem(menuGoodItem);
 
             GlobalEventDispatcher.Subscribe ( "FARMING_ALL_PLOTS_FILLED", this);
