@@ -335,6 +335,10 @@ namespace Kitty.Connection {
       StartCheck();
     }
 
+    public override void StopTask() {
+      StopCheck();
+    }
+
     private void StartCheck() {
       StopCheck();
 
