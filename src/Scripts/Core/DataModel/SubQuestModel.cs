@@ -42,7 +42,6 @@ namespace Kitty.DataModel
 			if ( list.Count > 1)
 			{
 				logger.Warn("SubQuestDef with id '{0}' has more than one unlock quest requirement.", def.Id);
-				return null;
 			}
 
 			SubQuestDef reqQuest = KittyQuestManager.GetQuestDef<SubQuestDef>(reqId);
