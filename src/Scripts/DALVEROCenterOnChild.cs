@@ -311,13 +311,16 @@ namespace Core
 				else if (velocityForAxis < -Mathf.Epsilon)
 				{
 					// Moving to the left
-					if (scrollRect.vertical) {
-						if (closestItem - 1 >= 0)
-							closestItem--;
-					}
-					else {
-						if (closestItem + 1 < contentItems.Count)
-							closestItem++;
+					if (closestSgndDist > Mathf.Epsilon) {
+						// viewCenter is on the left of closestItem, it is necessary to switch centers
+						if (scrollRect.vertical) {
+							if (closestItem - 1 >= 0)
+								closestItem--;
+						}
+						else {
+							if (closestItem + 1 < contentItems.Count)
+								closestItem++;
+						}
 					}
 				}
 			}
