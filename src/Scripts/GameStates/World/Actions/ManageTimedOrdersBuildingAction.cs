@@ -227,7 +227,7 @@ namespace Kitty.GameStates.World.Actions
 			if (RaycastUtils.TryRaycastLayer(1 << LayerMask.NameToLayer("TimedOrdersBuilding"), ray, out hit))
 			{
 				selectedCrate = GetCrateFromTransform(hit.transform);
-				if(selectedCrate.HelperContact == null && selectedCrate.TimedOrderCargoModel.Filled)
+				if(selectedCrate != null && selectedCrate.HelperContact == null && selectedCrate.TimedOrderCargoModel.Filled)
 				{
 					// If you click filled crate but didn't acknowledge help yet, treat it as if you didn't click it
 					selectedCrate = null;
