@@ -152,6 +152,10 @@ namespace Kitty.GameStates.World.Buildings {
         }
         
         public void RushGrowth () {
+            if (GrowthTimer != null) {
+                GrowthTimer.Complete -= OnGrowthComplete;
+                GrowthTimer = null;
+            }
             OnGrowthComplete(null);
         }
         
