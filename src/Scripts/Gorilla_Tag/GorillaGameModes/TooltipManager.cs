@@ -179,8 +179,10 @@ namespace Kitty.Managers
         private static void DeactivateActiveTooltip()
         {
             activeTooltip.TooltipHiddenEvent -= OnTooltipHidden;
+            activeTooltip.TooltipHiddenEvent -= OnActivatedTooltipHiddenAndNewTooltipToShow;
             activeTooltip.Dispose();
             activeTooltip.gameObject.SetActive(false);
+            activeTooltip = null;
 
             toolTipIsActivated = false;
         }
