@@ -104,6 +104,7 @@ namespace Kitty.AI
 			if (navAgent.CanMove)
 				return;
 
+			AstarPath.OnGraphsUpdated -= OnCanResumMotion;
 			AstarPath.OnGraphsUpdated += OnCanResumMotion;
 		}
 		
@@ -117,6 +118,7 @@ namespace Kitty.AI
 
 		private void OnCanResumMotion(AstarPath path)
 		{
+			AstarPath.OnGraphsUpdated -= OnCanResumMotion;
 			navAgent.CanMove = true;
 			if (sourcePortal != null)
 			{
