@@ -81,14 +81,14 @@ namespace Kitty.Managers
                 {
                     if (goodsBuildTimes[i].goodsId == ingredient.Key)
                     {
-                        totalTime += goodsBuildTimes[i].buildTime;
+                        totalTime += Convert.ToUInt32(goodsBuildTimes[i].buildTime * ingredient.Value * count);
                         didFindIngredientTime = true;
                         break;
                     }
                 }
                 if (!didFindIngredientTime)
                 {
-                    totalTime += CalculateGoodBuildTime(GetGoodsDef(ingredient.Key), (int)ingredient.Value);
+                    totalTime += CalculateGoodBuildTime(GetGoodsDef(ingredient.Key), (int)(ingredient.Value * count));
                 }
             }
 
@@ -211,6 +211,11 @@ namespace Kitty.Managers
 
             foreach (string ingredientDefId in goodsDef.IngredientsRequirement.Keys)
             {
+                if (ingredientDefId == goodId)
+                {
+                    continue;
+                }
+
                 if (!CanGoodBeProduced(ingredientDefId))
                 {
                     return false;
