@@ -53,6 +53,9 @@ namespace Kitty.Social.Competitions
         public IDictionary<string, object> ToMap()
         {
             var result = JSON.Obj();
+            JSON.Set(result, TASK_ID_PATH, Id);
+            JSON.Set(result, TASK_MIN_LEVEL_KEY, MinLevel);
+            JSON.Set(result, TASK_MAX_LEVEL_KEY, MaxLevel);
             JSON.Set(result, DIFFICULTY_PATH, Difficulty.ToString().ToLower());
             JSON.Set(result, DURATION_PATH, TimeUtils.TimeSpanToFormattedTime(Duration));
             JSON.Set(result, TYPE_PATH, Type.ToString());
