@@ -82,7 +82,7 @@ namespace Kitty.Social.Competitions {
             this.data = data;
             this.fetchTs = GSUtils.Opt<long, DateTime>(data, FETCH_TS_PATH, Core.DateUtils.FromTimestampMS);
 
-            this.taskProgressAnchor = Data.Opt<int>(data, TASK_PROGRESS_ANCHOR_PATH, 0);
+            this.taskProgressAnchor = Data.Opt<long>(data, TASK_PROGRESS_ANCHOR_PATH, 0L);
             this.taskHelpAcknowledged = Data.Opt<bool>(data, TASK_HELP_ACKNOWLEDGED_PATH, false);
 
             this.cachedData = GSUtils.Opt(data, CACHED_DATA_PATH, (x) => new CompetitionInstance(x));
