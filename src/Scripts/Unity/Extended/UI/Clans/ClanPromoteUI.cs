@@ -76,7 +76,7 @@ namespace Kitty.Social
 			currentRankLabel.text = LocalizationUtils.Get(clanRoles[currentRoleIndex].DisplayId);
 			
 			//Leader cannot be promoted.
-			if(currentRoleIndex == 1)
+			if(currentRoleIndex == 0)
 				promoteButtonGO.SetActive(false);
 			else
 			{
