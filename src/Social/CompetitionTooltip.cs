@@ -139,7 +139,7 @@ namespace Kitty.Social
 			// close the panel if the current selection is 
 			// not a child of our common paren or identical
 			if( UICamera.selectedObject != currentSelection &&
-				transform != TransformUtils.FindCommonAncestor(UICamera.selectedObject.transform, transform) )
+				(UICamera.selectedObject == null || transform != TransformUtils.FindCommonAncestor(UICamera.selectedObject.transform, transform)) )
 			{
 				OnClosePressed();
 			}
