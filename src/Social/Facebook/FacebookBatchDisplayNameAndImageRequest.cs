@@ -56,7 +56,7 @@ namespace Kitty.Social.Facebook
             {
                 Results[kvp.Key] = new Dictionary<string, object>
                 {
-                    { "name", Data.Get<string>(kvp.Value, "first_name") + " " + Data.Get<string>(kvp.Value, "last_name").Substring(0,1) + "." },
+                    { "name", Data.Get<string>(kvp.Value, "first_name") + (string.IsNullOrEmpty(Data.Opt<string>(kvp.Value, "last_name")) ? "" : " " + Data.Get<string>(kvp.Value, "last_name").Substring(0,1) + ".") },
                     { "picture", Data.Get<string>(kvp.Value, "picture.data.url") }
                 };
             }
