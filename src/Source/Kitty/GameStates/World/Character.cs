@@ -234,7 +234,7 @@ namespace Kitty.GameStates.World
 				return;
 			}
 
-			if (playImmediate && queuedAnimations.Count > 0)
+			if (playImmediate)
 			{
 				queuedAnimations.Clear();
 				currentAnimation = null;
