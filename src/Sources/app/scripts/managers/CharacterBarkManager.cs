@@ -62,7 +62,7 @@ namespace Kitty.Managers
 				return false;
 			if (!string.IsNullOrEmpty(characterBarkDef.QuestStartRequirement) && !KittyQuestManager.IsQuestCompleted(characterBarkDef.QuestStartRequirement))
 				return false;
-			if (!string.IsNullOrEmpty(characterBarkDef.QuestEndRequirement) && !KittyQuestManager.IsQuestCompleted(characterBarkDef.QuestEndRequirement))
+			if (!string.IsNullOrEmpty(characterBarkDef.QuestEndRequirement) && KittyQuestManager.IsQuestCompleted(characterBarkDef.QuestEndRequirement))
 				return false;
 
 			return true;
