@@ -155,7 +155,7 @@ namespace Kitty.UI.Popup
 		{
 			get
 			{
-				return true;
+				return showForegroundUI;
 			}
 		}
 		
@@ -203,7 +203,7 @@ namespace Kitty.UI.Popup
 
 		public void RemoveShowCompleteListener(Action<BasePopup> showCompleteListener)
 		{
-			if (showCompleteListener != null)
+			if (showCompleteListeners != null)
 			{
 				showCompleteListeners.Remove(showCompleteListener);
 			}
