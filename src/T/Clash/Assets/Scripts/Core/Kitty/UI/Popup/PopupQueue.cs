@@ -180,7 +180,7 @@ namespace Kitty.UI.Popup
 		public void CloseAllPopups()
 		{
 			BasePopup popup = GetNextPopup();
-			if (popup == null)
+			if (popup == null && popupProxyQueue.Count == 0)
 				return;
 			
 			foreach (PopupProxy popupProxy in popupProxyQueue)
