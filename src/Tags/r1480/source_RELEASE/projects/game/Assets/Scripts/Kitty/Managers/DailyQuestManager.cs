@@ -217,7 +217,8 @@ namespace Kitty.Managers
 
 		public static string GetDailyQuestOfferDescription() 
 		{
-			return dailyQuestOfferManager.GetDailyQuestOfferDescription(GetDailyQuestOffer().OfferTypeId);
+			var offerTypeId = GetDailyQuestOffer().OfferTypeId;
+			return dailyQuestOfferManager.GetDailyQuestOfferDescription(offerTypeId);
 		}
 
 		public static ItemManager.ItemVO GetDailyQuestSystemReward() 
