@@ -111,7 +111,7 @@ namespace Kitty.GameStates.World {
 			UIWidget[] components = iconContainer.GetComponentsInChildren<UIWidget> ();
 			for (int i = 0; i < components.Length; i++) {
 				// Exclude the container IconWidget
-				if (components[i] != iconContainer) {
+				if (components[i] != iconContainer && components[i].transform.parent == iconContainer.transform) {
 					removedWidgets.Add (components[i]);
 					components[i].transform.SetParent (null);
 				}
