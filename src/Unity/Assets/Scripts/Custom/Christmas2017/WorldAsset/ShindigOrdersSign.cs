@@ -35,6 +35,7 @@ namespace Kitty.Shindigs.Custom.Christmas2017.WorldAsset
         {
             showingGood = null;
             UnloadIconAsset(requiredItemAssetLoadProxy);
+            requiredItemAssetLoadProxy = null;
         }
 
         private void UnloadIconAsset(AssetLoadProxy assetLoadProxy)
