@@ -298,7 +298,8 @@ namespace Kitty.Managers
 		public static IDeltaContext RemovePendingInventoryItem(string itemId, int itemQuantity, string inputResources, string category, string src)
 		{
 			InventoryItemUseTracking tracking = new InventoryItemUseTracking(itemId, itemQuantity, inputResources, category, "Use", src);
-			return AddInventoryItem(itemId, itemQuantity, tracking);
+			RemoveInventoryItem(itemId, Math.Abs((long)itemQuantity), tracking);
+			return null;
 		}
 
 		/// <summary>
