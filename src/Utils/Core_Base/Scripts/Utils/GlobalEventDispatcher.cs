@@ -73,7 +73,10 @@ namespace Core
 				{
 					eventHandlers.Remove(eventType);
 				}
-				nonPurgeableEventHandlers.Remove(eventHandler);
+				if (!eventHandlers.Values.Any(list => list.Contains(eventHandler)))
+				{
+					nonPurgeableEventHandlers.Remove(eventHandler);
+				}
 			}
 		}
 
