@@ -96,6 +96,9 @@ namespace Kitty.GameStates.World.Buildings
 
 			orderStatusLabel = CachedTransform.FindTransformWithName(ORDER_STATUS_LABEL_NAME).GetComponent<TextMeshPro>();
 			readyGlow = CachedTransform.FindTransformWithName(READY_GLOW_OBJECT_NAME).gameObject;
+			TimedOrdersManager.Instance.TimedOrdersStartedEvent -= OnTimedOrderStarted;
+			TimedOrdersManager.Instance.TimedOrdersModifiedEvent -= OnTimedOrderModified;
+			TimedOrdersManager.Instance.TimedOrdersExpiredEvent -= OnTimedOrderExpired;
 			TimedOrdersManager.Instance.TimedOrdersStartedEvent += OnTimedOrderStarted;
 			TimedOrdersManager.Instance.TimedOrdersModifiedEvent += OnTimedOrderModified;
 			TimedOrdersManager.Instance.TimedOrdersExpiredEvent += OnTimedOrderExpired;
@@ -387,6 +390,9 @@ namespace Kitty.GameStates.World.Buildings
 		}
 
 		private void DestroyAllCrates() {
+			if (orderContainers == null) {
+				return;
+			}
 			foreach (TimedOrdersBuildingOrderContainer container in orderContainers) {
 				container.Dispose();
 			}
