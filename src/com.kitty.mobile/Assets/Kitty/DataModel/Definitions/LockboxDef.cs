@@ -36,6 +36,7 @@ namespace Kitty.DataModel
         ///<inheritdoc/>
         protected override void CacheGSData()
         {
+            base.CacheGSData();
             TryGetConfigProperty(LOOT_TABLE_ID_KEY, out cachedLootTableId, true);
             TryGetConfigProperty(QUALITY_ID_KEY, out cachedQualityId, true);
             TryGetConfigProperty(DESCRIPTION_STRING_ID_KEY, out cachedDescriptionStringId, true);
