@@ -81,6 +81,12 @@ namespace Kitty.Command
             cameraOffset = targetCharacter.CharacterDef.UIDialogCameraOffset;
             // Init dialog
             dialog = WorldViewerUI.Instance.CharacterDialog;
+            if(dialog == null)
+            {
+                logger.Error("Can't load character dialog");
+                Complete();
+                return;
+            }
             dialog.transform.SetParent(KittyGameStateController.Instance.OverlayContainer, false);
             dialog.Init(DialogType, OnDialogComplete, targetCharacter, dialogIds, animationIds, cameraOffset, data, Chain.OptChainData<string>("questid", null));
 
