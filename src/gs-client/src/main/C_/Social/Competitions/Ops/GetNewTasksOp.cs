@@ -28,6 +28,7 @@ namespace Kitty.Social.Competitions.Ops
 	        catch(System.Exception e)
 	        {
                 OnFailedResponse(new APIError(e.Message));
+                return;
 	        }
             
             base.OnSuccessfulResponse(response);
