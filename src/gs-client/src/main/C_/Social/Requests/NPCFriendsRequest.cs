@@ -27,6 +27,7 @@ namespace Kitty.Social.Requests
             var npcsRaw = Core.GSUtils.OptArray(KittyDataManager.Config, "npcs", x => x);
             if (npcsRaw == null)
             {
+                Friends = new List<Contact>();
                 Complete();
                 return;
             }
