@@ -49,9 +49,8 @@ namespace Kitty.Social.Requests
                 ErrorResult = new APIError(www.error);
                 TaskError(this);
             }
-            else if( www.texture != null ) 
+            else if( (RetrievedTexture = www.texture) != null ) 
             {
-                RetrievedTexture = www.texture;
                 TaskCompleted(this);
             }
             else
