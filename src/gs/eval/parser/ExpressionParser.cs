@@ -25,6 +25,7 @@ namespace gs.eval.parser
         private readonly string expression;
         private readonly object data;
         private int pos;
+        private int skip;
 
         public ExpressionParser(string expression, object data)
         {
@@ -37,6 +38,7 @@ namespace gs.eval.parser
             try
             {
                 pos = 0;
+                skip = 0;
                 object value = ParseOr();
                 SkipSpaces();
                 if (pos < expression.Length)
@@ -57,8 +59,17 @@ namespace gs.eval.parser
             object left = ParseAnd();
             while (Accept("||"))
             {
+                bool done = IsTrue(left);
+                if (done)
+                {
+                    skip++;
+                }
                 object right = ParseAnd();
-                left = IsTrue(left) || IsTrue(right);
+                if (done)
+                {
+                    skip--;
+                }
+                left = done || IsTrue(right);
             }
             return left;
         }
@@ -364,6 +375,10 @@ namespace gs.eval.parser
             if (text != null && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
                 return number;
+            }
+            if (skip > 0)
+            {
+                return 0;
             }
             throw Fail("a number is needed, not " + Format(value));
         }
