@@ -167,6 +167,7 @@ namespace gs.state
             {
                 logger.Error("The server refused the state: {0}", JSON.Stringify(Data.Opt<object>(reply, "error", null)));
                 syncAgain = false;
+                SaveVersion(syncedVersion);
                 RaiseStateException(new StateExceptionArgs(code == STATE_BRANCHING ? StateExceptionCodes.STATE_BRANCHING : code,
                     Data.Opt<string>(reply, "error.msg", "state sync refused")));
                 return;
@@ -201,6 +202,18 @@ namespace gs.state
                 {
                     if (kvp.Value != null)
                     {
+                        if (kvp.Key.IndexOf('.') >= 0 || kvp.Key.Length == 0)
+                        {
+                            // a key that a dotted path cannot name: send its whole parent instead
+                            if (path.Length == 0)
+                            {
+                                delta.Clear();
+                                delta.Add(Data.Arr("", Data.Clone(to)));
+                                return;
+                            }
+                            delta.Add(Data.Arr(path.Substring(0, path.Length - 1), Data.Clone(to)));
+                            return;
+                        }
                         delta.Add(Data.Arr(path + kvp.Key));
                     }
                 }
