@@ -147,6 +147,14 @@ namespace Kitty.Social
         public void Dispose()
         {
             clan.OnChange -= TargetClan_OnChange;
+            if (contactInfoRequest != null)
+            {
+                contactInfoRequest.StopTask();
+            }
+            if (friendListRequest != null)
+            {
+                friendListRequest.StopTask();
+            }
             foreach (var item in memberItems)
             {
                 item.Dispose();
