@@ -98,6 +98,7 @@ namespace Kitty.GameStates.World
             orderEntries = null;
 
             TimedOrdersManager.Instance.TimedOrdersModifiedEvent -= OnTimedOrderModified;
+            CountdownController.DestroyCountdown(TIMED_ORDERS_UI_COUNTDOWN_TIMER);
             GlobalEventDispatcher.Unsubscribe("TIMED_ORDER_COMPLETED", this);
             GlobalEventDispatcher.Unsubscribe("TIMED_ORDER_COLLECTION_ANIMATION_FINISHED", this);
         }
