@@ -79,7 +79,10 @@ namespace Kitty.Social
             friendListRequest = ContactsManager.CreateGetPopulateFriendListRequest(true);
             friendListRequest.TaskCompleted += (IAsyncTask _) =>
             {
-                UpdateContent();
+                if (clanVH != null)
+                {
+                    UpdateContent();
+                }
             };
             friendListRequest.StartTask();
         }
