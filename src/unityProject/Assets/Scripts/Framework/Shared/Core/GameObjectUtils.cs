@@ -76,10 +76,10 @@ namespace Core
             
             Bounds bounds;
 
-            if(gameObject.GetComponent<Renderer>() != null)
+            if(gameObject.GetComponent<Renderer>() != null && (ignoreChildrenNames == null || !ignoreChildrenNames.ContainsKey(gameObject.name)))
                 bounds = gameObject.GetComponent<Renderer>().bounds;
             else
-                bounds = renderers[0].bounds;
+                bounds = FirstIncludedBounds(renderers, ignoreChildrenNames);
 
             for (int iRenderer = 0; iRenderer < renderers.Length; ++iRenderer)
             {
@@ -90,6 +90,17 @@ namespace Core
             }
 
             return bounds;
+        }
+
+        private static Bounds FirstIncludedBounds(Renderer[] renderers, Dictionary<string, bool> ignoreChildrenNames)
+        {
+            foreach (Renderer renderer in renderers)
+            {
+                if (ignoreChildrenNames == null || !ignoreChildrenNames.ContainsKey(renderer.gameObject.name))
+                    return renderer.bounds;
+            }
+
+            return new Bounds();
         }
 
         /// <summary>
