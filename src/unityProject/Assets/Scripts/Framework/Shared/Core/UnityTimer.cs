@@ -66,7 +66,10 @@ namespace Core
 					if (_repeatCount == -1 || --_repeatCount != -1)
 						_startTime = Time.fixedTime; // reset for the next interval
 					else
+					{
+						_repeatCount = 0; // no repeats left; keep the count finite
 						_active = false; // inidicate this goes inactive next frame, if after the last repeat
+					}
 
 					if (TimerElapsed != null) // and send out a notice if we should
 						TimerElapsed();
