@@ -88,7 +88,7 @@ namespace Kitty.Social
 
             Clan clan = clanProxy.Clan;
 
-            Contact[] friendsInClan = friends.Where(contact => clan.players.ContainsKey(contact.UserId)).ToArray();
+            Contact[] friendsInClan = friends.Where(contact => clan.players.ContainsKey(contact.UserId) || clan.players.ContainsKey(contact.SanitizedUserId)).ToArray();
 
             nameLabel.text = clan.displayName;
             badgeRenderer.ClanProxy = clanProxy;

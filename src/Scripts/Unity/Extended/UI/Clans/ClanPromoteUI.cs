@@ -48,7 +48,7 @@ namespace Kitty.Social
 			PanelManager.AddPanel(GetComponent<UIPanel>(), true);
 			
 			//Determine the proper starting role.
-			int rankIntValue = Data.Opt<int>(((IDictionary<string, object>)clan.players)[contact.UserId], "rank", 3);
+			int rankIntValue = Data.Opt<int>(((IDictionary<string, object>)clan.players)[clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId], "rank", 3);
 			startRoleIndex = ClanDataManager.ClanRoles.IndexOf(ClanDataManager.GetClanRoleDef((Rank)rankIntValue));
 			currentRoleIndex = startRoleIndex;
 			

@@ -73,7 +73,7 @@ namespace Kitty.Social
             contactRenderer.SetShowClanRank(true, false);
 
             contactRenderer.Contact = contact;
-            MemberRole = ClanDataManager.GetClanRoleDef(clan, contact.UserId);
+            MemberRole = ClanDataManager.GetClanRoleDef(clan, clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId);
             if(MemberRole == null)
             {
                 Hide();
@@ -86,7 +86,7 @@ namespace Kitty.Social
             {
                 state = MemberItemState.Self;
             }
-            else if(ClanDataManager.CanManagePlayer(contact.UserId))
+            else if(ClanDataManager.CanManagePlayer(clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId))
             {
                 state = MemberItemState.Manage;
             }
