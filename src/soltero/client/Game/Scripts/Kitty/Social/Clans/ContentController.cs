@@ -768,7 +768,7 @@ namespace Kitty.Social
         private void OnClanInfoClosed()
         {
             clanInfo.Dispose();
-            UnityEngine.Object.Destroy(clanInfo);
+            UnityEngine.Object.Destroy(clanInfo.gameObject);
             clanInfo = null;
             clanVH.gameObject.SetActive(true);
             GlobalEventDispatcher.Subscribe("CLAN_TAB_CLICKED", this);
