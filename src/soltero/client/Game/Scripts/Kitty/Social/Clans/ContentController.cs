@@ -681,7 +681,10 @@ namespace Kitty.Social
             {
                 friendListRequest.TaskCompleted += (IAsyncTask obj) =>
                 {
-                    SearchForRecommended();
+                    if (clanVH != null)
+                    {
+                        SearchForRecommended();
+                    }
                 };
                 return;
             }
