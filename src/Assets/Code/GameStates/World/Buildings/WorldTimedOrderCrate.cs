@@ -174,6 +174,7 @@ namespace Kitty.GameStates.World.Buildings
 		{
 			base.Dispose();
 			UnloadIconAsset(requiredItemAssetLoadProxy);
+			requiredItemAssetLoadProxy = null;
 			requiredItemSprite = null;
 			InventoryManager.OnInventoryModified -= OnInventoryChanged;
 			if (rewardContextsToApply != null)
