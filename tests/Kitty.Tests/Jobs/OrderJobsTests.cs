@@ -60,6 +60,7 @@ namespace Kitty.Tests.Jobs
             Assert.Single(output.State<IDictionary<string, object>>(TIMED_ORDER + ".ordersets.order_set_1.cargos").Values,
                 cargo => Data.Opt<bool>(cargo, "helprequested", false));
             Assert.Equal(3, output.All("tree LockboxRevealUI(Clone)").Count(tree => tree.Contains("CloseButton")));
+            Assert.Contains("TitleLabel [TextMeshPro] \"Wooden Chest\"", output.After("tree LockboxRevealUI(Clone)"));
             IDictionary<string, object> currencies = output.State<IDictionary<string, object>>("currencies");
             Assert.True(output.State<long>("account.xp") > 0);
             Assert.True(Data.Get<long>(currencies, "soft.balance") > 500);
