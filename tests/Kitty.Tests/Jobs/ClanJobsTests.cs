@@ -74,11 +74,12 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("clanMinLevelLabel [TextMeshPro] \"Minimum level: 1\"", info);
 
             // The leader opens the clan hub from the clubhouse and manages the member from the members tab: promotes it
-            // to elder, then kicks it out.
+            // to elder (an elder may be promoted on to leader), then kicks it out.
             PlayerOutput manage = RunPlayer(leader,
                 "wait 3", "tap clubhouse(Clone)", "wait 3", "click MembersTab", "wait 4", "click ManageButton", "wait 2",
-                "click PromoteButton", "wait 2", "click Button1", "wait 2", "click ClosePromotionButton", "wait 4", "tree LongList",
+                "click PromoteButton", "wait 2", "click Button1", "wait 2", "tree ClanPromotionUI(Clone)", "click ClosePromotionButton", "wait 4", "tree LongList",
                 "click ManageButton", "wait 2", "click KickButton", "wait 2", "click Button1", "wait 4", "tree LongList");
+            Assert.Contains("PromoteButton [", manage.After("tree ClanPromotionUI(Clone)"));
             Assert.Contains("clanRankLabel [TextMeshPro] \"Elder\"", manage.After("tree LongList"));
             Assert.DoesNotContain("clan-role-elder", manage.All("tree LongList")[1]);
             Assert.Equal(new[] { leaderId }, ((Dictionary<string, object>)clan["players"]).Keys.ToArray());
