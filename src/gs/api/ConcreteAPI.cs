@@ -125,7 +125,7 @@ namespace gs.api
             remove { stateManager.OnStateFullUpdateRequested -= value; }
         }
 
-        /// <summary>Raised when the server sends a new configuration (online issue); never offline.</summary>
+        /// <summary>Raised when the server sends a new configuration (online only).</summary>
         public event EventHandler OnConfigChange;
 
         public event EventHandler OnStorageLow

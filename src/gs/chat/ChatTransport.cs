@@ -3,8 +3,8 @@ using System;
 namespace gs.chat
 {
     /// <summary>
-    /// Carries a chat channel to and from the chat server at the descriptor's "chat.url" (the online issue writes
-    /// one and maps "gs.chat.ChatTransport" to it in the injector's config). It may answer from any thread.
+    /// Carries a chat channel to and from the chat server at the descriptor's "chat.url" (HttpChatTransport, which
+    /// the injector's config maps "gs.chat.ChatTransport" to). It may answer from any thread.
     /// </summary>
     public interface ChatTransport
     {

@@ -5,7 +5,7 @@ namespace gs.oob
 {
     /// <summary>
     /// Out-of-band data: small maps that ride along with every server request and response, one key per source
-    /// (e.g. "ts", the server's clock). The server transport (online issue) calls BuildRequest and ProcessResponse.
+    /// (e.g. "ts", the server's clock). The server link (ServerLink) calls BuildRequest and ProcessResponse.
     /// </summary>
     public class OOBManager
     {
