@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Building jobs (issue 9) played as a person plays them: the player program (stubs/Player, built next to the tests)
+    // Building jobs played as a person plays them: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources on a new data folder and runs taps, clicks, drags and waits, one line
     // at a time on its standard input; the results are read from its "state" and "tree" output. The game's world timers
     // run on the system clock, so a construction or a spawn takes its seconds of wall-clock time: "sleep N" (a pause of

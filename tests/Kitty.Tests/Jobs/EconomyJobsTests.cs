@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Economy jobs (issue 13) played as a person plays them: the player program (stubs/Player, built next to the tests)
+    // Economy jobs played as a person plays them: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources (or a copy whose new player holds more) on a new data folder and runs
     // taps, clicks, typing and waits; the results are read from its "state" and "tree" output. Each job runs in its own
     // player process, as one start of the game.

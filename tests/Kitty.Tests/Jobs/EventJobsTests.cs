@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // The Christmas 2017 event, ads and CRM offers (issue 19) played as a person plays them: the player program (stubs/Player,
+    // The Christmas 2017 event, ads and CRM offers played as a person plays them: the player program (stubs/Player,
     // built next to the tests) starts the game from the project's Resources on a new data folder and runs taps, clicks and
     // waits; the results are read from its "state" and "tree" output. Each job runs in its own player process.
     [Collection("Engine")]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Production jobs (issue 10) played as a person plays them: the player program (stubs/Player, built next to the tests)
+    // Production jobs played as a person plays them: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources on a new data folder and runs taps, clicks, drags and waits; the results
     // are read from its "state" and "tree" output. Each job runs in its own player process, as one start of the game.
     [Collection("Engine")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Quest jobs (issue 14) played as a person plays them: the player program (stubs/Player, built next to the tests)
+    // Quest jobs played as a person plays them: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources on a new data folder and runs taps, clicks, drags and waits; the results
     // are read from its "state" and "tree" output.
     [Collection("Engine")]

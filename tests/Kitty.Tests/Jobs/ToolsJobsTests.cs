@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Tools jobs (issue 20) played as a person plays them: the player program (stubs/Player, built next to the tests)
+    // Tools jobs played as a person plays them: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources on a new data folder and runs clicks and waits; the results are read
     // from its "state" and "tree" output and the log. Each job runs in its own player process, as one start of the game.
     [Collection("Engine")]

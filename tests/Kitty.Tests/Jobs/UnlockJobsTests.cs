@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // Lockboxes, the prize wheel and land unlocks (issue 15) played as a person plays them: the player program
+    // Lockboxes, the prize wheel and land unlocks played as a person plays them: the player program
     // (stubs/Player, built next to the tests) starts the game from the project's Resources on a new data folder and takes
     // taps, clicks and waits on its input; the results are read from its "state" and "tree" output.
     [Collection("Engine")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Kitty.Tests.Jobs
 {
-    // The world's life (issue 11) played as a person plays it: the player program (stubs/Player, built next to the tests)
+    // The world's life played as a person plays it: the player program (stubs/Player, built next to the tests)
     // starts the game from the project's Resources on a new data folder and takes taps, drags and waits one at a time; the
     // results are read from its "state" and "tree" output and from the screen points that its tap and drag print.
     [Collection("Engine")]
