@@ -58,7 +58,7 @@ namespace Kitty.Social.Clans
 		public ClanDataBatchingModel()
 		{
 			flushDelay = GlobalsManager.Opt(CLAN_SEARCH_DELAY_KEY, DEFAULT_CLAN_SEARCH_DELAY);
-			maxBatchSize = GlobalsManager.Opt(CLAN_SEARCH_MAX_BATCH_SIZE_KEY, (int)DEFAULT_CLAN_SEARCH_MAX_BATCH_SIZE);
+			maxBatchSize = GlobalsManager.Opt(CLAN_SEARCH_MAX_BATCH_SIZE_KEY, DEFAULT_CLAN_SEARCH_MAX_BATCH_SIZE);
 		}
 
 		public void Add(IEnumerable<string> clanIds, Action onSuccess = null, Action onError = null)
