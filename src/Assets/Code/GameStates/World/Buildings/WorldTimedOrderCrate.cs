@@ -174,6 +174,7 @@ namespace Kitty.GameStates.World.Buildings
 		{
 			base.Dispose();
 			UnloadIconAsset(requiredItemAssetLoadProxy);
+			requiredItemAssetLoadProxy = null;
 			requiredItemSprite = null;
 			InventoryManager.OnInventoryModified -= OnInventoryChanged;
 			if (rewardContextsToApply != null)
@@ -328,6 +329,7 @@ namespace Kitty.GameStates.World.Buildings
 				UpdateOrderFillability();
 				if (sprite != null && sprite.texture != null && sprite.texture.name == itemDef.IconAssetId)
 				{
+					SetRequiredItemQuantity(timedOrderCargoModel.RequiredGoodCount);
 					requiredItemSpriteRenderer.sprite = sprite;
 					return;
 				}

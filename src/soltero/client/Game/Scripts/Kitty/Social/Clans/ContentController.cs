@@ -79,7 +79,10 @@ namespace Kitty.Social
             friendListRequest = ContactsManager.CreateGetPopulateFriendListRequest(true);
             friendListRequest.TaskCompleted += (IAsyncTask _) =>
             {
-                UpdateContent();
+                if (clanVH != null)
+                {
+                    UpdateContent();
+                }
             };
             friendListRequest.StartTask();
         }
@@ -678,7 +681,10 @@ namespace Kitty.Social
             {
                 friendListRequest.TaskCompleted += (IAsyncTask obj) =>
                 {
-                    SearchForRecommended();
+                    if (clanVH != null)
+                    {
+                        SearchForRecommended();
+                    }
                 };
                 return;
             }
@@ -765,7 +771,7 @@ namespace Kitty.Social
         private void OnClanInfoClosed()
         {
             clanInfo.Dispose();
-            UnityEngine.Object.Destroy(clanInfo);
+            UnityEngine.Object.Destroy(clanInfo.gameObject);
             clanInfo = null;
             clanVH.gameObject.SetActive(true);
             GlobalEventDispatcher.Subscribe("CLAN_TAB_CLICKED", this);
