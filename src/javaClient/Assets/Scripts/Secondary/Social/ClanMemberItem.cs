@@ -73,7 +73,8 @@ namespace Kitty.Social
             contactRenderer.SetShowClanRank(true, false);
 
             contactRenderer.Contact = contact;
-            MemberRole = ClanDataManager.GetClanRoleDef(clan, clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId);
+            string playerId = clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId;
+            MemberRole = ClanDataManager.GetClanRoleDef(clan, playerId);
             if(MemberRole == null)
             {
                 Hide();
@@ -86,7 +87,7 @@ namespace Kitty.Social
             {
                 state = MemberItemState.Self;
             }
-            else if(ClanDataManager.CanManagePlayer(clan.players.ContainsKey(contact.UserId) ? contact.UserId : contact.SanitizedUserId))
+            else if(ClanDataManager.CanManagePlayer(playerId))
             {
                 state = MemberItemState.Manage;
             }
