@@ -202,16 +202,9 @@ namespace gs.state
                 {
                     if (kvp.Value != null)
                     {
-                        if (kvp.Key.IndexOf('.') >= 0 || kvp.Key.Length == 0)
+                        if (!Nameable(kvp.Key))
                         {
-                            // a key that a dotted path cannot name: send its whole parent instead
-                            if (path.Length == 0)
-                            {
-                                delta.Clear();
-                                delta.Add(Data.Arr("", Data.Clone(to)));
-                                return;
-                            }
-                            delta.Add(Data.Arr(path.Substring(0, path.Length - 1), Data.Clone(to)));
+                            AddWholeMap(to, path, delta);
                             return;
                         }
                         delta.Add(Data.Arr(path + kvp.Key));
@@ -228,20 +221,13 @@ namespace gs.state
                 from.TryGetValue(kvp.Key, out old);
                 IDictionary<string, object> oldMap = old as IDictionary<string, object>;
                 IDictionary<string, object> newMap = kvp.Value as IDictionary<string, object>;
-                if (oldMap != null && newMap != null && kvp.Key.IndexOf('.') < 0 && kvp.Key.Length > 0)
+                if (oldMap != null && newMap != null && Nameable(kvp.Key))
                 {
                     Diff(oldMap, newMap, path + kvp.Key + ".", delta);
                 }
-                else if (kvp.Key.IndexOf('.') >= 0 || kvp.Key.Length == 0)
+                else if (!Nameable(kvp.Key))
                 {
-                    // a key that a dotted path cannot name: send its whole parent instead
-                    if (path.Length == 0)
-                    {
-                        delta.Clear();
-                        delta.Add(Data.Arr("", Data.Clone(to)));
-                        return;
-                    }
-                    delta.Add(Data.Arr(path.Substring(0, path.Length - 1), Data.Clone(to)));
+                    AddWholeMap(to, path, delta);
                     return;
                 }
                 else if (JSON.Stringify(old) != JSON.Stringify(kvp.Value))
@@ -249,6 +235,25 @@ namespace gs.state
                     delta.Add(Data.Arr(path + kvp.Key, Data.Clone(kvp.Value)));
                 }
             }
+        }
+
+        /// <summary>Whether a dotted path can name the key (it is not empty and holds no dot).</summary>
+        private static bool Nameable(string key)
+        {
+            return key.Length > 0 && key.IndexOf('.') < 0;
+        }
+
+        /// <summary>Adds to delta the whole map to, at path, in place of its changes: for a key that a dotted path
+        /// cannot name. At the root, the whole state replaces every change.</summary>
+        private static void AddWholeMap(IDictionary<string, object> to, string path, List<object> delta)
+        {
+            if (path.Length == 0)
+            {
+                delta.Clear();
+                delta.Add(Data.Arr("", Data.Clone(to)));
+                return;
+            }
+            delta.Add(Data.Arr(path.Substring(0, path.Length - 1), Data.Clone(to)));
         }
 
         /// <summary>The saved form of a version: {"v": version}.</summary>
