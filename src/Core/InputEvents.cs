@@ -14,6 +14,7 @@ namespace Core
 		DragUpdate,
 		DragEnd,
 		MouseScroll,
+		KeyDown,
 
 		// Older name of Clicked.
 		TOUCH = Clicked,

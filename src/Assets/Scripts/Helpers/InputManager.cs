@@ -122,7 +122,7 @@ namespace Core
             {
                 return new InputEventInfo()
                 {
-                    EventType = InputEvents.TouchEnd,
+                    EventType = InputEvents.KeyDown,
                     KeyCode = keyCode
                 };
             }
