@@ -252,7 +252,7 @@ namespace Kitty.GameStates.World
 				{
 					PlayAnimationInternal(animationName);
 
-					if (!playImmediate)
+					if (!playImmediate || animationEndCallback != null)
 					{
 						currentAnimation = info;
 					}
