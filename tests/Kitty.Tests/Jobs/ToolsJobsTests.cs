@@ -75,8 +75,8 @@ namespace Kitty.Tests.Jobs
         // J41: the debug menu in the world opens the console with the tabs of Data/DebugConsole; its items run their
         // commands (the sound off, a kitten added, goods for the inventory, French as the language), a bool item on the
         // Camera tab is kept in DebugConsole/ConsoleProperties.json, the Currency tab shows the balances and sets one to the
-        // value typed in, the close button brings the world's UI back, and the Quests tab completes the quests (then the
-        // game saves and restarts).
+        // value typed in, the Services tab's sign-in ends once the platform has answered, the close button brings the
+        // world's UI back, and the Quests tab completes the quests (then the game saves and restarts).
         [Fact]
         public void J41_DebugConsole_RunsCommandsOfSeveralAreasAndKeepsProperties()
         {
@@ -86,7 +86,8 @@ namespace Kitty.Tests.Jobs
                 "click Tab-Inventory", "click Item-Add one of each good", "click Tab-Language", "click Item-Language French",
                 "click Tab-Camera", "click Item-Orthographic camera",
                 "click Tab-Currency", "tree DebugConsole(Clone)/Items", "type \"Item-Gems/InputField\" 40", "tree Item-Gems/InputField",
-                "state currencies.premium.balance", "click DebugConsole(Clone)/CloseButton", "wait 1",
+                "state currencies.premium.balance", "click Tab-Services", "click Item-Sign in", "wait 1",
+                "click DebugConsole(Clone)/CloseButton", "wait 1",
                 "state inventory.goods-cookie.count", "state audiosettings.soundon", "state world.kittens.kitten-ginger.level",
                 "click SettingsRegion", "wait 1", "tree SettingsUI(Clone)/LanguageButton", "click SettingsUI(Clone)/CloseButton",
                 "wait 1", "click DebugMenu", "click Tab-Quests", "click Item-Auto-complete quests", "wait 3",
@@ -105,6 +106,9 @@ namespace Kitty.Tests.Jobs
             Assert.Contains("Placeholder [Text] \"500\"", output.After("tree DebugConsole(Clone)/Items"));
             Assert.Contains("Text [Text] \"40\"", output.After("tree Item-Gems/InputField"));
             Assert.Equal(40L, output.State<long>("currencies.premium.balance"));
+            // The sign-in task ends when the platform has answered (signed out here), not before it is asked.
+            int signInFailed = output.Text.IndexOf("Failed to authenticate game services");
+            Assert.True(signInFailed >= 0 && signInFailed < output.Text.IndexOf("Authentication successful"));
             Dictionary<string, object> properties = JSON.Parse<Dictionary<string, object>>(
                 File.ReadAllText(Path.Combine(data, "DebugConsole", "ConsoleProperties.json")));
             Assert.True(Data.Opt<bool>(properties, "cameraUseOrtho", false));

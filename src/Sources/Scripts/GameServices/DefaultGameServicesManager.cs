@@ -124,7 +124,6 @@ namespace Kitty.GameServices
             public override void StartTask()
             {
                 logger.Info("Authenticating for game services...");
-                Complete();
                 try
                 {
                     Social.localUser.Authenticate(OnCompleted);
@@ -132,6 +131,7 @@ namespace Kitty.GameServices
                 catch (Exception ex)
                 {
                     logger.Error("Exception when authenticating Social {0}", ex.Message);
+                    Complete();
                 }
             }
 
