@@ -9,9 +9,9 @@ namespace Core
     public static class ArrayExtensions
     {
         /// <summary>
-        /// Appends an array of type T to this array
+        /// Appends an array of type T to this array, and returns the combined array
         /// </summary>
-        public static void Append<T>(this T[] array, T[] appendArray)
+        public static T[] Append<T>(this T[] array, T[] appendArray)
         {
             // create a new array of this type
             if (array == null)
@@ -42,24 +42,25 @@ namespace Core
                 array = combinedArray;
             }
 
+            return array;
         }
 
         /// <summary>
-        /// Appends a single element of type T to this array
+        /// Appends a single element of type T to this array, and returns the combined array
         /// </summary>
-        public static void Append<T>(this T[] array, T newElement)
+        public static T[] Append<T>(this T[] array, T newElement)
         {
             // create a single element list and use the list append method
-            array.Append(new List<T>() { newElement });
+            return array.Append(new List<T>() { newElement });
         }
 
         /// <summary>
-        /// Appends a list of type T to this array
+        /// Appends a list of type T to this array, and returns the combined array
         /// </summary>
-        public static void Append<T>(this T[] array, List<T> appendList)
+        public static T[] Append<T>(this T[] array, List<T> appendList)
         {
             // convert the list to an array and use same append method
-            array.Append(appendList.ToArray());
+            return array.Append(appendList.ToArray());
         }
     }
 }
