@@ -209,9 +209,6 @@ namespace Core.Pool
                 if (!freeList.Contains(instance))
                     Free(instance);
             }
-
-            // clear out free list, everything should be in there
-            freeList.Clear();
         }
 
         /// <summary>
